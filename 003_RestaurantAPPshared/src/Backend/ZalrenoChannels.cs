@@ -1,0 +1,8 @@
+namespace RestaurantApp
+{
+    public class ZalrenoChannels
+    {
+        public string email { get; set; }
+        public string cellphone { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace RestaurantApp.Model
+{
+    public class ProductDailyObject
+    {
+        private List<SectionProductDailyTypeObject> ProductDailyType { get; set; }
+    }
+
+}

@@ -1,0 +1,7 @@
+namespace RestaurantApp.Model
+{
+    public class ApplicationSectionObject
+    {
+        public ApplicationSection section { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace RestaurantApp.Model
+{
+    public class Characteristic
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace RestaurantApp.Model
+{
+    public class ClientAllergenModel
+    {
+        public SectionProductAllergen Allergen {get;set;}
+        
+        public Boolean Selected { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace RestaurantApp.Model
+{
+    public class HappyHour : GenericObject
+    {
+        public long Id { get; set; }
+        public long StoreID { get; set; }
+    }
+}

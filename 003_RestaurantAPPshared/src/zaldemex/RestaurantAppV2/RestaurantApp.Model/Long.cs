@@ -1,0 +1,7 @@
+namespace RestaurantApp.Model
+{
+	public class Long
+	{
+		public long Value { get; set; }
+	}
+}
