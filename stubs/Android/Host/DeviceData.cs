@@ -1,0 +1,18 @@
+// Part of the Android host stand-in: where this device keeps its data (one folder per device; tests set their own).
+using System;
+using System.IO;
+
+namespace Android.Host
+{
+    public static class DeviceData
+    {
+        static string folder;
+
+        public static string Folder
+        {
+            get => folder ??= Environment.GetEnvironmentVariable("PRIRIFEN_DEVICE_DATA")
+                ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".pririfen-device");
+            set => folder = value;
+        }
+    }
+}
