@@ -46,5 +46,6 @@ namespace RestaurantApp
         public long? ProcessID { get; set; }
         public string ClientNameAlias { get; set; }
         public int? CTTOnline { get; set; }
+        public bool? UsePaymentGateway { get; set; }
     }
 }

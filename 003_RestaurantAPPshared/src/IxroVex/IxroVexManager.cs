@@ -7,11 +7,8 @@ using RestaurantApp;
 using RestaurantApp.Model;
 using RestaurantApp.GoogleMapPlaceAPI;
 using Newtonsoft.Json.Converters;
-using RestaurantApp.Http;
-using RestaurantApp.SocketIO;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using RestaurantApp.Enums;
 using static RestaurantApp.Model.UserLogin;
 
 namespace IxroVex

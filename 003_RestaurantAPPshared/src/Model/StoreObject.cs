@@ -6,7 +6,6 @@ using System.Linq.Expressions;
 using System.Net.Http;
 using System.Text;
 using RestaurantApp.GoogleMapPlaceAPI;
-using static RestaurantApp.Model.Manager;
 
 namespace RestaurantApp.Model
 {
@@ -549,7 +548,7 @@ namespace RestaurantApp.Model
 		/// <param name="title">Title.</param>
 		public bool RateStore(List<Rate> rates, string text, string title = "")
 		{
-            var result = Rating.Rate(this.manager, rates, text, (long)RatingEntityEnum.Store, this.store.StoreID, title);
+            var result = Rating.Rate(this.manager, rates, text, (long)RatingEntityEnum.Store, this.store.StoreID, title, null);
             Update();
             return result;
 		}
@@ -770,7 +769,7 @@ namespace RestaurantApp.Model
 
         public CardInformation GetLoyaltyCardStatus(string codCard)
         {
-            return this.manager.GetLoyaltyCardStatus(codCard, this.store.StoreID);
+            return this.manager.GetLoyaltyCardStatus(codCard, this.store.StoreID, false);
         }
 
         /// <summary>

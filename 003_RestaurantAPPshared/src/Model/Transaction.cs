@@ -258,6 +258,25 @@ namespace RestaurantApp.Model
         public short? LinkType { get; set; }
 
         /// <summary>
+        /// Kind of link to the parent line: a menu choice (Div) or an ingredient change (Modifier).
+        /// </summary>
+        public enum TypeEnum
+        {
+            Div = 1,
+            Modifier = 2
+        }
+
+        /// <summary>
+        /// Gets the type of the link.
+        /// </summary>
+        public TypeEnum Type { get { return (TypeEnum)LinkType.GetValueOrDefault(); } }
+
+        /// <summary>
+        /// Gets or sets whether the line only changes the price of its parent line.
+        /// </summary>
+        public bool ChangePrice { get; set; }
+
+        /// <summary>
         /// Gets the name of the product.
         /// </summary>
         /// <returns>The product name.</returns>

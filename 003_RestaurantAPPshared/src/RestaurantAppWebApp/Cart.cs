@@ -38,17 +38,20 @@ namespace RestaurantApp
         public enum DeliveryTypeEnum
         {
             Undefined = 0,
+            NONE = Undefined,
             TableReservation = 1,
             TakeAway = 2,
             Delivery = 3,
             DeliverHere = 4,
+            Local = DeliverHere,
             Restaurant = 5
         }
 
         public enum CartTypeEnum
         {
             Products = 0,
-            Resources = 1
+            Resources = 1,
+            GetLoyaltySubscription = 2
         }
 
         public enum ValidationResult

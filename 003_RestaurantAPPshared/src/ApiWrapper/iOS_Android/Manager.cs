@@ -23,7 +23,7 @@ namespace RestaurantApp
         /*****************************************************
          * PROPRIETIES
          *****************************************************/
-        public LoyaltyManager.Loyalty LoyaltyManager { get; private set; }
+        public Loyalty LoyaltyManager { get; private set; }
         public Language language { get; set; }
         public BaseData baseData { get; set; }
         public IEnumerable<SectionProductsTemplate> UsedProductTemplates { get; set; }
@@ -121,7 +121,7 @@ namespace RestaurantApp
 
             if (loyaltyUnity != null && loyaltyAppToken != null && codEmpresa != null)
             {
-                LoyaltyManager = new LoyaltyManager.Loyalty(loyaltyUnity.Value, loyaltyAppToken, codEmpresa.Value, this);
+                LoyaltyManager = new Loyalty(loyaltyUnity.Value, loyaltyAppToken, codEmpresa.Value, this);
                 this.UpdateUser();
             }
         }

@@ -4,6 +4,7 @@ namespace RestaurantApp.Model
     {
         public enum PayMethodType
         {
+            NOT_SET = 0,
             MBWAY = 1,
             SEQR = 2,
             CREDIT_CARD = 3,

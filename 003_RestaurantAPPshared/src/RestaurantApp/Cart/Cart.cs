@@ -1,7 +1,5 @@
 using Newtonsoft.Json;
 using RestaurantApp.Model;
-using RestaurantApp.Utils;
-using RestaurantAppV2.LoginProviders;
 using Xamarin.Essentials;
 using System;
 using System.Collections.Generic;
@@ -31,7 +29,7 @@ namespace RestaurantApp
             }
 
             if (takeOrRestaurantProductIds == null || !takeOrRestaurantProductIds.Any()) return;
-            var storeProducts = manager.GetProducts(Store, preferFromDb: true);
+            var storeProducts = manager.GetProducts(Store, refresh: false);
             
             
             foreach (var productId in takeOrRestaurantProductIds)
@@ -50,7 +48,7 @@ namespace RestaurantApp
         {
             foreach (var autoItem in this.Lines.Where(query => query.DeliveryTax).ToList())
             {
-                this.Remove(autoItem, headerRefresh: true);
+                this.Remove(autoItem, runUpdate: true);
             }
         }
         public void CleanLoyaltyAndPendingPayment()
@@ -86,7 +84,7 @@ namespace RestaurantApp
 
             if (bagFeeProductIds != null && bagFeeProductIds.Any())
             {
-                var storeProducts = this.manager.GetProducts(this.Store, preferFromDb: true);
+                var storeProducts = this.manager.GetProducts(this.Store, refresh: false);
                 foreach (var productId in bagFeeProductIds)
                 {
                     var swipeProduct = storeProducts.FirstOrDefault(query => query.product.ProductID == productId);
@@ -123,7 +121,7 @@ namespace RestaurantApp
         {
             foreach (var packageItem in this.Lines.Where(query => query.PackagingTax).ToList())
             {
-                this.Remove(packageItem, headerRefresh: this.IsRecalculating);
+                this.Remove(packageItem, runUpdate: this.IsRecalculating);
             }
         }
         public bool HaveProductsWithPackaging()
@@ -191,7 +189,7 @@ namespace RestaurantApp
                            .Select(gmergelines => new { Id = gmergelines.Key, Quantity = gmergelines.Sum(x => x.PackageQtd) })
                            .ToList();
 
-            IEnumerable<SectionProductObject> prds = this.manager.GetProducts(this.Store, preferFromDb: true);
+            IEnumerable<SectionProductObject> prds = this.manager.GetProducts(this.Store, refresh: false);
 
             prds = manager.GetFiterExclusionsProducts(this.Store.store.StoreID, prds.ToList(), (int)this.DeliveryType, true);
 

@@ -1,12 +1,10 @@
 using Newtonsoft.Json;
-using RestaurantApp.Helpers;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Net.Http;
-using NorriRelMobileApp.DataLayer.Model;
 
 namespace RestaurantApp.Model
 {
@@ -103,11 +101,11 @@ namespace RestaurantApp.Model
         public Manager _manager { get; set; }
         public bool RateProductSimple(int stars, string text, string title)
         {
-            return Rating.Rate(_manager: _manager, text: text, itemTypeId: 2L, itemID: this.product.ProductID, title: title, stars: stars);
+            return Rating.Rate(_manager, text, 2L, this.product.ProductID, title, stars);
         }
         public bool RateProduct(List<Rate> rates, string text, string title = "")
         {
-            return Rating.Rate(_manager: _manager, rates: rates, text: text, itemTypeId: 2L, itemID: this.product.ProductID, title: title);
+            return Rating.Rate(_manager, rates, text, 2L, this.product.ProductID, title, null);
         }
         public bool UnrateProduct() => Rating.Unrate(this._manager, 2, this.product.ProductID);
         public bool IsBestDish

@@ -377,7 +377,7 @@ namespace RestaurantApp
             if (this.IsClientUser)
             {
                 if (this.PayMethod != null)
-                    if (this.PayMethod.MinimumValueForPurchases > this.TotalParsed && CartType != CartTypeEnum.GetLoyaltySubscription)
+                    if (this.PayMethod.MinimumValueForPurchases > this.Total && CartType != CartTypeEnum.GetLoyaltySubscription)
                         return ValidationResult.MinimumValueError;
             }
 
@@ -397,7 +397,7 @@ namespace RestaurantApp
                     ClientID = (long)newClient.ClientID;
                 }
 
-                string json = this.GetJson(improveDate: true, desiredDate: orderTime, orderToken: token, clientID: ClientID, IsClientUser: IsClientUser, workstation: workstation);
+                string json = this.GetJson(true, orderTime, token, ClientID, IsClientUser, workstation);
                 string result = "";
 
                 if (this.DeliveryType == DeliveryTypeEnum.DeliverHere || this.DeliveryType == DeliveryTypeEnum.Delivery || this.DeliveryType == DeliveryTypeEnum.TakeAway || this.DeliveryType == DeliveryTypeEnum.Restaurant || (this.DeliveryType == DeliveryTypeEnum.NONE && Resources.Count > 0))

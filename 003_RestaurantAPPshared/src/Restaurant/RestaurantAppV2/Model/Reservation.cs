@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
-using static Restaurant.Model.UserManager;
-using MarvelMobileApp;
-using MarvelMobileApp.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

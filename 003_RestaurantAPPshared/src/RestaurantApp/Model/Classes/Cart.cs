@@ -569,7 +569,6 @@ namespace RestaurantApp
             return true;
         }
 
-        public enum ValidationResult { OK, NOTOK };
         public ValidationResult ApplyLoyalty(bool isClientUser = true)
         {
             if (LocalLoyaltyApplyLoyalty != null)

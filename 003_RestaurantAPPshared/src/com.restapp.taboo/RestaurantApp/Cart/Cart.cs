@@ -3,15 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
 using RestaurantApp.Model;
-using SymeLio.Kiosk.Shared.KioskPrint;
 using Xamarin.Essentials;
 using Newtonsoft.Json;
 
 using System.Timers;
 using StorageUtils;
 using System.Security.Cryptography;
-using src.Model;
-using RestaurantApp.Facturation.Model;
 
 namespace RestaurantApp
 {

@@ -2,11 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RestaurantApp.Model;
-using RestaurantApp.Serializers;
-using RestaurantApp.Exceptions;
-using RestaurantApp.Behaviors;
-using RestaurantApp.Resx;
-using RestaurantApp.SymeLioRequests;
 
 namespace RestaurantApp
 {
@@ -108,14 +103,14 @@ namespace RestaurantApp
                 {
                     if (!storeProduct.IsMenu)
                     {
-                        ingredientesProdHlj = transaction.Products.Where(x => x.ParentLine == product.Id && x.Type == TransactionItem.TypeEnum.Modifier);
+                        ingredientesProdHlj = transaction.Products.Where(x => x.ParentLine == product.Line && x.Type == TransactionItem.TypeEnum.Modifier);
                         modifiers = GetIngredientsForReorder(ingredientesProdHlj, storeProduct);
                         this.Add(storeProduct, product.Quantity, null, modifiers, true);
                     }
                     else
                     {
-                        var subProds = transaction.Products.Where(x => x.ParentLine == product.Id && x.Type == TransactionItem.TypeEnum.Div && x.ChangePrice == false)
-                                    .OrderBy(x => x.MenuLevel)
+                        var subProds = transaction.Products.Where(x => x.ParentLine == product.Line && x.Type == TransactionItem.TypeEnum.Div && x.ChangePrice == false)
+                                    .OrderBy(x => x.Line)
                                     .ToArray();
 
                         var menuLevels = storeProduct.GetMenu(this.StoreId);
@@ -135,7 +130,7 @@ namespace RestaurantApp
 
                             if (addearAll)
                             {
-                                ingredientesProdHlj = transaction.Products.Where(x => x.ParentLine == product.Id && x.Type == TransactionItem.TypeEnum.Modifier);
+                                ingredientesProdHlj = transaction.Products.Where(x => x.ParentLine == product.Line && x.Type == TransactionItem.TypeEnum.Modifier);
                                 modifiers = GetIngredientsForReorder(ingredientesProdHlj, storeProduct);
                                 this.Add(storeProduct, product.Quantity, null, modifiers);
 
@@ -143,7 +138,7 @@ namespace RestaurantApp
                                 {
                                     var itemToRemove = menuLevels[i].Products.Where(x => x.product.ProductID == subProds[i].ProductId).FirstOrDefault();
                                     var searchCatalogProducts = storeProducts.Where(x => x.product.ProductID == itemToRemove.product.ProductID).FirstOrDefault();
-                                    ingredientesProdHlj = transaction.Products.Where(x => x.ParentLine == subProds[i].Id && x.Type == TransactionItem.TypeEnum.Modifier);
+                                    ingredientesProdHlj = transaction.Products.Where(x => x.ParentLine == subProds[i].Line && x.Type == TransactionItem.TypeEnum.Modifier);
                                     modifiers = GetIngredientsForReorder(ingredientesProdHlj, itemToRemove);
                                     this.Add(itemToRemove, product.Quantity, null, modifiers);
                                 }
@@ -225,7 +220,7 @@ namespace RestaurantApp
 			
 			CartResourceItem cartResourceItem = new CartResourceItem(this, resourceMatrix, resourcePeriod, startingTime, endingTime, resourceMatrix.Resource.ResourcesPeriod.Where(x => x.Selected).FirstOrDefault().Price);
 			this.Resources.Add(cartResourceItem);
-			OnCartChanged(new CartChangedEventArgs(CartChangedEventArgs.ChangeTypes.Added, null));
+			OnCartChanged(new CartChangedEventArgs(CartChangedEventArgs.ChangeTypes.Added));
 
 			return cartResourceItem;
 		}
@@ -303,7 +298,7 @@ namespace RestaurantApp
 
                 if (removeLinkedLines)
                 {
-                    linkedItem = this.Lines.Where(x => x.ParentId == x.Product.SectionProduct.SectionProductID).ToList();
+                    linkedItem = this.Lines.Where(x => x.ParentId == x.Product.product.ProductID).ToList();
                     if (linkedItem != null && linkedItem.Any())
                     {
                         foreach (var it in linkedItem)
@@ -342,7 +337,7 @@ namespace RestaurantApp
 
                 this.Resources.Remove(item);
                 item.resourceMatrix.Zone.OnMatrixChanged(EventArgs.Empty);
-                OnCartChanged(new CartChangedEventArgs(CartChangedEventArgs.ChangeTypes.Removed, null));
+                OnCartChanged(new CartChangedEventArgs(CartChangedEventArgs.ChangeTypes.Removed));
             }
             catch (Exception ex)
             {
@@ -371,7 +366,7 @@ namespace RestaurantApp
                 {
                     int level = item.MenuLevel.Value;
                     prodLevelToReturn = GetProductsByMenu(item.MenuId.Value, ref level, out levelDescription, out minProducts, out maxProducts);
-                    foreach (var itemToRemove in this.Lines.Where(x => x.ParentId == item.Id || (x.Product.HasMenu && x.ParentId == null && x.Line > item.Line)).ToList())
+                    foreach (var itemToRemove in this.Lines.Where(x => x.ParentId == item.Id || (x.Product.IsMenu && x.ParentId == null && x.Line > item.Line)).ToList())
                     {
                         itemToRemove.Remove();
                         Lines.RemoveAt(Lines.Count - 1);
