@@ -453,7 +453,7 @@ namespace IxroVex
 		private string appColor { get; set; } = "#DB3D32";
 
 
-		public IxroVexManager(string apiKey, string apiSecret, string baseAddress = null, int? loyaltyUnity = null, int? codEmpresa = null, string loyaltyAppToken = null, bool loadInit = true, bool isKiosk = false, string urlSocket = null, bool saveDataOffline = false, bool logHttpErros = false, string logPath = null, string offlineDataPath = null, int apiVersion = 1) : base(apiKey, apiSecret, baseAddress, loyaltyUnity, codEmpresa, loyaltyAppToken, loadInit, isKiosk, urlSocket, saveDataOffline, logHttpErros, logPath, offlineDataPath, apiVersion)
+		public IxroVexManager(string apiKey, string apiSecret, string baseAddress = null, int? loyaltyUnity = null, int? codEmpresa = null, string loyaltyAppToken = null, bool loadInit = true, bool isKiosk = false, string urlSocket = null, bool saveDataOffline = false, bool logHttpErrors = false, string logPath = null, string offlineDataPath = null, int apiVersion = 1) : base(apiKey, apiSecret, baseAddress, loyaltyUnity, codEmpresa, loyaltyAppToken, loadInit, isKiosk, urlSocket, saveDataOffline, logHttpErrors, logPath, offlineDataPath, apiVersion)
 		{
 		}
 

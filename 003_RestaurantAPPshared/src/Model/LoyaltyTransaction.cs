@@ -77,6 +77,13 @@ namespace RestaurantApp
             resgatado = 0,
             inactivo = 1,
             activo = 2,
+            // Names of the app (002)
+            UNKNOWN = expirado,
+            USED = resgatado,
+            INACTIVE = inactivo,
+            ACTIVE = activo,
+            Used = activo,
+            Valid = inactivo
         }
         public ESTADOENUM ESTADOEnum => (ESTADOENUM)ESTADO;
         public double VALOR { get; set; }
@@ -202,6 +209,18 @@ namespace RestaurantApp
         public IEnumerable<LoyaltyChallengesTargets> ChallengesTargets { get; set; }
         public IEnumerable<LoyaltyChallengesTargetCompleted> ChallengesTargetsCompleted { get; set; }
         public IEnumerable<LoyaltyChallengesTrophies> ChallengesTrophies { get; set; }        
+
+        /// <summary>
+        /// The app's names of the ChallengeType values (Loyalty.challengeTypeEnum)
+        /// </summary>
+        public enum ChallengeTypes
+        {
+            FidelityMonthlyConsumption = (int)Loyalty.challengeTypeEnum.INSTALACAO_APP,
+            FidelityMonthlyRanking = (int)Loyalty.challengeTypeEnum.CAMPOS,
+            MonthlyFidelityWithPosition = (int)Loyalty.challengeTypeEnum.TOP,
+            FidelityFriendsCount = (int)Loyalty.challengeTypeEnum.CONVITE,
+            FidelityMonthlyRankingWithPosition = (int)Loyalty.challengeTypeEnum.RANK
+        }
     }
 
     /// <summary>

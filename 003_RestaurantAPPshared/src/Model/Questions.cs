@@ -26,7 +26,9 @@ namespace RestaurantApp
             Livre = 2,
             Classificacao = 3,
             Simples = 4,
-            Imagens = 5
+            Imagens = 5,
+            Texto = Livre,
+            Sim_Nao = Simples
         }
     }
 

@@ -41,6 +41,7 @@ namespace RestaurantApp
             NONE = Undefined,
             TableReservation = 1,
             TakeAway = 2,
+            Takeaway = TakeAway,
             Delivery = 3,
             DeliverHere = 4,
             Local = DeliverHere,
@@ -137,7 +138,18 @@ namespace RestaurantApp
             NFCNoTagDataError = 1920,
             NFCDisabledError = 1921,
             NFCUnknownError = 1922,
-            NFCBlankICCError = 1925
+            NFCBlankICCError = 1925,
+            // Names of the app (002) for the values above
+            Success = OK,
+            Ok = OK,
+            Valid = OK,
+            OnGoing = OK,
+            None = NOTOK,
+            Unknown = NOTOK,
+            Errors = NOTOK,
+            NoNeedPayment = TransactionAlreadyPaid,
+            PayedWithPresentialPayCard = TransactionAlreadyPaid,
+            PaymentOrderPaidButFailedToConfirm = TransactionAlreadyPaid
         }
     }
 

@@ -25,7 +25,11 @@ namespace RestaurantApp.Model
             CITY_360 = 19,
             MBWAY_DPG = 20,
             WAYLET = 29,
-            KIOSK_MPS = 30
+            KIOSK_MPS = 30,
+            // Names of the app (002)
+            MBWay = MBWAY,
+            CreditCardSIBS = CREDIT_CARD_SIBS,
+            MBWaySIBS = MBWAY_DPG
         }
         
         public long? ID { get; set; }

@@ -17,13 +17,17 @@ namespace RestaurantApp
             InvalidVoucherNumber,
             PromotionCodeAllreadyUsed,
             VoucherLimitExceded,
-            Error
+            Error,
+            voucherAdicionadoxSucesso = Ok
         }
         public enum ChangePasswordResult
         {
             Ok,
             WrongOld,
-            Error
+            Error,
+            Success = Ok,
+            Failed = Error,
+            GeneralError = Error
         }
         public enum challengeTypeEnum
         {
