@@ -46,7 +46,7 @@ namespace RestaurantApp
             public KeyValuePair<string, object>[] Values { get; set; }
         }
 
-        const string url = @"https://api-loyalty.example/";
+        public static string url = @"https://api-loyalty.example/";
         private readonly string TokenApp;
         private readonly int StoreExternalId;
         private readonly int CodEmpresa;
