@@ -103,7 +103,7 @@ namespace PririFen.Device
                 edit.Text = "";
                 foreach (char key in text)
                 {
-                    edit.Append(key.ToString());
+                    edit.EditableText.Append(key);
                 }
             });
             return Screen();
@@ -183,9 +183,9 @@ namespace PririFen.Device
         /// <summary>An SMS arrives; the app gets it if it started the SMS retriever.</summary>
         public string Sms(string text)
         {
-            int received = 0;
-            AppHost.Run(() => received = Android.Gms.Auth.Api.Phone.SmsRetriever.Deliver(AppHost.Application, text));
-            return (received == 0 ? "(SMS not retrieved by the app)\n" : "") + Screen();
+            bool retrieved = false;
+            AppHost.Run(() => retrieved = Android.Gms.Auth.Api.Phone.SmsRetriever.Deliver(AppHost.Application, text));
+            return (retrieved ? "" : "(the app is not waiting for an SMS)\n") + Screen();
         }
 
         /// <summary>Taps notification n (1 = the first) of the shade.</summary>

@@ -4,6 +4,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+
+namespace Android.App
+{
+    public abstract partial class Service : Android.Content.ContextWrapper { }
+}
 
 namespace Firebase.Messaging
 {
@@ -24,10 +30,8 @@ namespace Firebase.Messaging
             {
                 if (appService == null)
                 {
-                    var type = AppDomain.CurrentDomain.GetAssemblies()
-                        .Where(assembly => !assembly.IsDynamic)
-                        .SelectMany(assembly => { try { return assembly.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
-                        .FirstOrDefault(t => typeof(FirebaseMessagingService).IsAssignableFrom(t) && !t.IsAbstract && Android.Host.Broadcasts.Handles(t, MessagingEvent));
+                    var type = Android.Host.AppHost.AppAssembly.GetTypes().FirstOrDefault(t => typeof(FirebaseMessagingService).IsAssignableFrom(t) && !t.IsAbstract
+                        && t.GetCustomAttributes<Android.Content.IntentFilterAttribute>().Any(filter => filter.Actions.Contains(MessagingEvent)));
                     appService = type == null ? null : (FirebaseMessagingService)Activator.CreateInstance(type);
                 }
                 return appService;
