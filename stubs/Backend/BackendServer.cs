@@ -1,0 +1,148 @@
+// Stand-in for the maker's servers: the restaurant API (paths api/..., called by RestaurantApp.Manager), the loyalty
+// API (under /loyalty/, called by RestaurantApp.Loyalty) and the card payment gateway (SIBS, under /sibs/), as one
+// ASP.NET Core minimal API on 127.0.0.1 with in-memory state seeded from seed.json.
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Routing;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace PririFen.Backend
+{
+	/// <summary>An error answered as the clients read it: a status code and a body with ErrorCode and ErrorObject.</summary>
+	public class ApiException : Exception
+	{
+		public int Status { get; }
+		public int ErrorCode { get; }
+
+		public ApiException(int status, int errorCode, string message) : base(message)
+		{
+			Status = status;
+			ErrorCode = errorCode;
+		}
+	}
+
+	/// <summary>What the handlers share: JSON answers, request parts, the client of a token.</summary>
+	public static class Api
+	{
+		/// <summary>Answers the object as JSON with the property names as written (the clients read it with Newtonsoft).</summary>
+		public static IResult Json(object value) => Results.Content(JsonConvert.SerializeObject(value), "application/json");
+
+		/// <summary>Maps an async handler as a handler whose result is written (not as a plain RequestDelegate).</summary>
+		public static void Post(this IEndpointRouteBuilder routes, string pattern, Func<HttpContext, Task<IResult>> handler) => routes.MapPost(pattern, (Delegate)handler);
+
+		public static void Put(this IEndpointRouteBuilder routes, string pattern, Func<HttpContext, Task<IResult>> handler) => routes.MapPut(pattern, (Delegate)handler);
+
+		public static async Task<JToken> Body(HttpContext context)
+		{
+			var text = await new StreamReader(context.Request.Body).ReadToEndAsync();
+			try
+			{
+				return string.IsNullOrWhiteSpace(text) ? new JObject() : JToken.Parse(text);
+			}
+			catch (JsonException)
+			{
+				throw new ApiException(400, 400, "Pedido inválido");
+			}
+		}
+
+		public static string Query(HttpContext context, string name) => context.Request.Query.FirstOrDefault(q => string.Equals(q.Key, name, StringComparison.OrdinalIgnoreCase)).Value.FirstOrDefault();
+
+		/// <summary>The client of the main API's bearer token.</summary>
+		public static Client User(State state, HttpContext context)
+		{
+			var header = context.Request.Headers.Authorization.ToString();
+			var client = header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? state.FromToken("M", header.Substring(7).Trim()) : null;
+			return client ?? throw new ApiException(401, 401, "Sessão inválida");
+		}
+
+		/// <summary>A header's values, the last one first (a client that sets a header again may send it twice).</summary>
+		public static string[] Header(HttpRequest request, string name)
+		{
+			return request.Headers[name].SelectMany(v => (v ?? "").Split(',')).Select(v => v.Trim()).Where(v => v.Length > 0).Reverse().ToArray();
+		}
+
+		/// <summary>The client of the loyalty API's AccessToken header.</summary>
+		public static Client Card(State state, HttpContext context)
+		{
+			return Header(context.Request, "AccessToken").Select(t => state.FromToken("L", t)).FirstOrDefault(c => c != null) ?? throw new ApiException(401, 401, "Cartão não autenticado");
+		}
+	}
+
+	public sealed class BackendServer : IDisposable, IAsyncDisposable
+	{
+		private readonly WebApplication app;
+
+		public State State { get; }
+		public string Url { get; }
+
+		private BackendServer(WebApplication app, State state, string url)
+		{
+			this.app = app;
+			State = state;
+			Url = url.TrimEnd('/');
+		}
+
+		/// <summary>Starts a server with fresh state on the url; dispose it to stop it.</summary>
+		public static BackendServer Start(string url = "http://127.0.0.1:5080")
+		{
+			var state = State.Load(url);
+			var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
+			builder.WebHost.UseUrls(url);
+			builder.Logging.SetMinimumLevel(LogLevel.Warning);
+			var app = builder.Build();
+			var server = new BackendServer(app, state, url);
+			app.Use(async (context, next) =>
+			{
+				await state.Gate.WaitAsync();
+				try
+				{
+					Authorize(state, context.Request);
+					await next();
+				}
+				catch (ApiException e)
+				{
+					context.Response.StatusCode = e.Status;
+					context.Response.ContentType = "application/json";
+					await context.Response.WriteAsync(JsonConvert.SerializeObject(new { ErrorCode = e.ErrorCode, ErrorObject = e.Message, Message = e.Message }));
+				}
+				finally
+				{
+					state.Gate.Release();
+				}
+			});
+			ClientApi.Map(app, state);
+			LoyaltyApi.Map(app.MapGroup("/loyalty"), state);
+			app.StartAsync().GetAwaiter().GetResult();
+			return server;
+		}
+
+		/// <summary>The main API wants the app's key and secret; the loyalty API the app token and its unit.</summary>
+		private static void Authorize(State state, HttpRequest request)
+		{
+			var path = request.Path.Value ?? "";
+			if (path.StartsWith("/api/", StringComparison.OrdinalIgnoreCase) && (!Api.Header(request, "ApiKey").Contains(state.ApiKey) || !Api.Header(request, "ApiSecret").Contains(state.ApiSecret)))
+				throw new ApiException(401, 401, "Chave da aplicação inválida");
+			if (path.StartsWith("/loyalty/", StringComparison.OrdinalIgnoreCase) && (!Api.Header(request, "TokenApp").Contains(state.LoyaltyAppToken) || !Api.Header(request, "StoreExternalId").Contains(state.LoyaltyUnit.ToString())))
+				throw new ApiException(401, 401, "Aplicação não autorizada");
+		}
+
+		/// <summary>Blocks until the process is asked to stop (Ctrl+C, SIGTERM).</summary>
+		public void WaitForShutdown() => app.WaitForShutdown();
+
+		public void Dispose() => DisposeAsync().AsTask().GetAwaiter().GetResult();
+
+		public async ValueTask DisposeAsync()
+		{
+			await app.StopAsync();
+			await app.DisposeAsync();
+		}
+	}
+}

@@ -1,0 +1,166 @@
+// Stand-in for the maker's restaurant API, client part: log in, register, token, profile, devices, languages and
+// configuration values (api/client/..., api/device/..., api/query/GetInit...).
+using System;
+using System.Linq;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Routing;
+using Newtonsoft.Json.Linq;
+using static PririFen.Backend.Api;
+
+namespace PririFen.Backend
+{
+	public static class ClientApi
+	{
+		/// <summary>RestaurantApp.Model.UserLogin</summary>
+		public static object UserLogin(State state, Client client) => new
+		{
+			user_id = client.Id,
+			client_id = client.Id,
+			username = client.Phone,
+			name = client.Name,
+			image = (string)null,
+			external_card_id = client.Card,
+			entityID = 1,
+			exp = DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeSeconds(),
+			shoppingIds = new long[0],
+			access_token = state.Token("M", client),
+			preferedLanguageID = client.LanguageId,
+			TermsAndConditionsVersion = client.TermsVersion
+		};
+
+		/// <summary>RestaurantApp.Model.UserProfile</summary>
+		public static object Profile(Client client) => new
+		{
+			ClientID = client.Id,
+			UserID = client.Id,
+			Name = client.Name,
+			Email = client.Email,
+			PhoneNumber = client.Phone,
+			Sex = client.Sex,
+			BirthDate = client.BirthDate,
+			TaxNumber = client.TaxNumber,
+			Street = client.Street,
+			City = client.City,
+			ZipCode = client.PostalCode,
+			Image = (string)null,
+			ExternalCardID = client.Card,
+			PreferedLanguageID = client.LanguageId,
+			TermsAndConditionsVersion = client.TermsVersion
+		};
+
+		public static string Text(JObject body, string name) => (string)body.GetValue(name, StringComparison.OrdinalIgnoreCase);
+
+		public static Client NewClient(State state, string phone, string name, string email, string password)
+		{
+			var client = new Client
+			{
+				Id = state.NextId(),
+				Created = DateTime.Now,
+				Phone = State.Digits(phone),
+				Card = State.Digits(phone),
+				Name = name ?? "",
+				Email = email,
+				Password = password,
+				TermsVersion = state.TermsVersion
+			};
+			client.Messages.Add(new Message { Id = state.NextId(), Date = DateTime.Now, Icon = "MENU", Title = "Bem-vindo ao PririFen", Text = "O seu cartão já acumula pontos em todas as lojas." });
+			state.Clients.Add(client);
+			return client;
+		}
+
+		public static void Map(WebApplication app, State state)
+		{
+			app.MapGet("/api/client/login", (HttpContext context) =>
+			{
+				var username = Query(context, "username");
+				var client = state.ByCard(username) ?? state.ByEmail(username) ?? throw new ApiException(404, 404, "Utilizador não encontrado");
+				if (client.Password == null || client.Password != Query(context, "password"))
+					throw new ApiException(401, 401, "Palavra-passe errada");
+				return Json(UserLogin(state, client));
+			});
+			app.MapGet("/api/client/loginFromLoyalty", (HttpContext context) =>
+			{
+				var client = state.FromToken("L", Query(context, "token") ?? "") ?? throw new ApiException(401, 401, "Cartão não autenticado");
+				return Json(UserLogin(state, client));
+			});
+			app.MapGet("/api/client/token", (HttpContext context) => Json(UserLogin(state, User(state, context))));
+			app.Post("/api/client/RegisterClient", async (HttpContext context) =>
+			{
+				JObject body;
+				if (context.Request.HasFormContentType)
+					body = new JObject((await context.Request.ReadFormAsync()).Select(f => new JProperty(f.Key, f.Value.ToString())));
+				else
+					body = await Body(context) as JObject ?? new JObject();
+				var client = state.FromToken("L", Text(body, "LoyaltyCardToken") ?? "");
+				if (client == null)
+				{
+					var phone = Text(body, "PhoneNumber") ?? Text(body, "LoyaltyCard") ?? Text(body, "username");
+					if (string.IsNullOrWhiteSpace(Text(body, "password")) || State.Digits(phone).Length != 9)
+						throw new ApiException(400, 81, "Faltam credenciais");
+					if (state.ByPhone(phone) != null)
+						throw new ApiException(409, 230, "O utilizador já existe");
+					client = NewClient(state, phone, Text(body, "name"), Text(body, "email"), Text(body, "password"));
+				}
+				if (body.GetValue("TermsAndConditionsVersion", StringComparison.OrdinalIgnoreCase) is JValue { Type: JTokenType.Integer } terms)
+					client.TermsVersion = (short)terms;
+				return Json(UserLogin(state, client));
+			});
+			app.MapGet("/api/client/Exist", (HttpContext context) =>
+			{
+				var username = Query(context, "username");
+				return Json(state.ByCard(username) != null || state.ByEmail(username) != null ? "0" : state.SendSmsCode(username, 4));
+			});
+			app.MapGet("/api/client/resetpassword", (HttpContext context) =>
+			{
+				var client = state.ByEmail(Query(context, "email")) ?? state.ByCard(Query(context, "email")) ?? throw new ApiException(404, 404, "Utilizador não encontrado");
+				state.Email(client.Email, "Recuperar palavra-passe", $"Use o código {state.SendSmsCode(client.Phone, 5)} para definir uma nova palavra-passe.");
+				return Results.Ok();
+			});
+			app.MapGet("/api/client", (HttpContext context) => Json(Profile(User(state, context))));
+			app.Put("/api/client/update", async (HttpContext context) =>
+			{
+				var client = User(state, context);
+				var body = await Body(context) as JObject ?? new JObject();
+				client.Name = Text(body, "Name") ?? client.Name;
+				client.Email = Text(body, "Email") ?? client.Email;
+				client.Street = Text(body, "Street") ?? client.Street;
+				client.City = Text(body, "City") ?? client.City;
+				client.PostalCode = Text(body, "ZipCode") ?? client.PostalCode;
+				if (body.GetValue("TermsAndConditionsVersion", StringComparison.OrdinalIgnoreCase) is JValue { Type: JTokenType.Integer } terms)
+					client.TermsVersion = (short)terms;
+				if (body.GetValue("PreferedLanguageID", StringComparison.OrdinalIgnoreCase) is JValue { Type: JTokenType.Integer } language)
+					client.LanguageId = (int)language;
+				return Json(Profile(client));
+			});
+			app.Post("/api/device/register", async (HttpContext context) =>
+			{
+				var form = await context.Request.ReadFormAsync();
+				var uid = form["deviceUID"].ToString();
+				if (string.IsNullOrWhiteSpace(uid) || string.IsNullOrWhiteSpace(form["FCMToken"]))
+					throw new ApiException(400, 400, "Dispositivo inválido");
+				var device = state.Devices.FirstOrDefault(d => d.Uid == uid);
+				if (device == null)
+					state.Devices.Add(device = new Device { Uid = uid });
+				device.Platform = int.TryParse(form["platformId"], out var platform) ? platform : 0;
+				device.Token = form["FCMToken"];
+				device.Name = form["deviceName"];
+				device.Model = form["deviceModel"];
+				var authorization = context.Request.Headers.Authorization.ToString();
+				device.ClientId = authorization.StartsWith("Bearer ") ? state.FromToken("M", authorization.Substring(7))?.Id : null;
+				Console.WriteLine($"[push] dispositivo {uid} registado (cliente {device.ClientId?.ToString() ?? "nenhum"})");
+				return Results.Ok();
+			});
+			app.MapGet("/api/query/GetLanguages", () => Json(state.Languages));
+			app.MapGet("/api/query/GetInit", () => Json(new
+			{
+				NewStores = new { Stores = new object[0], Characteristic = new object[0] },
+				Shoppings = new object[0],
+				StoresWithShadow = new { Stores = new object[0], Characteristic = new object[0] },
+				SuggestedProducts = new { Products = new object[0] },
+				Languages = state.Languages
+			}));
+			app.MapGet("/api/query/GetConfigurationValues", () => Json(state.ConfigurationValues));
+		}
+	}
+}
