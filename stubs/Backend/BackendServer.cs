@@ -33,7 +33,10 @@ namespace PririFen.Backend
 	public static class Api
 	{
 		/// <summary>Answers the object as JSON with the property names as written (the clients read it with Newtonsoft).</summary>
-		public static IResult Json(object value) => Results.Content(JsonConvert.SerializeObject(value), "application/json");
+		public static IResult Json(object value) => Results.Content(JsonConvert.SerializeObject(value, Settings), "application/json");
+
+		/// <summary>Dates go out as local times without an offset, as the maker's servers write them.</summary>
+		private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { DateTimeZoneHandling = DateTimeZoneHandling.Unspecified };
 
 		/// <summary>Maps an async handler as a handler whose result is written (not as a plain RequestDelegate).</summary>
 		public static void Post(this IEndpointRouteBuilder routes, string pattern, Func<HttpContext, Task<IResult>> handler) => routes.MapPost(pattern, (Delegate)handler);
@@ -78,6 +81,9 @@ namespace PririFen.Backend
 
 	public sealed class BackendServer : IDisposable, IAsyncDisposable
 	{
+		/// <summary>The pictures named by the seed (news, stores, products) are all one blank PNG.</summary>
+		private static readonly byte[] Image = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8/5+hHgAHggJ/PchI7wAAAABJRU5ErkJggg==");
+
 		private readonly WebApplication app;
 
 		public State State { get; }
@@ -119,7 +125,11 @@ namespace PririFen.Backend
 				}
 			});
 			ClientApi.Map(app, state);
-			LoyaltyApi.Map(app.MapGroup("/loyalty"), state);
+			app.MapGet("/images/{name}", () => Results.Bytes(Image, "image/png"));
+			StoreApi.Map(app, state);
+			var loyalty = app.MapGroup("/loyalty");
+			LoyaltyApi.Map(loyalty, state);
+			CardApi.Map(loyalty, state);
 			app.StartAsync().GetAwaiter().GetResult();
 			return server;
 		}

@@ -49,6 +49,32 @@ namespace PririFen.Backend
 			TermsAndConditionsVersion = client.TermsVersion
 		};
 
+		/// <summary>RestaurantApp.Model.InboxMessage</summary>
+		public static object Message(Client client, Message m) => new
+		{
+			MessageID = m.Id,
+			ClientID = client.Id,
+			ApplicationID = 1,
+			MessageSubject = m.Title,
+			MessageText = m.Text,
+			ClientHasRead = m.Read,
+			LinkPath = (string)null,
+			LinkPathId = m.LinkId,
+			LinkPathIcon = m.Icon,
+			CreationDate = m.Date,
+			Archived = m.Archived
+		};
+
+		/// <summary>Applies a change to each message named in a body [{"MessageId": n}].</summary>
+		private static async System.Threading.Tasks.Task<IResult> ChangeMessages(State state, HttpContext context, Action<Message> change)
+		{
+			var client = User(state, context);
+			var ids = (await Body(context) as JArray ?? throw new ApiException(400, 400, "Pedido inválido")).Select(m => (long?)m["MessageId"]).ToList();
+			foreach (var id in ids)
+				change(client.Messages.FirstOrDefault(m => m.Id == id) ?? throw new ApiException(404, 404, "Mensagem desconhecida"));
+			return Results.Ok();
+		}
+
 		public static string Text(JObject body, string name) => (string)body.GetValue(name, StringComparison.OrdinalIgnoreCase);
 
 		public static Client NewClient(State state, string phone, string name, string email, string password)
@@ -58,7 +84,7 @@ namespace PririFen.Backend
 				Id = state.NextId(),
 				Created = DateTime.Now,
 				Phone = State.Digits(phone),
-				Card = State.Digits(phone),
+				Card = State.CardNumber(phone),
 				Name = name ?? "",
 				Email = email,
 				Password = password,
@@ -151,6 +177,13 @@ namespace PririFen.Backend
 				Console.WriteLine($"[push] dispositivo {uid} registado (cliente {device.ClientId?.ToString() ?? "nenhum"})");
 				return Results.Ok();
 			});
+			app.MapGet("/api/client/messages/inbox", (HttpContext context) =>
+			{
+				var client = User(state, context);
+				return Json(new { Data = client.Messages.Where(m => !m.Archived).OrderByDescending(m => m.Date).Select(m => Message(client, m)) });
+			});
+			app.Put("/api/client/messages/MarkAsRead", context => ChangeMessages(state, context, m => m.Read = true));
+			app.Put("/api/client/messages/archive", context => ChangeMessages(state, context, m => m.Archived = m.Read = true));
 			app.MapGet("/api/query/GetLanguages", () => Json(state.Languages));
 			app.MapGet("/api/query/GetInit", () => Json(new
 			{

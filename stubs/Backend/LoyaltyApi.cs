@@ -165,7 +165,8 @@ namespace PririFen.Backend
 					throw new ApiException(409, 230, "O número já está registado");
 				if (!state.UseSmsCode(phone))
 					throw new ApiException(403, 66, "O número não foi confirmado por SMS");
-				client.Phone = client.Card = phone;
+				client.Phone = phone;
+				client.Card = State.CardNumber(phone);
 				return Json(client.Card);
 			});
 			api.MapGet("/Account/GetCardInfo", (HttpContext context) => Json(CardInfo(state, Card(state, context))));

@@ -25,6 +25,12 @@ namespace PririFen.Backend
 				Lines = lines ?? new List<Line>()
 			};
 			client.Transactions.Add(transaction);
+			if (transaction.Points > 0)
+			{
+				var store = (string)state.Store(storeCode)?["Name"] ?? storeCode;
+				client.Messages.Add(new Message { Id = state.NextId(), Date = DateTime.Now, Icon = "MENU", Title = $"Ganhou {transaction.Points} pontos", Text = $"A sua compra em {store} deu-lhe {transaction.Points} pontos." });
+				client.Messages.Add(new Message { Id = state.NextId(), Date = DateTime.Now, Icon = "AVAL", LinkId = transaction.Id.ToString(), Title = "Avalie a sua visita", Text = $"Como correu a sua visita a {store}?" });
+			}
 			return transaction;
 		}
 	}

@@ -167,6 +167,10 @@ namespace PririFen.Backend
 		public List<JObject> Languages { get; set; }
 		public List<JObject> ConfigurationValues { get; set; }
 		public List<JObject> Cms { get; set; }
+		public List<JObject> Brands { get; set; }
+		public List<JObject> Stores { get; set; }
+		public List<JObject> Families { get; set; }
+		public List<JObject> Surveys { get; set; }
 		public List<VoucherCode> VoucherCodes { get; set; }
 		public List<Invoice> Invoices { get; set; }
 		public List<Client> Clients { get; set; }
@@ -209,7 +213,7 @@ namespace PririFen.Backend
 		public static string Digits(string phone)
 		{
 			var digits = new string((phone ?? "").Where(char.IsDigit).ToArray());
-			return digits.Length > 9 && digits.StartsWith("351") ? digits.Substring(3) : digits;
+			return digits.Length > 9 ? digits.Substring(digits.Length - 9) : digits;
 		}
 
 		public Client ByPhone(string phone)
@@ -284,6 +288,11 @@ namespace PririFen.Backend
 			using var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(TokenKey));
 			return Convert.ToHexString(hmac.ComputeHash(Encoding.UTF8.GetBytes(payload)));
 		}
+
+		/// <summary>A card's number: a prefix and the phone number.</summary>
+		public static string CardNumber(string phone) => "0351" + Digits(phone);
+
+		public JObject Store(string externalId) => Stores.FirstOrDefault(s => (string)s["StoreExternalID"] == externalId);
 
 		public JObject CmsPage(int id) => Cms.FirstOrDefault(c => (int)c["Id"] == id);
 
