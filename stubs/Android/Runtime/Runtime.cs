@@ -1,0 +1,54 @@
+// Stand-in for Mono.Android (Android.Runtime, Android.Manifest, Android.Resource): binding attributes, the
+// resource-designer marker of the app assembly, permission names and the framework ids the app uses.
+using System;
+
+namespace Android.Runtime
+{
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue | AttributeTargets.Field | AttributeTargets.Property)]
+    public sealed partial class GeneratedEnumAttribute : Attribute { }
+
+    public enum JniHandleOwnership
+    {
+        DoNotTransfer = 0,
+        TransferLocalRef = 1,
+        TransferGlobalRef = 2,
+    }
+
+    /// <summary>Marks the assembly whose nested class <see cref="FullName"/> holds the app's resource ids.</summary>
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public sealed partial class ResourceDesignerAttribute : Attribute
+    {
+        public ResourceDesignerAttribute(string fullName) { FullName = fullName; }
+        public string FullName { get; }
+        public bool IsApplication { get; set; }
+    }
+}
+
+namespace Android
+{
+    public static partial class Manifest
+    {
+        public static partial class Permission
+        {
+            public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
+            public const string ReadContacts = "android.permission.READ_CONTACTS";
+            public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
+            public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
+        }
+    }
+
+    public sealed partial class Resource
+    {
+        public sealed partial class Id
+        {
+            public const int Button1 = 16908313;
+            public const int Button2 = 16908314;
+            public const int Button3 = 16908315;
+            public const int Content = 16908290;
+            public const int Custom = 16908331;
+            public const int Edit = 16908291;
+            public const int Message = 16908299;
+            public const int Title = 16908310;
+        }
+    }
+}

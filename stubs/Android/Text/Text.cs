@@ -1,0 +1,120 @@
+// Stand-in for Mono.Android (Android.Text core: ITextWatcher, IEditable, text-change event args, InputTypes, TextUtils,
+// input filters; Android.Text.Method: IKeyListener, DigitsKeyListener, IMovementMethod).
+using System;
+using System.Collections.Generic;
+
+namespace Android.Text
+{
+    public partial interface ITextWatcher
+    {
+        void AfterTextChanged(IEditable s);
+        void BeforeTextChanged(Java.Lang.ICharSequence s, int start, int count, int after);
+        void OnTextChanged(Java.Lang.ICharSequence s, int start, int before, int count);
+    }
+
+    /// <summary>Text that can be changed in place (a text view's own text: changes show and notify its watchers).</summary>
+    public partial interface IEditable : Java.Lang.ICharSequence
+    {
+        int Length();
+        char CharAt(int index);
+        IEditable Append(char text);
+        IEditable Append(string text);
+        IEditable Insert(int where, string text);
+        IEditable Insert(int where, string text, int start, int end);
+        IEditable Delete(int st, int en);
+        IEditable Replace(int st, int en, string text);
+        void Clear();
+    }
+
+    public partial class TextChangedEventArgs : EventArgs
+    {
+        public TextChangedEventArgs(IEnumerable<char> text, int start, int beforeCount, int afterCount)
+        {
+            Text = text;
+            Start = start;
+            BeforeCount = beforeCount;
+            AfterCount = afterCount;
+        }
+
+        public IEnumerable<char> Text { get; }
+        public int Start { get; }
+        public int BeforeCount { get; }
+        public int AfterCount { get; }
+    }
+
+    public partial class AfterTextChangedEventArgs : EventArgs
+    {
+        public AfterTextChangedEventArgs(IEditable editable) { Editable = editable; }
+        public IEditable Editable { get; }
+    }
+
+    [Flags]
+    public enum InputTypes
+    {
+        Null = 0,
+        ClassText = 1,
+        ClassNumber = 2,
+        ClassPhone = 3,
+        ClassDatetime = 4,
+        NumberVariationPassword = 16,
+        DatetimeVariationDate = 16,
+        TextVariationEmailAddress = 32,
+        TextVariationPersonName = 96,
+        TextVariationPostalAddress = 112,
+        TextVariationPassword = 128,
+        TextVariationVisiblePassword = 144,
+        NumberFlagSigned = 4096,
+        NumberFlagDecimal = 8192,
+        TextFlagCapCharacters = 4096,
+        TextFlagCapWords = 8192,
+        TextFlagCapSentences = 16384,
+        TextFlagMultiLine = 131072,
+        TextFlagNoSuggestions = 524288,
+    }
+
+    public static partial class TextUtils
+    {
+        public static bool IsEmpty(string str) => string.IsNullOrEmpty(str);
+        public static bool IsEmpty(Java.Lang.ICharSequence str) => string.IsNullOrEmpty(str?.ToString());
+    }
+
+    public partial interface IInputFilter
+    {
+        /// <summary>What to put instead of <paramref name="source"/> when it replaces dest[dstart..dend]; null keeps it.</summary>
+        string Filter(string source, string dest, int dstart, int dend);
+    }
+
+    public partial class InputFilterLengthFilter : Java.Lang.Object, IInputFilter
+    {
+        public InputFilterLengthFilter(int max) { Max = max; }
+
+        public int Max { get; }
+
+        public string Filter(string source, string dest, int dstart, int dend)
+        {
+            var keep = Max - (dest.Length - (dend - dstart));
+            if (keep >= source.Length)
+                return null;
+            return keep <= 0 ? "" : source.Substring(0, keep);
+        }
+    }
+}
+
+namespace Android.Text.Method
+{
+    public partial interface IMovementMethod { }
+
+    public partial interface IKeyListener { }
+
+    /// <summary>Lets only the given characters be typed.</summary>
+    public partial class DigitsKeyListener : Java.Lang.Object, IKeyListener
+    {
+        DigitsKeyListener(string accepted) { Accepted = accepted; }
+
+        public string Accepted { get; }
+
+        public static DigitsKeyListener GetInstance(string accepted) => new DigitsKeyListener(accepted);
+
+        internal bool Accepts(char c) => Accepted.IndexOf(c) >= 0;
+    }
+}

@@ -1,0 +1,72 @@
+// Stand-in for Mono.Android (Android.Util): screen metrics, unit conversion and the log.
+using System;
+
+namespace Android.Util
+{
+    public enum DisplayMetricsDensity
+    {
+        Low = 120,
+        Medium = 160,
+        Default = 160,
+        High = 240,
+        Xhigh = 320,
+        Xxhigh = 480,
+        Xxxhigh = 640,
+    }
+
+    public partial class DisplayMetrics : Java.Lang.Object
+    {
+        /// <summary>The device's screen: 1080 x 2340 pixels at 480 dpi (density 3).</summary>
+        public static DisplayMetrics Device { get; } = new DisplayMetrics { Density = 3f, ScaledDensity = 3f, DensityDpi = DisplayMetricsDensity.Xxhigh, WidthPixels = 1080, HeightPixels = 2340, Xdpi = 480f, Ydpi = 480f };
+
+        public float Density { get; set; }
+        public float ScaledDensity { get; set; }
+        public DisplayMetricsDensity DensityDpi { get; set; }
+        public int HeightPixels { get; set; }
+        public int WidthPixels { get; set; }
+        public float Xdpi { get; set; }
+        public float Ydpi { get; set; }
+    }
+
+    public enum ComplexUnitType
+    {
+        Px = 0,
+        Dip = 1,
+        Sp = 2,
+        Pt = 3,
+        In = 4,
+        Mm = 5,
+    }
+
+    public partial class TypedValue : Java.Lang.Object
+    {
+        public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics)
+        {
+            switch (unit)
+            {
+                case ComplexUnitType.Dip: return value * metrics.Density;
+                case ComplexUnitType.Sp: return value * metrics.ScaledDensity;
+                case ComplexUnitType.Pt: return value * metrics.Xdpi / 72f;
+                case ComplexUnitType.In: return value * metrics.Xdpi;
+                case ComplexUnitType.Mm: return value * metrics.Xdpi / 25.4f;
+                default: return value;
+            }
+        }
+    }
+
+    public static partial class Log
+    {
+        static int Write(string level, string tag, string message)
+        {
+            Console.Error.WriteLine($"{level}/{tag}: {message}");
+            return 0;
+        }
+
+        public static int Debug(string tag, string msg) => Write("D", tag, msg);
+        public static int Info(string tag, string msg) => Write("I", tag, msg);
+        public static int Warn(string tag, string msg) => Write("W", tag, msg);
+        public static int Error(string tag, string msg) => Write("E", tag, msg);
+        public static int Error(string tag, string msg, Exception tr) => Write("E", tag, msg + Environment.NewLine + tr);
+        public static int Verbose(string tag, string msg) => 0;
+    }
+}

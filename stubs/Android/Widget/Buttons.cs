@@ -1,0 +1,242 @@
+// Stand-in for Mono.Android (Android.Widget: CompoundButton, CheckBox, RadioButton, Switch, RadioGroup, ImageView,
+// ImageButton, ProgressBar): checkable buttons (a tap toggles them), radio groups keeping one button checked, images.
+using System;
+using Android.Content;
+using Android.Content.Res;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.Util;
+using Android.Views;
+
+namespace Android.Widget
+{
+    public abstract partial class CompoundButton : Button
+    {
+        bool isChecked;
+        bool broadcasting;
+
+        protected CompoundButton(Context context) : this(context, null) { }
+        protected CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+
+        /// <summary>The radio group's own listener (separate from the app's, as on Android).</summary>
+        internal event Action<CompoundButton, bool> CheckedStateChanged;
+
+        public partial class CheckedChangeEventArgs : EventArgs
+        {
+            public CheckedChangeEventArgs(bool isChecked) { IsChecked = isChecked; }
+            public bool IsChecked { get; }
+        }
+
+        public virtual bool Checked
+        {
+            get => isChecked;
+            set
+            {
+                if (isChecked == value)
+                    return;
+                isChecked = value;
+                if (broadcasting)
+                    return;
+                broadcasting = true;
+                try
+                {
+                    CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+                    CheckedStateChanged?.Invoke(this, value);
+                }
+                finally
+                {
+                    broadcasting = false;
+                }
+            }
+        }
+
+        public virtual void Toggle() => Checked = !Checked;
+
+        /// <summary>A tap toggles the button, then its click listener runs.</summary>
+        public override bool PerformClick()
+        {
+            Toggle();
+            base.PerformClick();
+            return true;
+        }
+
+        public Drawable ButtonDrawable { get; private set; }
+        public void SetButtonDrawable(int resId) => ButtonDrawable = resId == 0 ? null : Resources.GetDrawable(resId);
+        public void SetButtonDrawable(Drawable drawable) => ButtonDrawable = drawable;
+        public ColorStateList ButtonTintList { get; set; }
+    }
+
+    public partial class CheckBox : CompoundButton
+    {
+        public CheckBox(Context context) : base(context) { }
+        public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public partial class RadioButton : CompoundButton
+    {
+        public RadioButton(Context context) : base(context) { }
+        public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        /// <summary>A tap checks a radio button; it does not uncheck it.</summary>
+        public override void Toggle()
+        {
+            if (!Checked)
+                base.Toggle();
+        }
+    }
+
+    public partial class Switch : CompoundButton
+    {
+        public Switch(Context context) : base(context) { }
+        public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public partial class ToggleButton : CompoundButton
+    {
+        public ToggleButton(Context context) : base(context) { }
+        public ToggleButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    /// <summary>Keeps at most one of its radio buttons checked and tells which one.</summary>
+    public partial class RadioGroup : LinearLayout
+    {
+        int checkedId = NoId;
+        bool protect;
+
+        public RadioGroup(Context context) : this(context, null) { }
+        public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs) { Orientation = Orientation.Vertical; }
+
+        public int CheckedRadioButtonId => checkedId;
+
+        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+
+        public partial class CheckedChangeEventArgs : EventArgs
+        {
+            public CheckedChangeEventArgs(int checkedId) { CheckedId = checkedId; }
+            public int CheckedId { get; }
+        }
+
+        public void Check(int id)
+        {
+            if (id != NoId && id == checkedId)
+                return;
+            if (checkedId != NoId)
+                SetCheckedStateForView(checkedId, false);
+            if (id != NoId)
+                SetCheckedStateForView(id, true);
+            SetCheckedId(id);
+        }
+
+        public void ClearCheck() => Check(NoId);
+
+        void SetCheckedStateForView(int viewId, bool state)
+        {
+            if (FindViewById(viewId) is RadioButton button)
+            {
+                protect = true;
+                button.Checked = state;
+                protect = false;
+            }
+        }
+
+        void SetCheckedId(int id)
+        {
+            checkedId = id;
+            CheckedChange?.Invoke(this, new CheckedChangeEventArgs(id));
+        }
+
+        void ChildCheckedStateChanged(CompoundButton button, bool isChecked)
+        {
+            if (protect)
+                return;
+            protect = true;
+            if (checkedId != NoId && checkedId != button.Id)
+                SetCheckedStateForView(checkedId, false);
+            protect = false;
+            SetCheckedId(button.Id);
+        }
+
+        public override void OnViewAdded(View child)
+        {
+            base.OnViewAdded(child);
+            if (!(child is RadioButton button))
+                return;
+            if (button.Checked)
+            {
+                protect = true;
+                if (checkedId != NoId)
+                    SetCheckedStateForView(checkedId, false);
+                protect = false;
+                SetCheckedId(button.Id);
+            }
+            button.CheckedStateChanged += ChildCheckedStateChanged;
+        }
+
+        public override void OnViewRemoved(View child)
+        {
+            base.OnViewRemoved(child);
+            if (child is RadioButton button)
+                button.CheckedStateChanged -= ChildCheckedStateChanged;
+        }
+    }
+
+    public partial class ImageView : View
+    {
+        public ImageView(Context context) : base(context) { }
+        public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public sealed partial class ScaleType : Java.Lang.Object
+        {
+            readonly string name;
+            ScaleType(string name) { this.name = name; }
+            public static ScaleType Center { get; } = new ScaleType("CENTER");
+            public static ScaleType CenterCrop { get; } = new ScaleType("CENTER_CROP");
+            public static ScaleType CenterInside { get; } = new ScaleType("CENTER_INSIDE");
+            public static ScaleType FitCenter { get; } = new ScaleType("FIT_CENTER");
+            public static ScaleType FitXy { get; } = new ScaleType("FIT_XY");
+            public override string ToString() => name;
+        }
+
+        ScaleType scaleType = ScaleType.FitCenter;
+
+        /// <summary>What the view shows (a drawable of the app, a colour, a bitmap), null when empty.</summary>
+        public Drawable Drawable { get; private set; }
+        public ColorStateList ImageTintList { get; set; }
+        /// <summary>The colour filter set with SetColorFilter, null when none.</summary>
+        public Color? ColorFilter { get; private set; }
+
+        public void SetImageDrawable(Drawable drawable) => Drawable = drawable;
+        public void SetImageResource(int resId) => Drawable = resId == 0 ? null : Resources.GetDrawable(resId);
+        public void SetImageBitmap(Bitmap bm) => Drawable = bm == null ? null : new BitmapDrawable(Resources, bm);
+        public void SetScaleType(ScaleType scaleType) => this.scaleType = scaleType;
+        public ScaleType GetScaleType() => scaleType;
+        public void SetColorFilter(Color color) => ColorFilter = color;
+        public void ClearColorFilter() => ColorFilter = null;
+    }
+
+    public partial class ImageButton : ImageView
+    {
+        public ImageButton(Context context) : this(context, null) { }
+        public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; Focusable = true; }
+    }
+
+    public partial class ProgressBar : View
+    {
+        int progress;
+
+        public ProgressBar(Context context) : base(context) { }
+        public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public int Max { get; set; } = 100;
+        public int Progress
+        {
+            get => progress;
+            set => progress = Math.Clamp(value, 0, Max);
+        }
+        public bool Indeterminate { get; set; }
+        public ColorStateList ProgressTintList { get; set; }
+        public void SetProgress(int progress, bool animate) => Progress = progress;
+    }
+}

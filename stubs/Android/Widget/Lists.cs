@@ -1,0 +1,269 @@
+// Stand-in for Mono.Android (Android.Widget: adapters, AdapterView, ListView, Spinner, Toast): lists show a view per
+// adapter item; a spinner shows its selected item and, when tapped, a dialog listing the items; toasts are recorded.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Content;
+using Android.Host;
+using Android.Util;
+using Android.Views;
+
+namespace Android.Widget
+{
+    public partial interface IAdapter
+    {
+        int Count { get; }
+        Java.Lang.Object GetItem(int position);
+        long GetItemId(int position);
+        View GetView(int position, View convertView, ViewGroup parent);
+    }
+
+    public partial interface IListAdapter : IAdapter { }
+
+    public partial interface ISpinnerAdapter : IAdapter { }
+
+    public abstract partial class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter
+    {
+        internal event Action Changed;
+
+        public abstract int Count { get; }
+        public abstract Java.Lang.Object GetItem(int position);
+        public virtual long GetItemId(int position) => position;
+        public abstract View GetView(int position, View convertView, ViewGroup parent);
+        public void NotifyDataSetChanged() => Changed?.Invoke();
+    }
+
+    /// <summary>Shows each item's text in a TextView (of the given app layout, or a plain one for framework layouts).</summary>
+    public partial class ArrayAdapter : BaseAdapter
+    {
+        readonly Context context;
+        readonly int resource;
+        readonly List<object> items;
+
+        public ArrayAdapter(Context context, int resource, System.Collections.IList objects)
+        {
+            this.context = context;
+            this.resource = resource;
+            items = objects.Cast<object>().ToList();
+        }
+
+        public override int Count => items.Count;
+        public override Java.Lang.Object GetItem(int position) => items[position] as Java.Lang.Object ?? new Java.Lang.String(items[position]?.ToString());
+        public void SetDropDownViewResource(int resource) { }
+        public void Add(object item) { items.Add(item); NotifyDataSetChanged(); }
+        public void Clear() { items.Clear(); NotifyDataSetChanged(); }
+
+        public override View GetView(int position, View convertView, ViewGroup parent)
+        {
+            var text = convertView as TextView;
+            if (text == null)
+            {
+                text = AppHost.Resources.TryGetName(resource, out var type, out _) && type == "layout"
+                    ? LayoutInflater.From(context).Inflate(resource, parent, false) as TextView
+                    : null;
+                text ??= new TextView(context);
+            }
+            text.Text = items[position]?.ToString();
+            return text;
+        }
+    }
+
+    public partial class ArrayAdapter<T> : ArrayAdapter
+    {
+        public ArrayAdapter(Context context, int textViewResourceId, IList<T> objects) : base(context, textViewResourceId, objects.ToList()) { }
+        public ArrayAdapter(Context context, int textViewResourceId, T[] objects) : base(context, textViewResourceId, objects) { }
+    }
+
+    public abstract partial class AdapterView : ViewGroup
+    {
+        IAdapter adapter;
+
+        protected AdapterView(Context context) : base(context) { }
+        protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public const int InvalidPosition = -1;
+
+        public event EventHandler<ItemSelectedEventArgs> ItemSelected;
+        public event EventHandler<ItemClickEventArgs> ItemClick;
+
+        public partial class ItemSelectedEventArgs : EventArgs
+        {
+            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id)
+            {
+                Parent = parent;
+                View = view;
+                Position = position;
+                Id = id;
+            }
+
+            public AdapterView Parent { get; }
+            public View View { get; }
+            public int Position { get; }
+            public long Id { get; }
+        }
+
+        public partial class ItemClickEventArgs : EventArgs
+        {
+            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
+            {
+                Parent = parent;
+                View = view;
+                Position = position;
+                Id = id;
+            }
+
+            public AdapterView Parent { get; }
+            public View View { get; }
+            public int Position { get; }
+            public long Id { get; }
+        }
+
+        internal IAdapter AdapterInternal
+        {
+            get => adapter;
+            set
+            {
+                if (adapter is BaseAdapter oldAdapter)
+                    oldAdapter.Changed -= Refresh;
+                adapter = value;
+                if (adapter is BaseAdapter newAdapter)
+                    newAdapter.Changed += Refresh;
+                Refresh();
+            }
+        }
+
+        public int Count => adapter?.Count ?? 0;
+        public int SelectedItemPosition { get; private set; } = InvalidPosition;
+        public Java.Lang.Object SelectedItem => SelectedItemPosition >= 0 && SelectedItemPosition < Count ? adapter.GetItem(SelectedItemPosition) : null;
+
+        public Java.Lang.Object GetItemAtPosition(int position) => adapter?.GetItem(position);
+
+        public virtual void SetSelection(int position)
+        {
+            if (position < 0 || position >= Count || position == SelectedItemPosition)
+                return;
+            SelectedItemPosition = position;
+            Refresh();
+            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(0), position, adapter.GetItemId(position)));
+        }
+
+        public bool PerformItemClick(View view, int position, long id)
+        {
+            var handler = ItemClick;
+            handler?.Invoke(this, new ItemClickEventArgs(this, view, position, id));
+            return handler != null;
+        }
+
+        /// <summary>Rebuilds the item views from the adapter.</summary>
+        internal abstract void Refresh();
+    }
+
+    public abstract partial class AbsListView : AdapterView
+    {
+        protected AbsListView(Context context) : base(context) { }
+        protected AbsListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        internal override bool StacksVertically => true;
+
+        public void SmoothScrollToPosition(int position) { }
+        public void SmoothScrollToPositionFromTop(int position, int offset) { }
+    }
+
+    /// <summary>Shows a view for every item of its adapter; tapping one raises ItemClick.</summary>
+    public partial class ListView : AbsListView
+    {
+        public ListView(Context context) : base(context) { }
+        public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public IListAdapter Adapter
+        {
+            get => (IListAdapter)AdapterInternal;
+            set => AdapterInternal = value;
+        }
+
+        internal override void Refresh()
+        {
+            RemoveAllViews();
+            for (var position = 0; position < Count; position++)
+            {
+                var item = AdapterInternal.GetView(position, null, this);
+                var index = position;
+                item.Click += (sender, e) => PerformItemClick(item, index, AdapterInternal.GetItemId(index));
+                AddView(item);
+            }
+        }
+    }
+
+    /// <summary>Shows its selected item; a tap opens a dialog listing the items, and choosing one selects it.</summary>
+    public partial class Spinner : AdapterView
+    {
+        public Spinner(Context context) : base(context) { Clickable = true; }
+        public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
+
+        public ISpinnerAdapter Adapter
+        {
+            get => (ISpinnerAdapter)AdapterInternal;
+            set
+            {
+                AdapterInternal = value;
+                if (Count > 0 && SelectedItemPosition == InvalidPosition)
+                    SetSelection(0);
+            }
+        }
+
+        internal override void Refresh()
+        {
+            RemoveAllViews();
+            if (SelectedItemPosition >= 0 && SelectedItemPosition < Count)
+                AddView(AdapterInternal.GetView(SelectedItemPosition, null, this));
+        }
+
+        public override bool PerformClick()
+        {
+            if (Count == 0)
+                return base.PerformClick();
+            var dialog = new Android.App.Dialog(Context);
+            var list = new LinearLayout(Context) { Orientation = Orientation.Vertical };
+            for (var position = 0; position < Count; position++)
+            {
+                var index = position;
+                var item = AdapterInternal.GetView(position, null, list);
+                item.Clickable = true;
+                item.Click += (sender, e) =>
+                {
+                    dialog.Dismiss();
+                    SetSelection(index);
+                };
+                list.AddView(item);
+            }
+            dialog.SetContentView(list);
+            dialog.Show();
+            return true;
+        }
+    }
+
+    public enum ToastLength
+    {
+        Short = 0,
+        Long = 1,
+    }
+
+    /// <summary>A short message over the screen: recorded for the device (AppHost.Toasts).</summary>
+    public partial class Toast : Java.Lang.Object
+    {
+        Toast(string text, ToastLength duration)
+        {
+            Text = text;
+            Duration = duration;
+        }
+
+        public string Text { get; }
+        public ToastLength Duration { get; }
+
+        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text, duration);
+        public static Toast MakeText(Context context, Java.Lang.ICharSequence text, ToastLength duration) => new Toast(text?.ToString(), duration);
+        public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(context.GetString(resId), duration);
+
+        public void Show() => AppHost.toasts.Add(Text);
+    }
+}
