@@ -6,11 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-namespace Android.App
-{
-    public abstract partial class Service : Android.Content.ContextWrapper { }
-}
-
 namespace Firebase.Messaging
 {
     public partial class FirebaseMessagingService : Android.App.Service

@@ -183,19 +183,19 @@ namespace AndroidX.RecyclerView.Widget
         {
             var holder = adapter.OnCreateViewHolder(this, viewType);
             holder.ItemViewType = viewType;
-            // the inflater gives an item root the parent's layout params: here RecyclerView.LayoutParams
+            // an item view built in code gets the recycler's layout params, as on the device
             var current = holder.ItemView.LayoutParameters;
             if (!(current is LayoutParams))
             {
-                var layoutParams = new LayoutParams(current?.Width ?? ViewGroup.LayoutParams.MatchParent, current?.Height ?? ViewGroup.LayoutParams.WrapContent);
-                if (current is ViewGroup.MarginLayoutParams margins)
-                {
-                    layoutParams.SetMargins(margins.LeftMargin, margins.TopMargin, margins.RightMargin, margins.BottomMargin);
-                }
-                holder.ItemView.LayoutParameters = layoutParams;
+                holder.ItemView.LayoutParameters = current == null ? GenerateDefaultLayoutParams() : new LayoutParams(current);
             }
             return holder;
         }
+
+        // items inflated with this recycler as parent get RecyclerView.LayoutParams
+        internal override ViewGroup.LayoutParams CreateLayoutParams(int width, int height, LayoutAttributes attributes) => new LayoutParams(width, height);
+
+        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
 
         public abstract partial class Adapter : Java.Lang.Object
         {
@@ -264,6 +264,7 @@ namespace AndroidX.RecyclerView.Widget
         public new partial class LayoutParams : ViewGroup.MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
+            public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
         }
     }
 
