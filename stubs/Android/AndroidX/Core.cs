@@ -57,3 +57,13 @@ namespace AndroidX.Core.View
         public static void SetBackgroundTintList(Android.Views.View view, ColorStateList tint) => view.BackgroundTintList = tint;
     }
 }
+
+namespace AndroidX.Core.Content
+{
+    /// <summary>Shares app files as content://authority/files/name addresses.</summary>
+    public partial class FileProvider : Java.Lang.Object
+    {
+        public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file) =>
+            Android.Net.Uri.Parse("content://" + authority + "/files/" + Android.Net.Uri.Encode(file.Name));
+    }
+}

@@ -147,6 +147,7 @@ namespace Android.Host
             var text = new StringBuilder();
             var quoted = false;
             var lastWasSpace = false;
+            var kept = 0;
             for (var i = 0; i < raw.Length; i++)
             {
                 var c = raw[i];
@@ -162,14 +163,16 @@ namespace Android.Host
                     }
                     else text.Append(next);
                     lastWasSpace = false;
+                    kept = text.Length;
                 }
                 else if (c == '"')
                 {
                     quoted = !quoted;
+                    kept = text.Length;
                 }
                 else if (char.IsWhiteSpace(c) && !quoted)
                 {
-                    if (!lastWasSpace)
+                    if (!lastWasSpace && text.Length > 0)
                         text.Append(' ');
                     lastWasSpace = true;
                 }
@@ -177,9 +180,11 @@ namespace Android.Host
                 {
                     text.Append(c);
                     lastWasSpace = false;
+                    kept = text.Length;
                 }
             }
-            return text.ToString().Trim(' ');
+            // whitespace outside quotes is dropped at the ends
+            return text.ToString(0, kept);
         }
 
         /// <summary>An attribute value in a layout: "@string/x" gives that string, anything else is the text itself.</summary>
