@@ -14,5 +14,8 @@ namespace Android.Host
                 ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".pririfen-device");
             set => folder = value;
         }
+
+        /// <summary>The device's last known position (latitude, longitude); null when it has no fix.</summary>
+        public static (double Latitude, double Longitude)? Location { get; set; }
     }
 }

@@ -39,6 +39,14 @@ namespace Android
 
     public sealed partial class Resource
     {
+        /// <summary>Framework layouts (an adapter given one of these shows its items in plain text views).</summary>
+        public sealed partial class Layout
+        {
+            public const int SimpleListItem1 = 17367043;
+            public const int SimpleSpinnerDropDownItem = 17367049;
+            public const int SimpleSpinnerItem = 17367048;
+        }
+
         public sealed partial class Id
         {
             public const int Button1 = 16908313;
