@@ -81,6 +81,8 @@ namespace AndroidX.Fragment.App
         internal int ContainerId { get; set; }
         internal bool IsStartedInternal => State >= FragmentState.Started;
         internal bool IsDestroyedInternal { get; set; }
+        /// <summary>The state of its views while the fragment is on the back stack without them.</summary>
+        internal System.Collections.Generic.Dictionary<string, object> SavedViewState { get; set; }
 
         public FragmentActivity Activity => Host;
         public Context Context => Host;

@@ -249,6 +249,9 @@ namespace AndroidX.Fragment.App
                             fragment.OnViewCreated(view, null);
                         }
                         fragment.OnActivityCreated(null);
+                        if (view != null && fragment.SavedViewState != null)
+                            view.RestoreHierarchyState(fragment.SavedViewState);
+                        fragment.SavedViewState = null;
                         fragment.State = FragmentState.ViewCreated;
                         fragment.ChildManagerIfAny?.DispatchState(FragmentState.ViewCreated);
                         break;
@@ -282,6 +285,11 @@ namespace AndroidX.Fragment.App
                         fragment.ChildManagerIfAny?.DispatchState(FragmentState.Created);
                         if (fragment.View != null && animation != 0)
                             fragment.OnCreateAnimation(0, false, animation);
+                        if (fragment.View != null && target == FragmentState.Created)
+                        {
+                            fragment.SavedViewState = new Dictionary<string, object>();
+                            fragment.View.SaveHierarchyState(fragment.SavedViewState);
+                        }
                         fragment.OnDestroyView();
                         if (fragment.View?.Parent is ViewGroup parentGroup)
                             parentGroup.RemoveView(fragment.View);

@@ -396,5 +396,36 @@ namespace Android.Views
         }
 
         internal void OnFocusChanged(bool gainFocus) => FocusChange?.Invoke(this, new FocusChangeEventArgs(gainFocus));
+
+        // ----- saved state (what a fragment's views keep while the fragment waits on the back stack)
+
+        /// <summary>The state this view saves (an edit text's text, a check box's check), null when none.</summary>
+        internal virtual object SaveState() => null;
+
+        internal virtual void RestoreState(object state) { }
+
+        /// <summary>Saves the state of every view with an id in this tree (as Android's saveHierarchyState), keyed by the
+        /// view's place in the tree so that views sharing an id (an included block used twice) keep their own.</summary>
+        internal void SaveHierarchyState(Dictionary<string, object> container, string path = "")
+        {
+            if (Id != NoId && SaveEnabled && SaveState() is object state)
+                container[path + "#" + Id] = state;
+            if (this is ViewGroup group)
+            {
+                for (var i = 0; i < group.ChildCount; i++)
+                    group.GetChildAt(i).SaveHierarchyState(container, path + "/" + i);
+            }
+        }
+
+        internal void RestoreHierarchyState(Dictionary<string, object> container, string path = "")
+        {
+            if (Id != NoId && SaveEnabled && container.TryGetValue(path + "#" + Id, out var state))
+                RestoreState(state);
+            if (this is ViewGroup group)
+            {
+                for (var i = 0; i < group.ChildCount; i++)
+                    group.GetChildAt(i).RestoreHierarchyState(container, path + "/" + i);
+            }
+        }
     }
 }

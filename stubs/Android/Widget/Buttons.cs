@@ -54,6 +54,10 @@ namespace Android.Widget
 
         public virtual void Toggle() => Checked = !Checked;
 
+        internal override object SaveState() => Checked;
+
+        internal override void RestoreState(object state) => Checked = (bool)state;
+
         /// <summary>A tap toggles the button, then its click listener runs.</summary>
         public override bool PerformClick()
         {

@@ -211,6 +211,10 @@ namespace Android.Widget
 
         public void SelectAll() => SetSelection(0, Length());
 
+        internal override object SaveState() => Text;
+
+        internal override void RestoreState(object state) => Text = (string)state;
+
         /// <summary>Focus shows the keyboard for this field.</summary>
         public override bool RequestFocus()
         {
