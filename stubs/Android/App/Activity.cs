@@ -169,6 +169,7 @@ namespace Android.App
             PerformStop();
             OnDestroy();
             state = State.Destroyed;
+            AppHost.dialogs.RemoveAll(dialog => dialog.Context == this);
         }
 
         // ----- content
