@@ -144,7 +144,8 @@ namespace Android.Widget
                 return;
             SelectedItemPosition = position;
             Refresh();
-            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(0), position, adapter.GetItemId(position)));
+            // as on Android, the listener hears of the selection after the current UI work (also of the first one)
+            Android.OS.Looper.MainLooper.Post(() => ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(0), position, adapter.GetItemId(position))));
         }
 
         public bool PerformItemClick(View view, int position, long id)
