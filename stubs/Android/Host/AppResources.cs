@@ -92,11 +92,25 @@ namespace Android.Host
             var found = names.TryGetValue(id, out var entry);
             type = entry.Type;
             name = entry.Name;
+            if (!found && FrameworkIds.FirstOrDefault(f => (int)f.GetValue(null) == id) is FieldInfo framework)
+            {
+                (type, name, found) = ("id", FrameworkName(framework), true);
+            }
             return found;
         }
 
-        /// <summary>The id of a resource by type and name, 0 when the app has none.</summary>
-        public int GetId(string type, string name) => ids.TryGetValue((type, name.Replace('.', '_')), out var id) ? id : 0;
+        /// <summary>The id of a resource by type and name, 0 when the app has none ("android:button1" names a framework id).</summary>
+        public int GetId(string type, string name)
+        {
+            if (ids.TryGetValue((type, name.Replace('.', '_')), out var id))
+                return id;
+            return type == "id" && FrameworkIds.FirstOrDefault(f => FrameworkName(f) == name) is FieldInfo framework ? (int)framework.GetValue(null) : 0;
+        }
+
+        // Android's own ids (android:id/content, the dialog buttons...), named "android:button1" etc.
+        static readonly FieldInfo[] FrameworkIds = typeof(Android.Resource.Id).GetFields(BindingFlags.Public | BindingFlags.Static);
+
+        static string FrameworkName(FieldInfo field) => "android:" + char.ToLowerInvariant(field.Name[0]) + field.Name.Substring(1);
 
         public string GetName(int id) => names.TryGetValue(id, out var entry) ? entry.Name : null;
 
