@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using Android.App;
@@ -33,6 +34,33 @@ namespace PririFen.Device
                 Directory.CreateDirectory(dataFolder);
                 DeviceData.Folder = dataFolder;
             }
+            AppHost.AppAssembly = FindApp();
+        }
+
+        // the app is the assembly beside this one marked [assembly: ResourceDesigner(..., IsApplication = true)]
+        private static Assembly FindApp()
+        {
+            foreach (var file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+            {
+                string name = Path.GetFileNameWithoutExtension(file);
+                if (name.StartsWith("System.") || name.StartsWith("Microsoft.") || name == "Mono.Android")
+                {
+                    continue;
+                }
+                try
+                {
+                    var assembly = Assembly.Load(AssemblyName.GetAssemblyName(file));
+                    if (assembly.GetCustomAttributes<Android.Runtime.ResourceDesignerAttribute>().Any(a => a.IsApplication))
+                    {
+                        return assembly;
+                    }
+                }
+                catch (Exception)
+                {
+                    // not a loadable .NET assembly: not the app
+                }
+            }
+            throw new InvalidOperationException("No app assembly (with [assembly: ResourceDesigner(..., IsApplication = true)]) beside the device.");
         }
 
         /// <summary>Starts the app as the home screen does. On the first start of this device the app's messaging
@@ -197,11 +225,17 @@ namespace PririFen.Device
                 throw new InvalidOperationException("no notification " + n);
             }
             var intent = entries[n - 1].Notification.ContentIntent;
+            bool canceled = false;
             if (intent != null)
             {
-                AppHost.Run(intent.Send);
+                // the shade, not the app, meets a one-shot intent already used: nothing happens
+                AppHost.Run(() =>
+                {
+                    try { intent.Send(); }
+                    catch (Android.App.PendingIntent.CanceledException) { canceled = true; }
+                });
             }
-            return Screen();
+            return (canceled ? "(the notification does nothing any more)\n" : "") + Screen();
         }
 
         // ----- finding views
