@@ -1,5 +1,5 @@
 // Stand-in for Android.Text's spannable strings, the Android.Text.Style spans and LinkMovementMethod (Mono.Android):
-// text with marks (colour, typeface, size, underline, clickable) over ranges of it. The device taps a text view's
+// text with marks (colour, typeface, size, underline, image, clickable) over ranges of it. The device taps a text view's
 // ClickableSpan when the view's movement method is LinkMovementMethod.
 using System;
 using System.Collections.Generic;
@@ -131,6 +131,25 @@ namespace Android.Text.Style
     public partial class UnderlineSpan : Java.Lang.Object
     {
         public UnderlineSpan() { }
+    }
+
+    public enum SpanAlign
+    {
+        Baseline = 1,
+        Center = 2
+    }
+
+    /// <summary>A drawable in the text in place of the characters it spans.</summary>
+    public partial class ImageSpan : Java.Lang.Object
+    {
+        public ImageSpan(Android.Content.Context context, int resourceId, SpanAlign verticalAlignment)
+        {
+            Drawable = context.GetDrawable(resourceId);
+            VerticalAlignment = verticalAlignment;
+        }
+
+        public Android.Graphics.Drawables.Drawable Drawable { get; }
+        public SpanAlign VerticalAlignment { get; }
     }
 
     public partial class AbsoluteSizeSpan : Java.Lang.Object
