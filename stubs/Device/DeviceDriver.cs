@@ -35,6 +35,9 @@ namespace PririFen.Device
                 DeviceData.Folder = dataFolder;
             }
             AppHost.AppAssembly = FindApp();
+            // a fresh phone: nothing left on screen or in the shade by an earlier driver in this process
+            AppHost.Reset();
+            ExtrasState.Reset();
         }
 
         // the app is the assembly beside this one marked [assembly: ResourceDesigner(..., IsApplication = true)]

@@ -176,6 +176,16 @@ namespace Android.Host
             Channels.Clear();
         }
     }
+
+    /// <summary>The extras half's device state, for a fresh phone: the shade and a started SMS retriever.</summary>
+    public static class ExtrasState
+    {
+        public static void Reset()
+        {
+            NotificationShade.Clear();
+            Android.Gms.Auth.Api.Phone.SmsRetriever.Started = false;
+        }
+    }
 }
 
 namespace Android.Media
