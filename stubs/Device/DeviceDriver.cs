@@ -303,6 +303,12 @@ namespace PririFen.Device
         private static string Render()
         {
             var screen = new StringBuilder();
+            // open dialogs first, the top one first: they cover the activity
+            foreach (var dialog in AppHost.Dialogs.Reverse())
+            {
+                screen.AppendLine("[dialog]");
+                RenderTree(screen, dialog.Window.DecorView, 1);
+            }
             var activity = AppHost.CurrentActivity;
             if (activity == null)
             {
@@ -312,11 +318,6 @@ namespace PririFen.Device
             {
                 screen.AppendLine("[" + activity.GetType().Name + "]");
                 RenderTree(screen, activity.Window.DecorView, 1);
-            }
-            foreach (var dialog in AppHost.Dialogs)
-            {
-                screen.AppendLine("[dialog]");
-                RenderTree(screen, dialog.Window.DecorView, 1);
             }
             var notifications = NotificationShade.Entries;
             if (notifications.Count > 0)
