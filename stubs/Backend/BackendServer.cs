@@ -112,6 +112,8 @@ namespace PririFen.Backend
 				{
 					Authorize(state, context.Request);
 					await next();
+					if (!HttpMethods.IsGet(context.Request.Method))
+						ChallengeApi.Evaluate(state);
 				}
 				catch (ApiException e)
 				{
@@ -130,6 +132,7 @@ namespace PririFen.Backend
 			var loyalty = app.MapGroup("/loyalty");
 			LoyaltyApi.Map(loyalty, state);
 			CardApi.Map(loyalty, state);
+			ChallengeApi.Map(loyalty, state);
 			app.StartAsync().GetAwaiter().GetResult();
 			return server;
 		}

@@ -21,7 +21,7 @@ namespace PririFen.Backend
 			{
 				COD_TRANSACCAO = t.Id,
 				COD_LOJA = t.StoreCode,
-				LOJA = (string)store?["Name"] ?? t.StoreCode,
+				LOJA = (string)store?["Name"] ?? t.Description ?? t.StoreCode,
 				DATAHORA = t.Date,
 				Valor_compra = t.Value,
 				Valor_pago = t.Paid,

@@ -44,6 +44,7 @@ namespace PririFen.Backend
 		public List<long> Likes { get; set; } = new List<long>();
 		public List<JObject> SurveyAnswers { get; set; } = new List<JObject>();
 		public List<long> FavoriteStores { get; set; } = new List<long>();
+		public List<Completion> Completions { get; set; } = new List<Completion>();
 
 		[JsonIgnore]
 		public int Points => Transactions.Sum(t => t.Points - t.PointsRedeemed);
@@ -66,6 +67,7 @@ namespace PririFen.Backend
 		public bool Reviewed { get; set; }
 		public bool Delivery { get; set; }
 		public string Invoice { get; set; }
+		public string Description { get; set; }
 		public double? DaysAgo { get => null; set => Date = State.Ago(value); }
 		public List<Line> Lines { get; set; } = new List<Line>();
 	}
@@ -131,6 +133,7 @@ namespace PririFen.Backend
 		public string Name { get; set; }
 		public string Phone { get; set; }
 		public DateTime Date { get; set; }
+		public double? DaysAgo { get => null; set => Date = State.Ago(value); }
 	}
 
 	public class Invoice
@@ -172,6 +175,7 @@ namespace PririFen.Backend
 		public List<JObject> Families { get; set; }
 		public List<JObject> Surveys { get; set; }
 		public List<VoucherCode> VoucherCodes { get; set; }
+		public List<Challenge> Challenges { get; set; }
 		public List<Invoice> Invoices { get; set; }
 		public List<Client> Clients { get; set; }
 		public List<Device> Devices { get; set; } = new List<Device>();
