@@ -4,6 +4,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -22,10 +23,14 @@ namespace PririFen.Backend
 		public int Status { get; }
 		public int ErrorCode { get; }
 
-		public ApiException(int status, int errorCode, string message) : base(message)
+		/// <summary>What the client reads in ErrorObject (the message when none).</summary>
+		public object Detail { get; }
+
+		public ApiException(int status, int errorCode, string message, object detail = null) : base(message)
 		{
 			Status = status;
 			ErrorCode = errorCode;
+			Detail = detail;
 		}
 	}
 
@@ -52,9 +57,19 @@ namespace PririFen.Backend
 			}
 			catch (JsonException)
 			{
-				throw new ApiException(400, 400, "Pedido inválido");
+				// The clients build some bodies by hand and leave a comma before a closing bracket.
+				try
+				{
+					return JToken.Parse(Regex.Replace(text, @",\s*([\]}])", "$1"));
+				}
+				catch (JsonException)
+				{
+					throw new ApiException(400, 400, "Pedido inválido");
+				}
 			}
 		}
+
+		public static async Task<JObject> BodyObject(HttpContext context) => await Body(context) as JObject ?? throw new ApiException(400, 400, "Pedido inválido");
 
 		public static string Query(HttpContext context, string name) => context.Request.Query.FirstOrDefault(q => string.Equals(q.Key, name, StringComparison.OrdinalIgnoreCase)).Value.FirstOrDefault();
 
@@ -119,7 +134,7 @@ namespace PririFen.Backend
 				{
 					context.Response.StatusCode = e.Status;
 					context.Response.ContentType = "application/json";
-					await context.Response.WriteAsync(JsonConvert.SerializeObject(new { ErrorCode = e.ErrorCode, ErrorObject = e.Message, Message = e.Message }));
+					await context.Response.WriteAsync(JsonConvert.SerializeObject(new { ErrorCode = e.ErrorCode, ErrorObject = e.Detail ?? e.Message, Message = e.Message }));
 				}
 				finally
 				{
@@ -133,6 +148,8 @@ namespace PririFen.Backend
 			LoyaltyApi.Map(loyalty, state);
 			CardApi.Map(loyalty, state);
 			ChallengeApi.Map(loyalty, state);
+			OrderApi.Map(app, state);
+			PaymentGateway.Map(app, state);
 			app.StartAsync().GetAwaiter().GetResult();
 			return server;
 		}

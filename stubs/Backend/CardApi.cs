@@ -161,6 +161,37 @@ namespace PririFen.Backend
 				voucher.State = 2;
 				return Results.Ok();
 			});
+			api.MapGet("/Prizes/ListAll", (HttpContext context) =>
+			{
+				Card(state, context);
+				return Json(state.Prizes);
+			});
+			api.Post("/Prizes/RedeemPrizes", async (HttpContext context) =>
+			{
+				var client = Card(state, context);
+				var body = await BodyObject(context);
+				var lines = new List<Line>();
+				foreach (var item in (body["Prizes"] as JArray ?? new JArray()).OfType<JObject>())
+				{
+					var prize = state.Prizes.FirstOrDefault(p => (int)p["Code"] == ((int?)item["CodPremio"] ?? 0)) ?? throw new ApiException(404, 404, "Prémio desconhecido");
+					var quantity = (int?)item["Quantidade"] ?? 0;
+					if (quantity <= 0 || (int)prize["Stock"] < quantity)
+						throw new ApiException(400, 2, $"Prémio esgotado: {prize["Name"]}");
+					lines.Add(new Line { Number = lines.Count + 1, ProductId = (int)prize["Code"], Name = (string)prize["Name"], Quantity = quantity, PointsRedeemed = quantity * (int)prize["Points"] });
+				}
+				if (lines.Count == 0 || string.IsNullOrWhiteSpace((string)body["Nome"]) || string.IsNullOrWhiteSpace((string)body["Morada"]))
+					throw new ApiException(400, 400, "Pedido de prémios incompleto");
+				var points = lines.Sum(l => l.PointsRedeemed);
+				if (points > client.Points)
+					throw new ApiException(400, 1, "Pontos insuficientes");
+				foreach (var line in lines)
+					state.Prizes.First(p => (int)p["Code"] == line.ProductId)["Stock"] = (int)state.Prizes.First(p => (int)p["Code"] == line.ProductId)["Stock"] - (int)line.Quantity;
+				var transaction = OrderApi.AddTransaction(state, client, (string)body["CodLoja"] ?? "APP", DateTime.Now, 0, 0, points, lines, true);
+				transaction.PrizesRedeemed = (int)lines.Sum(l => l.Quantity);
+				transaction.Description = "Prémios com pontos";
+				Console.WriteLine($"[envio] {string.Join(", ", lines.Select(l => $"{l.Quantity} x {l.Name}"))} para {body["Nome"]}, {body["Morada"]}, {body["CodPostal"]} {body["Localidade"]}");
+				return Results.Ok();
+			});
 			api.MapGet("/Surveys", (HttpContext context) => Json(state.Surveys.FirstOrDefault(s => (string)s["Id"] == Query(context, "id")) ?? throw new ApiException(404, 404, "Questionário desconhecido")));
 			api.Post("/Surveys/Bulk", async (HttpContext context) =>
 			{

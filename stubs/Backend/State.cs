@@ -74,6 +74,8 @@ namespace PririFen.Backend
 
 	public class Line
 	{
+		public int Number { get; set; }
+		public int? Parent { get; set; }
 		public long ProductId { get; set; }
 		public long FamilyId { get; set; }
 		public string Name { get; set; }
@@ -147,6 +149,61 @@ namespace PririFen.Backend
 		public List<Line> Lines { get; set; } = new List<Line>();
 	}
 
+	public class StockEntry
+	{
+		public long StoreID { get; set; }
+		public long ProductID { get; set; }
+		public decimal Stock { get; set; }
+	}
+
+	public class Rating
+	{
+		public long Id { get; set; }
+		public long ClientId { get; set; }
+		public int TypeId { get; set; }
+		public long ResourceId { get; set; }
+		public int Stars { get; set; }
+		public string Title { get; set; }
+		public string Text { get; set; }
+		public DateTime Date { get; set; }
+	}
+
+	/// <summary>An order of the main API (a "transaction" there); when paid it becomes a purchase on the card.</summary>
+	public class Order
+	{
+		public long Id { get; set; }
+		public string ShortId { get; set; }
+		public string LocalAppId { get; set; }
+		public long ClientId { get; set; }
+		public long StoreId { get; set; }
+		public DateTime Date { get; set; }
+		public int DeliveryType { get; set; }
+		public List<Line> Lines { get; set; } = new List<Line>();
+		public decimal Total { get; set; }
+		public decimal Discount { get; set; }
+		public List<long> Vouchers { get; set; } = new List<long>();
+		public int PrizePoints { get; set; }
+		public string TaxNumber { get; set; }
+		public string Notes { get; set; }
+		/// <summary>Transaction.StatusEnum: 1 to pay in the store, 2 paid, 3 cancelled, 4 waiting for payment.</summary>
+		public int Status { get; set; }
+		public int PaymentCode { get; set; }
+		public List<Payment> Payments { get; set; } = new List<Payment>();
+		public long? CardTransactionId { get; set; }
+		public decimal ToPay => Math.Max(0, Total - Discount);
+	}
+
+	public class Payment
+	{
+		public long Id { get; set; }
+		public long OrderId { get; set; }
+		public int MethodTypeId { get; set; }
+		public decimal Amount { get; set; }
+		public string Phone { get; set; }
+		public bool Paid { get; set; }
+		public bool Cancelled { get; set; }
+	}
+
 	public class Device
 	{
 		public string Uid { get; set; }
@@ -161,6 +218,9 @@ namespace PririFen.Backend
 	public class State
 	{
 		public string About { get; set; }
+		/// <summary>The server's own address (for the links it hands out).</summary>
+		[JsonIgnore]
+		public string Url { get; private set; }
 		public string ApiKey { get; set; }
 		public string ApiSecret { get; set; }
 		public string LoyaltyAppToken { get; set; }
@@ -178,6 +238,13 @@ namespace PririFen.Backend
 		public List<Challenge> Challenges { get; set; }
 		public List<Invoice> Invoices { get; set; }
 		public List<Client> Clients { get; set; }
+		public List<JObject> Products { get; set; }
+		public JObject Menus { get; set; }
+		public List<JObject> Ingredients { get; set; }
+		public List<StockEntry> Stock { get; set; }
+		public List<JObject> Prizes { get; set; }
+		public List<Rating> Ratings { get; set; } = new List<Rating>();
+		public List<Order> Orders { get; set; } = new List<Order>();
 		public List<Device> Devices { get; set; } = new List<Device>();
 
 		/// <summary>Security codes sent by SMS and not used yet, by phone number.</summary>
@@ -201,6 +268,7 @@ namespace PririFen.Backend
 			using var stream = typeof(State).Assembly.GetManifestResourceStream("PririFen.Backend.seed.json");
 			using var reader = new StreamReader(stream);
 			var state = JsonConvert.DeserializeObject<State>(reader.ReadToEnd().Replace("{url}", url.TrimEnd('/')));
+			state.Url = url.TrimEnd('/');
 			state.lastId = state.Clients.SelectMany(c => c.Transactions.Select(t => t.Id).Concat(c.Vouchers.Select(v => v.Id)).Concat(c.Messages.Select(m => m.Id)).Append(c.Id)).DefaultIfEmpty(1000).Max();
 			return state;
 		}
@@ -301,5 +369,46 @@ namespace PririFen.Backend
 		public JObject CmsPage(int id) => Cms.FirstOrDefault(c => (int)c["Id"] == id);
 
 		public short TermsVersion => (short?)CmsPage(9)?["Versao"] ?? 1;
+
+		/// <summary>When set, the next payment asked of the gateway is approved at once (a test stands in for the card holder).</summary>
+		[JsonIgnore]
+		public bool ApproveNextPayment { get; private set; }
+
+		/// <summary>Test hook: the next card or MB WAY payment requested is approved by its holder.</summary>
+		public void ApproveNext()
+		{
+			Gate.Wait();
+			ApproveNextPayment = true;
+			Gate.Release();
+		}
+
+		public bool TakeApproval()
+		{
+			var approved = ApproveNextPayment;
+			ApproveNextPayment = false;
+			return approved;
+		}
+
+		/// <summary>Test hook: marks the order's pending payment (by default the last order's) paid, as the gateway would
+		/// confirm it; the order becomes a purchase on the card. Returns the order, or null when none waits for payment.</summary>
+		public Order MarkPaid(long? orderId = null)
+		{
+			Gate.Wait();
+			try
+			{
+				var order = orderId == null ? Orders.LastOrDefault() : Orders.FirstOrDefault(o => o.Id == orderId);
+				var payment = order?.Payments.LastOrDefault(p => !p.Cancelled);
+				if (order == null || order.Status != 4 || payment == null)
+					return null;
+				payment.Paid = true;
+				OrderApi.Complete(this, order, 2);
+				ChallengeApi.Evaluate(this);
+				return order;
+			}
+			finally
+			{
+				Gate.Release();
+			}
+		}
 	}
 }
