@@ -150,6 +150,7 @@ namespace PririFen.Backend
 			ChallengeApi.Map(loyalty, state);
 			OrderApi.Map(app, state);
 			PaymentGateway.Map(app, state);
+			LoyaltyApi.MapRecovery(app, state);
 			app.StartAsync().GetAwaiter().GetResult();
 			return server;
 		}

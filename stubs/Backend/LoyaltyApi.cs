@@ -40,7 +40,7 @@ namespace PririFen.Backend
 				Facebook = client.Facebook,
 				Instagram = client.Instagram,
 				Twitter = client.Twitter,
-				RECUPERADO_DATA = (DateTime?)null
+				RECUPERADO_DATA = client.Recovered
 			});
 			foreach (var name in ConsentNames)
 				info[name] = client.Consents.TryGetValue(name, out var value) && value;
@@ -221,14 +221,48 @@ namespace PririFen.Backend
 			});
 			api.Post("/Account/SendLinkEmailAccountToken", async (HttpContext context) =>
 			{
-				var email = (string)(await Body(context))["email"];
-				var client = state.ByEmail(email) ?? throw new ApiException(404, 404, "E-mail desconhecido");
-				var link = $"{context.Request.Scheme}://{context.Request.Host}/loyalty/Account/LinkEmailAccount?token={Uri.EscapeDataString(state.Token("L", client))}";
-				state.Email(client.Email, "Recuperar a sua conta PririFen", $"Abra {link} para recuperar o acesso ao cartão {client.Card}.");
+				var client = Card(state, context);
+				var email = ((string)(await Body(context))["email"])?.Trim();
+				var account = state.LegacyAccounts.FirstOrDefault(a => string.Equals((string)a["Email"], email, StringComparison.OrdinalIgnoreCase) && a["RecoveredBy"] == null) ?? throw new ApiException(404, 404, "Não há conta antiga com esse e-mail");
+				var code = Guid.NewGuid().ToString("N");
+				state.RecoveryLinks[code] = (client.Id, (string)account["Email"]);
+				state.Email(email, "Recuperar a sua conta PririFen", $"Abra {state.Url}/recover?code={code} para juntar a conta antiga ao cartão {client.Card}.");
+				return Results.Ok();
+			});
+			api.MapGet("/Card/GetCardPayInformation", (HttpContext context) =>
+			{
+				var client = Card(state, context);
+				return Json(new { mbway = client.MBWay, qrcoderansom = client.QrCodeRansom });
+			});
+			api.Post("/Card/SetCardPayInformation", async (HttpContext context) =>
+			{
+				var client = Card(state, context);
+				var body = await BodyObject(context);
+				client.MBWay = (bool?)body["mbway"];
+				client.QrCodeRansom = (bool?)body["qrcoderansom"];
 				return Results.Ok();
 			});
 			api.MapGet("/Cms", () => Json(new { Items = state.Cms }));
 			api.MapPost("/Transactions", (HttpContext context) => Json(RegisterInvoice(state, Card(state, context), Query(context, "id"))));
+		}
+
+		/// <summary>The recovery link of the e-mail: the former account's points join the card, which records the date.</summary>
+		public static void MapRecovery(WebApplication app, State state)
+		{
+			app.MapGet("/recover", (HttpContext context) =>
+			{
+				if (!state.RecoveryLinks.Remove(Query(context, "code") ?? "", out var link))
+					return Results.Content("<!DOCTYPE html><html lang=\"pt\"><body><h1>Ligação inválida</h1><p>Esta ligação já foi usada ou não existe.</p></body></html>", "text/html; charset=utf-8");
+				var client = state.Clients.First(c => c.Id == link.ClientId);
+				var account = state.LegacyAccounts.First(a => (string)a["Email"] == link.Email);
+				account["RecoveredBy"] = client.Id;
+				client.Recovered = DateTime.Now;
+				var transaction = OrderApi.AddTransaction(state, client, "APP", DateTime.Now, 0, 0, 0, null, false);
+				transaction.Points = (int)account["Points"];
+				transaction.Description = "Pontos da conta antiga";
+				ChallengeApi.Evaluate(state);
+				return Results.Content($"<!DOCTYPE html><html lang=\"pt\"><body><h1>Conta recuperada</h1><p>Os {account["Points"]} pontos da conta antiga estão agora no cartão {client.Card}.</p></body></html>", "text/html; charset=utf-8");
+			});
 		}
 
 		private static IResult ResetBySms(State state, string phone, string length, string hash)

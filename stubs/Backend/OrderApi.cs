@@ -343,6 +343,11 @@ namespace PririFen.Backend
 					orders = orders.Take(count);
 				return Json(orders.Select(o => Transaction(state, o)));
 			});
+			app.MapGet("/api/reservation", (HttpContext context) =>
+			{
+				User(state, context);
+				return Json(new object[0]);
+			});
 			app.MapGet("/api/transaction/get", (HttpContext context) => Json(Transaction(state, ClientOrder(state, User(state, context), Query(context, "transactionID")))));
 		}
 	}

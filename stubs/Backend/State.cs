@@ -37,6 +37,7 @@ namespace PririFen.Backend
 		public int LanguageId { get; set; } = 1;
 		public bool? MBWay { get; set; }
 		public bool? QrCodeRansom { get; set; }
+		public DateTime? Recovered { get; set; }
 		public List<CardTransaction> Transactions { get; set; } = new List<CardTransaction>();
 		public List<Voucher> Vouchers { get; set; } = new List<Voucher>();
 		public List<Message> Messages { get; set; } = new List<Message>();
@@ -243,6 +244,10 @@ namespace PririFen.Backend
 		public List<JObject> Ingredients { get; set; }
 		public List<StockEntry> Stock { get; set; }
 		public List<JObject> Prizes { get; set; }
+		/// <summary>Accounts of the former loyalty system, joined to a card by a link sent to their e-mail.</summary>
+		public List<JObject> LegacyAccounts { get; set; }
+		[JsonIgnore]
+		public Dictionary<string, (long ClientId, string Email)> RecoveryLinks { get; } = new Dictionary<string, (long, string)>();
 		public List<Rating> Ratings { get; set; } = new List<Rating>();
 		public List<Order> Orders { get; set; } = new List<Order>();
 		public List<Device> Devices { get; set; } = new List<Device>();
