@@ -190,7 +190,7 @@ namespace PririFen.Backend
 				NewStores = new { Stores = new object[0], Characteristic = new object[0] },
 				Shoppings = new object[0],
 				StoresWithShadow = new { Stores = new object[0], Characteristic = new object[0] },
-				SuggestedProducts = new { Products = new object[0] },
+				SuggestedProducts = new { Products = new object[0], Stores = new object[0], Images = new object[0] },
 				Languages = state.Languages
 			}));
 			app.MapGet("/api/query/GetConfigurationValues", () => Json(state.ConfigurationValues));

@@ -72,7 +72,7 @@ namespace PririFen.Backend
 				{
 					var ingredient = state.Ingredients.FirstOrDefault(i => (long)i["ProductID"] == line.ProductId && (long)i["ProductIngredientID"] == ((long?)extra["ProductId"] ?? 0)) ?? throw new ApiException(400, 244, "Ingrediente inválido");
 					var item = StoreApi.Product(state, storeId, (long)ingredient["ProductIngredientID"]);
-					lines.Add(new Line { Number = (int?)extra["ID"] ?? 0, Parent = line.Number, ProductId = (long)item["ProductID"], FamilyId = (long)item["ProductFamilyID"], Name = (string)item["Name"], Quantity = (decimal?)extra["Quantity"] ?? 1, Price = (decimal)item["Price"], Level = line.Level + 1, MenuDetail = true });
+					lines.Add(new Line { Number = (int?)extra["ID"] ?? 0, Parent = line.Number, ProductId = (long)item["ProductID"], FamilyId = (long)item["ProductFamilyID"], Name = (string)item["Name"], Quantity = ((decimal?)extra["Quantity"] ?? 1) * line.Quantity, Price = (decimal)item["Price"], Level = line.Level + 1, MenuDetail = true });
 				}
 				if (row["Value"] == null)
 					complete = false;
@@ -83,6 +83,10 @@ namespace PririFen.Backend
 
 		private static decimal Total(List<Line> lines) => lines.Sum(l => l.Price * l.Quantity);
 
+		/// <summary>A percentage of the whole order (RestaurantApp.Voucher type 2, Value in %); the others go to the card as
+		/// money (type 1, Value in euros for this order), a product of a family included.</summary>
+		private static bool Percent(Voucher voucher) => voucher.Type == 2 && voucher.FamilyId == null;
+
 		/// <summary>What a voucher takes off these lines: its value, a percentage of the order, or of one product of its family.</summary>
 		private static decimal VoucherDiscount(Voucher voucher, List<Line> lines)
 		{
@@ -92,9 +96,9 @@ namespace PririFen.Backend
 			if (voucher.FamilyId != null)
 			{
 				var item = lines.Where(l => l.Parent == null && l.FamilyId == voucher.FamilyId).OrderByDescending(l => l.Price).FirstOrDefault();
-				return item == null ? 0 : Math.Round(item.Price * (decimal)voucher.Value / 100, 2);
+				return item == null ? 0 : Math.Round(item.Price * (decimal)voucher.Value / 100, 2, MidpointRounding.AwayFromZero);
 			}
-			return Math.Round(total * (decimal)voucher.Value / 100, 2);
+			return Math.Round(total * (decimal)voucher.Value / 100, 2, MidpointRounding.AwayFromZero);
 		}
 
 		/// <summary>The menus of the order that the card's points can pay (RestaurantApp.Prize: Id, Name, DiscountValue).</summary>
@@ -123,10 +127,10 @@ namespace PririFen.Backend
 		{
 			foreach (var id in Ids(cart, "LoyaltyVouchersToRebate"))
 			{
-				var voucher = UsableVouchers(client).FirstOrDefault(v => v.Id.ToString() == id) ?? throw new ApiException(400, 249, "Vale inválido ou já usado");
+				var voucher = UsableVouchers(client).FirstOrDefault(v => v.Id.ToString() == id) ?? throw new ApiException(400, 901, "Vale inválido ou já usado");
 				var discount = VoucherDiscount(voucher, order.Lines);
 				if (discount <= 0)
-					throw new ApiException(400, 249, "O vale não se aplica a esta encomenda");
+					throw new ApiException(400, 902, "O vale não se aplica a esta encomenda");
 				order.Discount += discount;
 				order.Vouchers.Add(voucher.Id);
 			}
@@ -135,7 +139,7 @@ namespace PririFen.Backend
 			{
 				var prize = prizes.FirstOrDefault(p => p.Id.ToString() == id);
 				if (prize.Id == 0)
-					throw new ApiException(400, 250, "Pontos insuficientes");
+					throw new ApiException(400, 900, "Pontos insuficientes para o menu oferta");
 				order.Discount += prize.Value;
 				order.PrizePoints += prize.Points;
 			}
@@ -170,6 +174,11 @@ namespace PririFen.Backend
 			foreach (var pending in order.Payments.Where(p => !p.Paid))
 				pending.Cancelled = true;
 			order.PaymentCode = code;
+			if (order.ToPay == 0 && code != 0 && code != 4)
+			{
+				Complete(state, order, 2);
+				throw new ApiException(400, 210, "Nada a pagar: a encomenda está paga", new { ShortTransactionId = order.ShortId });
+			}
 			if (order.ToPay == 0 || code == 0 || code == 4)
 				Complete(state, order, order.ToPay == 0 ? 2 : 1);
 			else
@@ -267,7 +276,9 @@ namespace PririFen.Backend
 					CardNumberOriginal = Query(context, "cardNumber"),
 					MoneyBalance = 0,
 					PointsBalance = client.Points,
-					Vouchers = UsableVouchers(client).Select(v => new { ID = v.Id.ToString(), Value = VoucherDiscount(v, lines), Description = v.Name, ValidFrom = v.Date.ToString("yyyy-MM-dd"), ValidTo = v.ValidUntil.ToString("yyyy-MM-dd"), Type = v.Type }).Where(v => v.Value > 0),
+					Vouchers = UsableVouchers(client).Where(v => VoucherDiscount(v, lines) > 0).Select(v => Percent(v)
+						? new { ID = v.Id.ToString(), Value = (decimal)v.Value, Description = v.Name, ValidFrom = v.Date.ToString("yyyy-MM-dd"), ValidTo = v.ValidUntil.ToString("yyyy-MM-dd"), Type = 2 }
+						: new { ID = v.Id.ToString(), Value = VoucherDiscount(v, lines), Description = v.Name, ValidFrom = v.Date.ToString("yyyy-MM-dd"), ValidTo = v.ValidUntil.ToString("yyyy-MM-dd"), Type = 1 }),
 					Token = Guid.NewGuid().ToString("N"),
 					TaxNumber = client.TaxNumber,
 					AuthorizationType = 0,
