@@ -5,11 +5,13 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -81,17 +83,19 @@ namespace PririFen.Backend
 			return client ?? throw new ApiException(401, 401, "Sessão inválida");
 		}
 
-		/// <summary>A header's values, the last one first (a client that sets a header again may send it twice).</summary>
-		public static string[] Header(HttpRequest request, string name)
-		{
-			return request.Headers[name].SelectMany(v => (v ?? "").Split(',')).Select(v => v.Trim()).Where(v => v.Length > 0).Reverse().ToArray();
-		}
-
 		/// <summary>The client of the loyalty API's AccessToken header.</summary>
 		public static Client Card(State state, HttpContext context)
 		{
-			return Header(context.Request, "AccessToken").Select(t => state.FromToken("L", t)).FirstOrDefault(c => c != null) ?? throw new ApiException(401, 401, "Cartão não autenticado");
+			return state.FromToken("L", context.Request.Headers["AccessToken"].ToString()) ?? throw new ApiException(401, 401, "Cartão não autenticado");
 		}
+	}
+
+	/// <summary>The server lives in its host process (the device, a test) and leaves Ctrl+C and SIGTERM to it.</summary>
+	internal class HostedLifetime : IHostLifetime
+	{
+		public Task WaitForStartAsync(CancellationToken cancellationToken) => Task.CompletedTask;
+
+		public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
 	}
 
 	public sealed class BackendServer : IDisposable, IAsyncDisposable
@@ -118,6 +122,7 @@ namespace PririFen.Backend
 			var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
 			builder.WebHost.UseUrls(url);
 			builder.Logging.SetMinimumLevel(LogLevel.Warning);
+			builder.Services.AddSingleton<IHostLifetime, HostedLifetime>();
 			var app = builder.Build();
 			var server = new BackendServer(app, state, url);
 			app.Use(async (context, next) =>
@@ -159,14 +164,11 @@ namespace PririFen.Backend
 		private static void Authorize(State state, HttpRequest request)
 		{
 			var path = request.Path.Value ?? "";
-			if (path.StartsWith("/api/", StringComparison.OrdinalIgnoreCase) && (!Api.Header(request, "ApiKey").Contains(state.ApiKey) || !Api.Header(request, "ApiSecret").Contains(state.ApiSecret)))
+			if (path.StartsWith("/api/", StringComparison.OrdinalIgnoreCase) && (request.Headers["ApiKey"] != state.ApiKey || request.Headers["ApiSecret"] != state.ApiSecret))
 				throw new ApiException(401, 401, "Chave da aplicação inválida");
-			if (path.StartsWith("/loyalty/", StringComparison.OrdinalIgnoreCase) && (!Api.Header(request, "TokenApp").Contains(state.LoyaltyAppToken) || !Api.Header(request, "StoreExternalId").Contains(state.LoyaltyUnit.ToString())))
+			if (path.StartsWith("/loyalty/", StringComparison.OrdinalIgnoreCase) && (request.Headers["TokenApp"] != state.LoyaltyAppToken || request.Headers["StoreExternalId"] != state.LoyaltyUnit.ToString()))
 				throw new ApiException(401, 401, "Aplicação não autorizada");
 		}
-
-		/// <summary>Blocks until the process is asked to stop (Ctrl+C, SIGTERM).</summary>
-		public void WaitForShutdown() => app.WaitForShutdown();
 
 		public void Dispose() => DisposeAsync().AsTask().GetAwaiter().GetResult();
 

@@ -1,5 +1,7 @@
 // Stand-in for the maker's restaurant API and loyalty API servers, run alone: `dotnet run --project stubs/Backend [url]`.
 using System;
+using System.Runtime.InteropServices;
+using System.Threading;
 
 namespace PririFen.Backend
 {
@@ -10,7 +12,18 @@ namespace PririFen.Backend
 			var url = args.Length > 0 ? args[0] : "http://127.0.0.1:5080";
 			using var server = BackendServer.Start(url);
 			Console.WriteLine($"PririFen backend em {url} (Ctrl+C termina)");
-			server.WaitForShutdown();
+			using var stop = new ManualResetEventSlim();
+			Console.CancelKeyPress += (sender, e) =>
+			{
+				e.Cancel = true;
+				stop.Set();
+			};
+			using var terminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, context =>
+			{
+				context.Cancel = true;
+				stop.Set();
+			});
+			stop.Wait();
 		}
 	}
 }
