@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Loader;
 using System.Text;
 using System.Text.RegularExpressions;
 using Android.App;
@@ -40,19 +41,21 @@ namespace PririFen.Device
             ExtrasState.Reset();
         }
 
-        // the app is the assembly beside this one marked [assembly: ResourceDesigner(..., IsApplication = true)]
+        // the app is the assembly beside this one marked [assembly: ResourceDesigner(..., IsApplication = true)]; each
+        // device loads it anew with its own libraries (a fresh app process: their static state starts clean), while the
+        // host and the framework are shared
         private static Assembly FindApp()
         {
+            var process = new AppProcess();
             foreach (var file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
             {
-                string name = Path.GetFileNameWithoutExtension(file);
-                if (name.StartsWith("System.") || name.StartsWith("Microsoft.") || name == "Mono.Android")
+                if (!AppProcess.IsAppSide(Path.GetFileNameWithoutExtension(file)))
                 {
                     continue;
                 }
                 try
                 {
-                    var assembly = Assembly.Load(AssemblyName.GetAssemblyName(file));
+                    var assembly = process.LoadFromAssemblyPath(file);
                     if (assembly.GetCustomAttributes<Android.Runtime.ResourceDesignerAttribute>().Any(a => a.IsApplication))
                     {
                         return assembly;
@@ -64,6 +67,18 @@ namespace PririFen.Device
                 }
             }
             throw new InvalidOperationException("No app assembly (with [assembly: ResourceDesigner(..., IsApplication = true)]) beside the device.");
+        }
+
+        private sealed class AppProcess : AssemblyLoadContext
+        {
+            public static bool IsAppSide(string name) => !(name.StartsWith("System.") || name.StartsWith("Microsoft.")
+                || name.StartsWith("xunit") || name == "Mono.Android" || name == "zxing" || name == "Newtonsoft.Json");
+
+            protected override Assembly Load(AssemblyName name)
+            {
+                string path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+                return IsAppSide(name.Name) && File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+            }
         }
 
         /// <summary>Starts the app as the home screen does. On the first start of this device the app's messaging
