@@ -11,17 +11,15 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.Core.Content;
 using AndroidX.RecyclerView.Widget;
-using PririFen.Droid.Code.Activity;
+using static PririFen.Droid.Code.Activity;
 using PririFen.Droid.Code.Challenges.Fragments;
 using PririFen.Droid.Code.Components;
-using PririFen.Droid.Code.Fragment;
 using PririFen.Droid.Code.History.Fragments;
 using PririFen.Droid.Code.Highlights.Fragments;
 using RestaurantApp;
 using RestaurantApp.Model;
 using Unified.Droid;
 using Unified.Droid.Extensions;
-using Unified.Droid.Framework.Identity;
 using Unified.Droid.Utils;
 
 namespace PririFen.Droid.Code.Notifications.Fragments
@@ -190,7 +188,7 @@ namespace PririFen.Droid.Code.Notifications.Fragments
                 case IxroVexExtensions.NotificationType.News:
                     if (notificationObject is Cms news)
                     {
-                        RequestNavigationTo(new HighlightDetailsFragment(news), default, addBackStack: true, TransitionAnimation.SlideRight);
+                        RequestNavigationTo(new HighlightDetailsFragment(news), default, true, TransitionAnimation.SlideRight, addToBackStack: true);
                     }
 
                     break;
@@ -204,7 +202,7 @@ namespace PririFen.Droid.Code.Notifications.Fragments
                             return;
                         }
 
-                        RequestNavigationTo(new HistoryReviewFragment(historyItem), default, addBackStack: true, TransitionAnimation.SlideRight);
+                        RequestNavigationTo(new HistoryReviewFragment(historyItem), default, true, TransitionAnimation.SlideRight, addToBackStack: true);
                     }
 
                     break;
@@ -212,7 +210,7 @@ namespace PririFen.Droid.Code.Notifications.Fragments
                 case IxroVexExtensions.NotificationType.Challenge:
                     if (notificationObject is LoyaltyChallenge loyaltyChallenge)
                     {
-                        RequestNavigationTo(new WallOfFameFragment(loyaltyChallenge), default, addBackStack: true, TransitionAnimation.SlideRight);
+                        RequestNavigationTo(new WallOfFameFragment(loyaltyChallenge), default, true, TransitionAnimation.SlideRight, addToBackStack: true);
                     }
 
                     break;

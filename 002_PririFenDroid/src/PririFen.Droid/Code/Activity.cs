@@ -20,7 +20,6 @@ using PririFen.Droid.Code.Components;
 using PririFen.Droid.Code.Highlights.Fragments;
 using PririFen.Droid.Code.Notifications;
 using PririFen.Droid.Code.Order.Fragments;
-using PririFen.Droid.Code.Restaurant;
 using PririFen.Droid.Code.JalreMex.Fragments;
 using Unified.Droid.Utils;
 
@@ -435,9 +434,9 @@ namespace PririFen.Droid.Code
 					{
 						pendingOrdersDialog.Dismiss();
 
-						if (Manager.Instance.CurrentCart != null)
+						if (DroidManager.Instance.CurrentCart != null)
 						{
-							Manager.Instance.DeleteCart(Manager.Instance.CurrentCart.StoreId);
+							DroidManager.Instance.DeleteCart(DroidManager.Instance.CurrentCart.StoreId);
 						}
 
 						CurrentActivity.RequestNavigationTo(new OrderFragment());

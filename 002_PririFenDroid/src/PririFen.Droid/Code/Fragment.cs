@@ -6,7 +6,6 @@ using PririFen.Droid.Code.Components;
 using PririFen.Droid.Code.Challenges.Fragments;
 using PririFen.Droid.Code.Notifications.Fragments;
 using PririFen.Droid.Code.Order.Fragments;
-using PririFen.Droid.Code.Restaurant;
 using PririFen.Droid.Code.Settings.Fragments;
 using PririFen.Droid.Code.JalreMex.Fragments;
 using Unified.Droid.Utils;

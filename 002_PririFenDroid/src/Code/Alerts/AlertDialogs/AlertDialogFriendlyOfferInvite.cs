@@ -5,9 +5,7 @@ using Android.Provider;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using H3Connect.Model;
 using PririFen.Droid.Code.Components;
-using PririFen.Droid.Code.CustomViews;
 using System;
 
 namespace PririFen.Droid.Code

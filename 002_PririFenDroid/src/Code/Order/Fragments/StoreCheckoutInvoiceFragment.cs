@@ -7,9 +7,9 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.Core.Content;
 using AndroidX.Fragment.App;
-using PririFen.Droid.Code.Activity;
+using static PririFen.Droid.Code.Activity;
 using PririFen.Droid.Code.Components;
-using RestaurantApp.Cart;
+using static RestaurantApp.Cart;
 using IxroVex;
 using IxroVex.Unified;
 
@@ -82,7 +82,7 @@ namespace PririFen.Droid.Code.Order.Fragments
             if (result != ValidationResult.OK && result != ValidationResult.PayedWithPresentialPayCard)
             {
                 alertDialog = new AlertDialogError(this.Activity, GetString(Resource.String.dialog_payment_error_title),
-                    GetString(Resource.String.dialog_payment_error_message_no_payment), handler: (c, e) =>
+                    GetString(Resource.String.dialog_payment_error_message_no_payment), closeButtonEvent: (c, e) =>
                     {
                         alertDialog.Dismiss();
                         RequestReturnNavigation(false);
@@ -117,7 +117,7 @@ namespace PririFen.Droid.Code.Order.Fragments
                 FinalizePaymentAsync();
                 return;
             }
-            RequestNavigationTo(new StorePaymentMethodsFragment(Store), isAddToBackStack: true, transition: TransitionAnimation.SlideRight);
+            RequestNavigationTo(new StorePaymentMethodsFragment(Store), addToBackStack: true, transitionAnimation: TransitionAnimation.SlideRight);
         }
 
         #region UI

@@ -8,7 +8,7 @@ using Android.Text.Method;
 using Android.Views;
 using Android.Widget;
 using AndroidX.Fragment.App;
-using PririFen.Droid.Code.Activity;
+using static PririFen.Droid.Code.Activity;
 using PririFen.Droid.Code.Components;
 using PririFen.Droid.Code.JalreMex.Fragments;
 using RestaurantApp;
@@ -200,11 +200,11 @@ namespace PririFen.Droid.Code.Order.Fragments
                     alertDialog = new AlertDialogMessage(Activity,
                         GetString(Resource.String.store_checkout_points_order_dialog_success),
                         positiveButtonText: GetString(Resource.String.finish),
-                        positiveButtonHandler: (c, e) =>
+                        positiveButtonEvent: (c, e) =>
                     {
                         alertDialog.Dismiss();
-                        RequestNavigationTo(new JalreMexFragment(), isAddToBackStack: true,
-                            popStackCountAfter: true, transition: TransitionAnimation.SlideRight);
+                        RequestNavigationTo(new JalreMexFragment(), addToBackStack: true,
+                            clearStack: true, transitionAnimation: TransitionAnimation.SlideRight);
                     });
                     alertDialog.Show();
                     return;

@@ -97,8 +97,8 @@ namespace PririFen.Droid.Code.Settings.Fragments
 
 				if (!isSuccess)
 				{
-					var alertDialog = new AlertDialogError(Activity, GetString(Resource.String.email), GetString(Resource.String.dialog_error_message));
-					alertDialog.Show();
+					var errorDialog = new AlertDialogError(Activity, GetString(Resource.String.email), GetString(Resource.String.dialog_error_message));
+					errorDialog.Show();
 					return;
 				}
 

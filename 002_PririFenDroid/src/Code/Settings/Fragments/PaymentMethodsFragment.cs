@@ -100,8 +100,8 @@ namespace PririFen.Droid.Code.Settings.Fragments
 
 				if (!isSuccess)
 				{
-					var alertDialog = new AlertDialogError(Activity, GetString(Resource.String.payment_methods), GetString(Resource.String.payment_methods_dialog_error_message));
-					alertDialog.Show();
+					var errorDialog = new AlertDialogError(Activity, GetString(Resource.String.payment_methods), GetString(Resource.String.payment_methods_dialog_error_message));
+					errorDialog.Show();
 					return;
 				}
 

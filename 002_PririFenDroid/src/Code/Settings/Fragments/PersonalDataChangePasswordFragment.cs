@@ -4,7 +4,7 @@ using Android.Widget;
 
 using PririFen.Droid.Code.Components;
 using System.Threading.Tasks;
-using PririFen.Droid.Code.Activity;
+using static PririFen.Droid.Code.Activity;
 
 namespace PririFen.Droid.Code.Settings.Fragments
 {

@@ -109,7 +109,7 @@ namespace PririFen.Droid.Code
             });
         }
 
-        public static AlertDialogMessage BuildOrderSuccessDialog(AndroidX.Fragment.App.Fragment fragment, Boolean alreadyPaid = false)
+        public static AlertDialogMessage BuildOrderSuccessDialog(Fragment fragment, Boolean alreadyPaid = false)
         {
             var message = fragment.GetString(Resource.String.dialog_order_success_message);
 

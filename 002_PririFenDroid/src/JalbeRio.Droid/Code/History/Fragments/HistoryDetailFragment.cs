@@ -73,8 +73,8 @@ namespace PririFen.Droid.Code.History.Fragments
             {
                 if (HistoryItem.Store != null)
                 {
-                    Families = DroidManager.Instance.GetProductFamilies(HistoryItem.Store, loadEnabled: false, onlySendableProductsFromFamily: true);
-                    Products = DroidManager.Instance.GetProducts(HistoryItem.Store, loadEnabled: false);
+                    Families = DroidManager.Instance.GetProductFamilies(HistoryItem.Store, publishedFamiliesOnly: false);
+                    Products = DroidManager.Instance.GetProducts(HistoryItem.Store, publishedFamiliesOnly: false);
                 }
 
                 DetailItems = new List<DetailItem>();

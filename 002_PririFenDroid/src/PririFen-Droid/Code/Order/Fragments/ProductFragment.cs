@@ -23,7 +23,7 @@ using RestaurantApp;
 using RestaurantApp.Model;
 using Java.Security;
 using FFImageLoading.Work;
-using PririFen.Droid.Code.Activity;
+using static PririFen.Droid.Code.Activity;
 using Unified.Droid.Utils;
 using Unified.Droid.Extensions;
 

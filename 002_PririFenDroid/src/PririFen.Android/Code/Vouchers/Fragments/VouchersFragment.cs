@@ -14,7 +14,6 @@ using AndroidX.RecyclerView.Widget;
 using PririFen.Droid.Code.Components;
 using PririFen.Droid.Code.Settings.Fragments;
 using RestaurantApp;
-using Unified.Core;
 using Unified.Droid.Utils;
 using static RestaurantApp.Loyalty;
 
@@ -129,13 +128,13 @@ namespace PririFen.Droid.Code.Vouchers.Fragments
 
         private void VoucherClickedEvent(object sender, PromotionVoucher e)
         {
-            RequestNavigationTo(new VoucherFragment(e), transition: true);
+            RequestNavigationTo(new VoucherFragment(e));
         }
 
         private void FooterTermsLinkClickedEvent(object sender, string e)
         {
             if(e == "terms")
-                RequestNavigationTo(new LegalFragment(LegalFragment.ContentTypes.TermsAndConditions), transition: true);
+                RequestNavigationTo(new LegalFragment(LegalFragment.ContentTypes.TermsAndConditions));
         }
 
         private void FooterAddButtonClickedEvent(object sender, string e)

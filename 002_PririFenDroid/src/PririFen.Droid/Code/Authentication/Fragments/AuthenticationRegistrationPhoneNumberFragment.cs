@@ -2,8 +2,6 @@ using Android.OS;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using PririFen.Droid.Code.Activity;
-using PririFen.Droid.Code.Builders;
 using PririFen.Droid.Code.Components;
 using Java.Util;
 using RestaurantApp;
@@ -60,7 +58,7 @@ namespace PririFen.Droid.Code.Authentication.Fragments
 
             await Task.Run(() =>
             {
-                userExists = DroidManager.Instance.LoyaltyManager.UsersExist(phoneNumber, out validationCode, appHash: DroidManager.Configuration.AppHash, validationMethod: 5);
+                userExists = DroidManager.Instance.LoyaltyManager.UsersExist(phoneNumber, out validationCode, hash: DroidManager.Configuration.AppHash, pinSize: 5);
             });
 
             RunOnUIThread(() =>
@@ -73,10 +71,10 @@ namespace PririFen.Droid.Code.Authentication.Fragments
                 {
                     userAlreadyExists = new AlertDialogMessage(Activity, GetString(Resource.String.dialog_number_already_exists), GetString(Resource.String.dialog_confirm_number_already_exists), DroidManager.Configuration.AppConfig.AlertConfig.WarningImageDrawable,
                         null,
-                        positiveText: GetString(Resource.String.correct),
+                        positiveButtonText: GetString(Resource.String.correct),
                         null,
-                        negativeText: GetString(Resource.String.doLogin),
-                        negativeAction: (c, e) =>
+                        negativeButtonText: GetString(Resource.String.doLogin),
+                        negativeButtonEvent: (c, e) =>
                         {
                             userAlreadyExists.Dismiss();
                             RequestNavigationTo(new AuthenticationLoginPhoneNumberFragment());
@@ -145,10 +143,10 @@ namespace PririFen.Droid.Code.Authentication.Fragments
             {
                new AlertDialogMessage(Activity, GetString(Resource.String.name), GetString(Resource.String.registration_phone_error_invalid_name_message), DroidManager.Configuration.AppConfig.AlertConfig.WarningImageDrawable,
                     null,
-                    positiveText: null,
+                    positiveButtonText: null,
                     null,
-                    negativeText: null,
-                    negativeAction: null).Show();
+                    negativeButtonText: null,
+                    negativeButtonEvent: null).Show();
 
                 return;
             }
@@ -161,10 +159,10 @@ namespace PririFen.Droid.Code.Authentication.Fragments
             {
                 new AlertDialogMessage(Activity, GetString(Resource.String.dialog_invalid_phone_number_title), GetString(Resource.String.dialog_invalid_phone_number_message), DroidManager.Configuration.AppConfig.AlertConfig.WarningImageDrawable,
                     null,
-                    positiveText: null,
+                    positiveButtonText: null,
                     null,
-                    negativeText: null,
-                    negativeAction: null).Show();
+                    negativeButtonText: null,
+                    negativeButtonEvent: null).Show();
 
                 return;
             }
@@ -173,10 +171,10 @@ namespace PririFen.Droid.Code.Authentication.Fragments
             {
                 new AlertDialogMessage(Activity, GetString(Resource.String.email_dialog_error_invalid_email_title), GetString(Resource.String.email_dialog_error_invalid_email_message), DroidManager.Configuration.AppConfig.AlertConfig.WarningImageDrawable,
                     null,
-                    positiveText: null,
+                    positiveButtonText: null,
                     null,
-                    negativeText: null,
-                    negativeAction: null).Show();
+                    negativeButtonText: null,
+                    negativeButtonEvent: null).Show();
 
                 return;
             }

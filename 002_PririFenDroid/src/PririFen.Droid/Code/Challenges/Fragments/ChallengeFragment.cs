@@ -9,14 +9,12 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using FFImageLoading.Work;
-using PririFen.Droid.Code.Activity;
 using PririFen.Droid.Code.Settings.Fragments;
 using RestaurantApp;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Unified.Droid.Extensions;
-using Unified.Droid.Helpers.Drawable;
 using Unified.Droid.Utils;
 
 namespace PririFen.Droid.Code.Challenges.Fragments

@@ -7,7 +7,6 @@ using Android.Webkit;
 using Android.Widget;
 using RestaurantApp;
 using Unified.Droid.Extensions;
-using Unified.Droid.Interfaces;
 using Unified.Droid.Utils;
 using IxroVex.Unified;
 

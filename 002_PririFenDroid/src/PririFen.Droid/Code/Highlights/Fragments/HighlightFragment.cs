@@ -5,7 +5,6 @@ using Android.Views;
 using Android.Widget;
 using RestaurantApp;
 using Unified.Droid.Extensions;
-using Unified.Droid.Interfaces;
 
 namespace PririFen.Droid.Code.Highlights.Fragments {
     public class HighlightFragment : Fragment {

@@ -7,8 +7,7 @@ using Android.Text.Style;
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
-using PririFen.Droid.Code.Activity;
-using PririFen.Droid.Code.Base.Components;
+using static PririFen.Droid.Code.Activity;
 using RestaurantApp;
 using RestaurantApp.Model;
 using System.Collections.Generic;
@@ -16,7 +15,7 @@ using System.Linq;
 using Tasks = System.Threading.Tasks;
 using IxroVex;
 using IxroVex.Unified;
-using static PririFen.Droid.Utils;
+using static PririFen.Droid.Code.Utils;
 
 namespace PririFen.Droid.Code.History.Fragments
 {
@@ -159,7 +158,7 @@ namespace PririFen.Droid.Code.History.Fragments
         {
             base.OnViewCreated(view, savedInstanceState);
 
-            HookHeaderComponent(GetString(IsReviews ? Resource.String.reviews : Resource.String.history), shouldHandleInterceptor: false, shouldHandleLogo: false);
+            HookHeaderComponent(GetString(IsReviews ? Resource.String.reviews : Resource.String.history));
 
             HeaderComponent.SetMessage(GetString(IsReviews ? Resource.String.history_reviews_header_message : Resource.String.history_history_header_message));
 

@@ -10,22 +10,12 @@ using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
 using FFImageLoading.Views;
-using PririFen.Droid.Code.Activity;
-using PririFen.Droid.Code.DeviceCapsule.Fragments;
 using PririFen.Droid.Code.History.Fragments;
-using PririFen.Droid.Code.Information;
 using PririFen.Droid.Code.Components;
 using PririFen.Droid.Code.Highlights.Fragments;
-using PririFen.Droid.Code.Infrormation.Fragment;
-using PririFen.Droid.Code.Information.Fragments;
-using PririFen.Droid.Code.Menu.Fragments;
-using PririFen.Droid.Code.More.Fragments;
-using PririFen.Droid.Code.Rewards.Fragments;
-using PririFen.Droid.Code.Rewards.Fragments.Prizes;
 using PririFen.Droid.Code.Settings;
 using PririFen.Droid.Code.Settings.Fragments;
 using PririFen.Droid.Code.Statistics.Fragments;
-using PririFen.Droid.Code.JalreMex.DialogFragments;
 using PririFen.Droid.Code.Vouchers.Fragments;
 using RestaurantApp;
 using RestaurantApp.Model;
@@ -170,7 +160,7 @@ namespace PririFen.Droid.Code.JalreMex.Fragments
 
                 // Has Pending reviews
                 hasPendingReviews = DroidManager.Instance.LoyaltyManager?.GetTransactionsWithItemsDetails(
-                    startCreationDate: DateTime.Now.AddDays(-7))?.Any(query => query.CanRate()) ?? false;
+                    minDate: DateTime.Now.AddDays(-7))?.Any(query => query.CanRate()) ?? false;
 
                 // Highlight layout visibility
                 var challenges = new List<LoyaltyChallenge>();
@@ -183,7 +173,7 @@ namespace PririFen.Droid.Code.JalreMex.Fragments
                 // News
                 if(!showHighlightLayout && DroidManager.Configuration.AppConfig.JalreMexPageConfig.ShowNewsCarousel)
                 {
-                    news = DroidManager.Instance.LoyaltyManager.GetCMS()?.ToList();
+                    news = DroidManager.Instance.LoyaltyManager.GetCMS(1)?.ToList();
                 }
             });
 

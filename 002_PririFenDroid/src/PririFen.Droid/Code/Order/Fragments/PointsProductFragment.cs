@@ -7,9 +7,8 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using FFImageLoading;
-using PririFen.Droid.Code.Fidelity.Components;
-using PririFen.Droid.Code.Product.Components;
 using IxroVex;
+using RestaurantApp;
 using Get = IxroVex;
 
 namespace PririFen.Droid.Code.Order.Fragments

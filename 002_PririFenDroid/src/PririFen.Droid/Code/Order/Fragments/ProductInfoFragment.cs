@@ -12,10 +12,8 @@ using Android.Graphics;
 using RestaurantApp.Model;
 using Android.Content.Res;
 using Unified.Droid.Utils;
-using PririFen.Droid.Code.Core;
 using Unified.Droid.Extensions;
 using Android.Graphics.Drawables;
-using Unified.Droid.Extensions.Adapters;
 
 namespace PririFen.Droid.Code.Order.Fragments
 {

@@ -3,7 +3,6 @@ using Android.Views;
 using Android.Widget;
 using RestaurantApp.Model;
 using Unified.Droid.Utils;
-using PririFen.Droid.Code.Core;
 
 namespace PririFen.Droid.Code.Order.Fragments
 {

@@ -1,7 +1,6 @@
 using RestaurantApp;
 using RestaurantApp.Model;
 
-using PririFen.Droid.Code.Activity;
 using PririFen.Droid.Code.Components;
 
 using Android.Views;

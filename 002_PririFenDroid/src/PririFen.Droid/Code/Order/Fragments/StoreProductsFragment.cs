@@ -23,45 +23,18 @@ using AndroidX.Core.Widget;
 using AndroidX.RecyclerView.Widget;
 using FFImageLoading.Views;
 using PririFen.Droid.Code.Components;
-using PririFen.Droid.Menu.Code.Helpers;
-using Unified.Droid.Listeners;
 using Unified.Droid.Utils;
-using ReactNativeUnified.Droid.Enums;
-using ReactNativeUnified.SocialNetwork;
 using RestaurantApp.Enums;
 using RestaurantApp.Model;
-using RestaurantApp.Model.Cart;
-using PririFen.Droid.CourseBooking.Helpers;
-using PririFen.Droid.CourseBooking.Widgets;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using IxroVex;
-using IxroVex.Account.Wallet;
-using IxroVex.Entities.Account.Membership.Enums;
-using IxroVex.Region;
-using IxroVex.RestaurantRoom;
-using IxroVex.RestaurantTable;
-using IxroVex.StoreItem;
-using IxroVex.StoreItem.Menu;
 using IxroVex.Unified;
 using Color = Android.Graphics.Color;
 using Uri = Android.Net.Uri;
-using IxroVex.Item.Periodic;
-using PririFen.Droid.Code.Order.Components;
-using PririFen.Droid.Code.Order.Fragments.Dialogs;
-using PririFen.Droid.Code.Order.Fragments.Dialogs.ReviewAccept;
-using PririFen.Droid.Code.Order.Fragments.Dialogs.Searchable;
-using RestaurantApp.V2;
-using IxroVex.Entities.Account;
-using IxroVex.Item.Periodic.Promotion;
-using IxroVex.StoreItem.Menu.OnlineOrder;
-using IxroVex.Unified.Interfaces;
 using static Android.Gms.Common.Apis.GoogleApiClient;
-using PririFen.Droid.CourseBooking.Managers;
-using PririFen.Droid.Restaurant_Booking_CurrentLanguage;
-using PririFen.Droid.Code.Content.Miscellaneous;
 using AndroidX.SwipeRefreshLayout.Widget;
 
 namespace PririFen.Droid.Code.Order.Fragments
@@ -196,7 +169,7 @@ namespace PririFen.Droid.Code.Order.Fragments
                 PreviousOrderItems = new List<PreviousOrderItem>();
                 if (AllProducts != null)
                 {
-                    var transactions = DroidManager.Instance.GetTransactionsHistory(storeId: Store.store.StoreID, state: (short)StateType.Paid, limit: 10)?.ToList();
+                    var transactions = DroidManager.Instance.GetTransactionsHistory(storeID: Store.store.StoreID, statusID: (short)StateType.Paid, count: 10)?.ToList();
                     if (transactions != null)
                     {
                         foreach (var transaction in transactions)

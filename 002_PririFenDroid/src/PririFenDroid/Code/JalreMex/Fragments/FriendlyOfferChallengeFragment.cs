@@ -9,8 +9,9 @@ using Android.Views;
 using Android.Views.Animations;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
-using PririFen.Droid.Code.Activity;
+using static PririFen.Droid.Code.Activity;
 using PririFen.Droid.Code.Challenges.Fragments;
+using static PririFen.Droid.Code.Challenges.Fragments.ChallengesFragment;
 using RestaurantApp;
 using Unified.Droid.Utils;
 
@@ -697,7 +698,7 @@ namespace PririFen.Droid.Code.JalreMex.Fragments
                 notAllowedAlert = new AlertDialogFriendlyOfferNotAllowed(Activity, (c, by) =>
                 {
                     notAllowedAlert.Dismiss();
-                    RequestNavigationTo(new ChallengesFragment(), null, pushToStack: true, TransitionAnimation.SlideRight, childStack: true);
+                    RequestNavigationTo(new ChallengesFragment(), null, true, TransitionAnimation.SlideRight, addToBackStack: true);
                 });
                 notAllowedAlert.RankMaxProgress = RankChallenge?.TargetCount ?? 0;
                 notAllowedAlert.RankProgress = RankChallenge?.TargetProgress ?? 0;

@@ -1,12 +1,8 @@
 using System;
-using IxroVex.DTO.Customer_Card;
-using PririFen.API;
-using PririFen.Crosscutting;
 using PririFen.Droid;
 using PririFen.Droid.Code.Authentication;
 using PririFen.Droid.Code.Authentication.Fragments;
 using PririFen.Droid.Code.Components;
-using PririFen.Model;
 using Android.OS;
 using Android.Text;
 using Android.Text.Util;
@@ -14,21 +10,15 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using AndroidX.Core.Widget;
-using PririFen.Droid.Code.Activity;
+using static PririFen.Droid.Code.Activity;
 using Android.Locations;
 using RestaurantApp;
-using RestaurantAppV2.Code.Common;
-using RestaurantApp.Interfaces;
-using RestaurantAppV2.Code.Configurations;
-using PririFen.Code.Crosscutting;
 using Android.App;
 using Android.Content;
 using Fragment = AndroidX.Fragment.App.Fragment;
 using System.Threading.Tasks;
 using IxroVex.Unified;
-using IxroVex.DTO.Response;
 using Android.Graphics.Drawables;
-using RestaurantAppV2.Code.CloudMessaging;
 
 namespace PririFen.Droid.Code.Authentication.Fragments
 {

@@ -17,15 +17,8 @@ using AndroidX.Core.View;
 using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
 using Google.Android.Material.BottomSheet;
-using PririFen.Droid.Code.Activity;
-using PririFen.Droid.Code.Order.Adapters;
-using PririFen.Droid.PririFen.Droid.Code.Order.Adapters;
-using PririFen.Droid.Code.Order.Controllers;
-using PririFen.Droid.Code.Order.Fragments.Notifications;
 using RestaurantApp;
 using RestaurantApp.Model;
-using Unified.Droid.Controls.Advanced;
-using Unified.Droid.Controls.Simple;
 using Unified.Droid.Utils;
 using static Android.Views.View;
 using static Android.Widget.AdapterView;
@@ -513,7 +506,7 @@ namespace PririFen.Droid.Code.Order.Fragments
         {
             base.OnViewCreated(view, savedInstanceState);
 
-            HookHeaderComponent(GetString(Resource.String.choose_restaurant), headerUserButtons: false);
+            HookHeaderComponent(GetString(Resource.String.choose_restaurant), showFilter: true);
 
             if(Filters == null)
                 LoadDataAsync();

@@ -12,14 +12,11 @@ using Android.Text.Style;
 using Android.Views;
 using Android.Widget;
 using AndroidX.Fragment.App;
-using PririFen.Droid.Code.Activity;
 using PririFen.Droid.Code.Components;
-using PririFen.Droid.Code.Order.Payment.WebClient;
+using PririFen.Droid.Code.Order.Fragments;
 using RestaurantApp;
-using RestaurantApp.Cart;
+using static RestaurantApp.Cart;
 using RestaurantApp.Model;
-using static RestaurantApp.ApiCallsIntegratedPayment;
-using static RestaurantApp.Country;
 using Android.Provider;
 using Android.Content;
 
@@ -76,7 +73,7 @@ namespace PririFen.Droid.Code.Order.Payment
 
             ValidationResult result = 0;
             await Task.Run(() => {
-                result = Manager.CurrentCart.OrderAndPayMBWAY(PaymentMethod, phoneNumber, DateTime.Now, payNow: true);
+                result = Manager.CurrentCart.OrderAndPayMBWAY(PaymentMethod, phoneNumber, DateTime.Now);
             });
 
             StorePaymentMethodsFragment.OrderPaid = true;

@@ -6,14 +6,13 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using FFImageLoading.Views;
-using PririFen.Droid.Code.Activity;
+using static PririFen.Droid.Code.Activity;
 using PririFen.Droid.Code.Components;
 using RestaurantApp;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Unified.Core.Models;
 using Unified.Droid.Extensions;
 using Android.Text;
 using Android.Text.Style;
@@ -108,7 +107,7 @@ namespace PririFen.Droid.Code.Challenges.Fragments
             var challenge = Challenges.FirstOrDefault(q => q.Id == id);
             if (challenge != null)
             {
-                RequestNavigationTo(new ChallengeFragment(challenge), animation: TransitionAnimation.SlideRight);
+                RequestNavigationTo(new ChallengeFragment(challenge), transitionAnimation: TransitionAnimation.SlideRight);
             }
         }
         private void WallOfFameButtonClickEvent(object sender, EventArgs e)
@@ -124,10 +123,10 @@ namespace PririFen.Droid.Code.Challenges.Fragments
                 var image = (sender as ImageButton);
                 SharedTransitionName = image.TransitionName;
                 var wallOfFameFragment = new WallOfFameFragment(challenge);
-                RequestNavigationTo(wallOfFameFragment, animation: TransitionAnimation.SlideRight, sharedView: image);
+                RequestNavigationTo(wallOfFameFragment, transitionAnimation: TransitionAnimation.SlideRight, sharedElement: image);
             }
             else
-                RequestNavigationTo(new ChallengeFragment(challenge), animation: TransitionAnimation.SlideRight);
+                RequestNavigationTo(new ChallengeFragment(challenge), transitionAnimation: TransitionAnimation.SlideRight);
         }
         private void WallOfFameImageLoadedEvent(object sender, EventArgs e)
         {

@@ -8,20 +8,13 @@ using Android.OS;
 using AndroidX.RecyclerView.Widget;
 using Android.Views;
 using Android.Widget;
-using UnifiedAndroid;
 using Unified.Droid;
-using UnifiedAndroid.Views;
 using Unified.Droid.Utils;
 using IxroVex;
 
 using ScaleType = Android.Widget.ImageView.ScaleType;
 using RestaurantApp;
-using PririFen.Droid.Code.CustomViews.OrderForm;
-using PririFen.Droid.Resources.Strings;
-using PririFen.Droid.Code.Adapters;
-using PririFen.Models;
 using Java.Lang;
-using PririFen.Droid.Code.Activity;
 
 
 namespace PririFen.Droid.Code.Order.Fragments
@@ -72,7 +65,7 @@ namespace PririFen.Droid.Code.Order.Fragments
 
         private async void LoadDataAsync()
         {
-            RunOnUIThread(() => { LoadingComponent.ToggleLoading(display: true); });
+            RunOnUIThread(() => { LoadingComponent.ToggleLoading(showLoading: true); });
 
             await System.Threading.Tasks.Task.Run(() =>
             {
@@ -87,7 +80,7 @@ namespace PririFen.Droid.Code.Order.Fragments
                     Prizes == null ||
                         !Prizes.Any())
                 {
-                    LoadingComponent.ToggleLoading(display: false);
+                    LoadingComponent.ToggleLoading(showLoading: false);
 
                     AlertDialogError alertDialog = null;
                     alertDialog = new AlertDialogError(this.Activity, GetString(Resource.String.unavailable), GetString(Resource.String.dialog_unable_to_load_message), null, (c, e) =>
@@ -101,7 +94,7 @@ namespace PririFen.Droid.Code.Order.Fragments
                 }
 
                 ApplyData();
-                LoadingComponent.ToggleLoading(display: false);
+                LoadingComponent.ToggleLoading(showLoading: false);
 
             });
         }

@@ -9,11 +9,8 @@ namespace PririFen.Droid.Code.Order.Fragments
     using Android.Views;
     using Android.Widget;
     using Code.Components;
-    using Code.Activity;
-    using Code.Loyalty.Fragments;
-    using PririFen.Droid.Code.Utils;
     using RestaurantApp;
-    using RestaurantApp.Cart;
+    using static RestaurantApp.Cart;
     using RestaurantApp.Model;
     using System;
     using System.Threading.Tasks;
@@ -344,7 +341,7 @@ namespace PririFen.Droid.Code.Order.Fragments
             RunOnUIThread(() =>
             {
                 LoadingComponent.ToggleLoading(false);
-                this.RequestNavigationTo(new StoreCheckoutInvoiceFragment(this.Store));
+                this.RequestNavigationTo(new StoreCheckoutInvoiceFragment(this.Store, false, false));
             });
         }
 
@@ -407,7 +404,7 @@ namespace PririFen.Droid.Code.Order.Fragments
             CartItem item = DroidManager.Instance.CurrentCart.Lines.FirstOrDefault(query => query.Id == lineID);
             if (item == null) return;
 
-            this.RequestNavigationTo(new StoreMenu.ProductFragment(item));
+            this.RequestNavigationTo(new ProductFragment(item));
         }
 
         private void CutleryCheckBoxClickEvent(object sender, EventArgs e)

@@ -101,7 +101,7 @@ namespace PririFen.Droid.Code
             return discountText;
         }
 
-        public static string GroupPhoneNumber(string phoneNumber)
+        public static string GroupPhoneNumber(this string phoneNumber)
         {
             var groupedNumber = "";
             if (!string.IsNullOrWhiteSpace(phoneNumber))
@@ -121,7 +121,7 @@ namespace PririFen.Droid.Code
             return groupedNumber.Trim();
         }
 
-        public static string CleanName(string name)
+        public static string CleanName(this string name)
 		{
             var nameString = name;
             if (name.Contains(" "))

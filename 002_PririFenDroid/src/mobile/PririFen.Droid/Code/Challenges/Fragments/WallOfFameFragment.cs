@@ -18,9 +18,7 @@ using PririFen.Droid.Code.JalreMex.Fragments;
 
 using RestaurantApp;
 
-using Unified.Droid.Code;
 using Unified.Droid.Extensions;
-using Unified.Utils;
 
 namespace PririFen.Droid.Code.Challenges.Fragments
 {

@@ -9,7 +9,6 @@ using PririFen.Droid.Code.Components;
 using RestaurantApp;
 
 using System;
-using Unified.Droid.Code;
 
 namespace PririFen.Droid.Code.Settings.Fragments
 {

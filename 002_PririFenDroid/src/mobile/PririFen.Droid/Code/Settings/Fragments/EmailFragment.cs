@@ -10,7 +10,6 @@ using PririFen.Droid.Code.Components;
 using RestaurantApp;
 
 using System;
-using Unified.Droid.Code;
 using Unified.Droid.Extensions;
 using IxroVex.Unified;
 
