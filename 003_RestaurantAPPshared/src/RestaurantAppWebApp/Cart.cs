@@ -38,17 +38,21 @@ namespace RestaurantApp
         public enum DeliveryTypeEnum
         {
             Undefined = 0,
+            NONE = Undefined,
             TableReservation = 1,
             TakeAway = 2,
+            Takeaway = TakeAway,
             Delivery = 3,
             DeliverHere = 4,
+            Local = DeliverHere,
             Restaurant = 5
         }
 
         public enum CartTypeEnum
         {
             Products = 0,
-            Resources = 1
+            Resources = 1,
+            GetLoyaltySubscription = 2
         }
 
         public enum ValidationResult
@@ -134,7 +138,18 @@ namespace RestaurantApp
             NFCNoTagDataError = 1920,
             NFCDisabledError = 1921,
             NFCUnknownError = 1922,
-            NFCBlankICCError = 1925
+            NFCBlankICCError = 1925,
+            // Names of the app (002) for the values above
+            Success = OK,
+            Ok = OK,
+            Valid = OK,
+            OnGoing = OK,
+            None = NOTOK,
+            Unknown = NOTOK,
+            Errors = NOTOK,
+            NoNeedPayment = TransactionAlreadyPaid,
+            PayedWithPresentialPayCard = TransactionAlreadyPaid,
+            PaymentOrderPaidButFailedToConfirm = TransactionAlreadyPaid
         }
     }
 
