@@ -133,7 +133,7 @@ namespace PririFen.Droid.Code.Settings.Fragments
                 FooterComponent.HasPendingSettings = false;
                 if (IsAuthentication)
                 {
-                    Activity.StartMainApp(true);
+                    RequestNavigationTo(new AuthenticationRegistrationInvoiceFragment(UserProfile));
                     return;
                 }
                 else
