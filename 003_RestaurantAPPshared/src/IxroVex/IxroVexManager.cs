@@ -7,11 +7,8 @@ using RestaurantApp;
 using RestaurantApp.Model;
 using RestaurantApp.GoogleMapPlaceAPI;
 using Newtonsoft.Json.Converters;
-using RestaurantApp.Http;
-using RestaurantApp.SocketIO;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using RestaurantApp.Enums;
 using static RestaurantApp.Model.UserLogin;
 
 namespace IxroVex
@@ -456,7 +453,7 @@ namespace IxroVex
 		private string appColor { get; set; } = "#DB3D32";
 
 
-		public IxroVexManager(string apiKey, string apiSecret, string baseAddress = null, int? loyaltyUnity = null, int? codEmpresa = null, string loyaltyAppToken = null, bool loadInit = true, bool isKiosk = false, string urlSocket = null, bool saveDataOffline = false, bool logHttpErros = false, string logPath = null, string offlineDataPath = null, int apiVersion = 1) : base(apiKey, apiSecret, baseAddress, loyaltyUnity, codEmpresa, loyaltyAppToken, loadInit, isKiosk, urlSocket, saveDataOffline, logHttpErros, logPath, offlineDataPath, apiVersion)
+		public IxroVexManager(string apiKey, string apiSecret, string baseAddress = null, int? loyaltyUnity = null, int? codEmpresa = null, string loyaltyAppToken = null, bool loadInit = true, bool isKiosk = false, string urlSocket = null, bool saveDataOffline = false, bool logHttpErrors = false, string logPath = null, string offlineDataPath = null, int apiVersion = 1) : base(apiKey, apiSecret, baseAddress, loyaltyUnity, codEmpresa, loyaltyAppToken, loadInit, isKiosk, urlSocket, saveDataOffline, logHttpErrors, logPath, offlineDataPath, apiVersion)
 		{
 		}
 
