@@ -24,7 +24,7 @@ namespace PririFen.Droid.Code.Splash.Activities
 		{
 			base.OnCreate(savedInstanceState);
 
-			SetContentView(Resource.Layout.SplashActivityLayout);
+			SetContentView(Resource.Layout.ActivityLayout);
 
 			ScreenUtils.InitializeScreenUtils(Resources.DisplayMetrics);
 
