@@ -116,12 +116,9 @@ namespace PririFen.Droid.Code.Components
 				LayoutInflater.From(view.Context).Inflate(Resource.Layout.ComponentTextFieldLayout, ContainerView);
 			}
 
-			if (InputConfig != null)
+			if (InputConfig?.InputTextTypeface != null)
 			{
-				if (InputConfig.InputTextTypeface != null)
-				{
-					InputView.Typeface = InputConfig.InputTextTypeface;
-				}
+				InputView.Typeface = InputConfig.InputTextTypeface;
 			}
 			ToggleLabelState(false);
 
