@@ -2,8 +2,8 @@ using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using PririFen.Droid.Code.Activity;
 using PririFen.Droid.Code.Components;
+using PririFen.Droid.Code.Order.Payment;
 using RestaurantApp;
 using RestaurantApp.Model;
 using System;
@@ -160,8 +160,6 @@ namespace PririFen.Droid.Code.Order.Fragments
             }
             switch (paymentMethod.MethodType)
             {
-                case PaymentMethodStore.PayMethodType.MultibancoSIBS:
-                case PaymentMethodStore.PayMethodType.MBWaveSIBS:
                 case PaymentMethodStore.PayMethodType.CreditCardSIBS:
                     RequestNavigationTo(new PaymentMethodSIBSFragment(paymentMethod));
                     break;

@@ -10,7 +10,6 @@ using PririFen.Droid.Code.Components;
 using RestaurantApp;
 
 using System;
-using Unified.Droid.Code;
 using Unified.Droid.Extensions;
 using IxroVex.Unified;
 
@@ -133,7 +132,7 @@ namespace PririFen.Droid.Code.Settings.Fragments
                 FooterComponent.HasPendingSettings = false;
                 if (IsAuthentication)
                 {
-                    Activity.StartMainApp(true);
+                    RequestNavigationTo(new AuthenticationRegistrationInvoiceFragment(UserProfile));
                     return;
                 }
                 else
