@@ -35,6 +35,9 @@ namespace PririFen.Device
                 DeviceData.Folder = dataFolder;
             }
             AppHost.AppAssembly = FindApp();
+            // a fresh phone: nothing left on screen or in the shade by an earlier driver in this process
+            AppHost.Reset();
+            ExtrasState.Reset();
         }
 
         // the app is the assembly beside this one marked [assembly: ResourceDesigner(..., IsApplication = true)]
@@ -300,6 +303,12 @@ namespace PririFen.Device
         private static string Render()
         {
             var screen = new StringBuilder();
+            // open dialogs first, the top one first: they cover the activity
+            foreach (var dialog in AppHost.Dialogs.Reverse())
+            {
+                screen.AppendLine("[dialog]");
+                RenderTree(screen, dialog.Window.DecorView, 1);
+            }
             var activity = AppHost.CurrentActivity;
             if (activity == null)
             {
@@ -309,11 +318,6 @@ namespace PririFen.Device
             {
                 screen.AppendLine("[" + activity.GetType().Name + "]");
                 RenderTree(screen, activity.Window.DecorView, 1);
-            }
-            foreach (var dialog in AppHost.Dialogs)
-            {
-                screen.AppendLine("[dialog]");
-                RenderTree(screen, dialog.Window.DecorView, 1);
             }
             var notifications = NotificationShade.Entries;
             if (notifications.Count > 0)
