@@ -342,7 +342,7 @@ namespace Android.Views
 
         Android.Graphics.Drawables.Drawable Drawable(string value)
         {
-            if (value.StartsWith("#"))
+            if (value.StartsWith("#") || value.StartsWith("@android:color/"))
                 return new Android.Graphics.Drawables.ColorDrawable(new Android.Graphics.Color(AppHost.Resources.ResolveColor(value)));
             return Context.Resources.GetDrawable(AppHost.Resources.ResolveReference(value));
         }
