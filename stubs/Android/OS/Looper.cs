@@ -73,6 +73,17 @@ namespace Android.OS
         {
             lock (queue)
                 queue.Clear();
+            outsideThreads = BusyPoolThreads();
+        }
+
+        // pool threads busy before the app starts (a test runner's, a server's): not the app's background work
+        int outsideThreads;
+
+        static int BusyPoolThreads()
+        {
+            ThreadPool.GetAvailableThreads(out var available, out _);
+            ThreadPool.GetMaxThreads(out var maximum, out _);
+            return maximum - available;
         }
 
         void Loop()
@@ -141,9 +152,7 @@ namespace Android.OS
             }
             if (Volatile.Read(ref pendingOperations) > 0)
                 return true;
-            ThreadPool.GetAvailableThreads(out var available, out _);
-            ThreadPool.GetMaxThreads(out var maximum, out _);
-            return maximum - available > ownPoolThreads;
+            return BusyPoolThreads() > Math.Max(ownPoolThreads, outsideThreads);
         }
 
         /// <summary>

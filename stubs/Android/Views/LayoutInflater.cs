@@ -59,7 +59,8 @@ namespace Android.Views
 
     public partial class LayoutInflater : Java.Lang.Object
     {
-        static readonly Dictionary<string, Type> viewTypes = new Dictionary<string, Type>();
+        // tag → view class, per app assembly (each device loads the app anew)
+        static readonly Dictionary<(Assembly, string), Type> viewTypes = new Dictionary<(Assembly, string), Type>();
 
         LayoutInflater(Context context) { Context = context; }
 
@@ -176,7 +177,7 @@ namespace Android.Views
         {
             lock (viewTypes)
             {
-                if (viewTypes.TryGetValue(tag, out var known))
+                if (viewTypes.TryGetValue((AppHost.AppAssembly, tag), out var known))
                     return known;
                 Type found = null;
                 var host = typeof(View).Assembly;
@@ -197,7 +198,7 @@ namespace Android.Views
                 }
                 if (found != null && !typeof(View).IsAssignableFrom(found))
                     found = null;
-                viewTypes[tag] = found;
+                viewTypes[(AppHost.AppAssembly, tag)] = found;
                 return found;
             }
         }
