@@ -309,7 +309,7 @@ namespace PririFen.Backend
 			var code = string.Concat(Enumerable.Range(0, Math.Clamp(size, 4, 8)).Select(_ => RandomNumberGenerator.GetInt32(10)));
 			SmsCodes[Digits(phone)] = code;
 			LastSmsCode = code;
-			Sms(phone, $"PririFen: o seu código de segurança é {code}" + (string.IsNullOrEmpty(hash) ? "" : " " + hash));
+			Sms(phone, $"Código de segurança PririFen: {code}" + (string.IsNullOrEmpty(hash) ? "" : " " + hash));
 			return code;
 		}
 
