@@ -243,6 +243,13 @@ namespace PririFen.Device
             return Screen();
         }
 
+        /// <summary>The person waits: the app's clock moves on (delayed work and countdowns fall due).</summary>
+        public string Wait(TimeSpan time)
+        {
+            AppHost.AdvanceTime(time);
+            return Screen();
+        }
+
         /// <summary>A Firebase message arrives: "title" and "body" make its notification part, the rest its data.</summary>
         public string Push(IDictionary<string, string> values)
         {

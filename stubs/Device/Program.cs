@@ -22,6 +22,7 @@ namespace PririFen.Device
   push KEY=VALUE ...      a Firebase message (title=, body= make its notification)
   sms TEXT                an SMS arrives
   notification N          tap notification N of the shade
+  wait SECONDS            let time pass
   quit";
 
         public static int Main(string[] args)
@@ -93,6 +94,8 @@ namespace PririFen.Device
                     return device.Push(Pairs(words));
                 case "sms":
                     return device.Sms(rest);
+                case "wait":
+                    return device.Wait(TimeSpan.FromSeconds(double.Parse(Word(words, 0), System.Globalization.CultureInfo.InvariantCulture)));
                 case "notification":
                     return device.Notification(int.Parse(Word(words, 0)));
                 default:
