@@ -183,6 +183,17 @@ namespace AndroidX.Fragment.App
             if (!added.Remove(fragment))
                 return;
             fragment.IsRemoving = true;
+            // as on Android, a fragment leaving with an exit animation keeps its activity until the animation has run
+            if (!keepInstance && exitAnim != 0 && fragment.State > FragmentState.Created)
+            {
+                MoveToState(fragment, FragmentState.Created, exitAnim);
+                Android.OS.Looper.MainLooper.Post(() =>
+                {
+                    if (!added.Contains(fragment) && fragment.State == FragmentState.Created)
+                        MoveToState(fragment, FragmentState.Initializing, 0);
+                });
+                return;
+            }
             MoveToState(fragment, keepInstance ? (FragmentState)Math.Min((int)state, (int)FragmentState.Created) : FragmentState.Initializing, exitAnim);
         }
 
