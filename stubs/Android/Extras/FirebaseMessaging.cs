@@ -18,12 +18,13 @@ namespace Firebase.Messaging
 
         private static FirebaseMessagingService appService;
 
-        /// <summary>Device hook: the app's service ([IntentFilter] for MESSAGING_EVENT), created once; null if the app has none.</summary>
+        /// <summary>Device hook: the app's service ([IntentFilter] for MESSAGING_EVENT), created once per app process (a new
+        /// device loads the app anew); null if the app has none.</summary>
         public static FirebaseMessagingService AppService
         {
             get
             {
-                if (appService == null)
+                if (appService == null || appService.GetType().Assembly != Android.Host.AppHost.AppAssembly)
                 {
                     var type = Android.Host.AppHost.AppAssembly.GetTypes().FirstOrDefault(t => typeof(FirebaseMessagingService).IsAssignableFrom(t) && !t.IsAbstract
                         && t.GetCustomAttributes<Android.Content.IntentFilterAttribute>().Any(filter => filter.Actions.Contains(MessagingEvent)));
