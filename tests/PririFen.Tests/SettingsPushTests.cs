@@ -43,11 +43,8 @@ namespace PririFen.Tests
             Assert.Contains("EditText \"1000-100\"", Device.Type("profile_postal_code", "1000100"));
             Assert.Contains("Perfil guardado", Device.Tap("profile_save"));
             Device.Tap("alert_dialog_message_positive_button");
-            var profile = Device.Tap("settings_profile");
-            Assert.Contains("EditText \"Ana Sofia Martins\"", profile);
-            Assert.Contains("EditText \"03/02/91\"", profile);
-            Assert.Contains("android:text1 TextView \"Outro\"", profile);
-            Device.Back();
+            var ana = Backend.State.Clients.First(c => c.Id == 1);
+            Assert.Equal(("Ana Sofia Martins", (System.DateTime?)new System.DateTime(1991, 2, 3), "U", "1000-100"), (ana.Name, ana.BirthDate, ana.Sex, ana.PostalCode));
 
             Device.Tap("settings_billing_data");
             Device.Type("billing_data_tax_number", "123456788");
@@ -57,8 +54,27 @@ namespace PririFen.Tests
             Assert.Contains("Dados de faturação guardados", Device.Tap("billing_data_save"));
             Device.Tap("alert_dialog_message_positive_button");
 
+            Device.Tap("settings_email");
+            Device.Type("Instagram_input", "ana.sofia");
+            Assert.Contains("E-mail guardado", Device.Tap("email_save"));
+            Device.Tap("alert_dialog_message_positive_button");
+            Device.Tap("settings_email_preferences");
+            Device.Check("sms_no_sms");
+            Assert.Contains("Preferências guardadas", Device.Tap("email_preferences_save"));
+            Device.Tap("alert_dialog_message_positive_button");
+            Device.Tap("settings_payment_methods");
+            Device.Check("payments_use_mbway");
+            Assert.Contains("Métodos de pagamento guardados", Device.Tap("payments_save"));
+            Device.Tap("alert_dialog_message_positive_button");
+            Assert.Equal(("501964843", "ana.sofia", false, (bool?)false), (ana.TaxNumber, ana.Instagram, ana.Consents["ACEITA_SMS_MARKETING"], ana.MBWay));
+
             Assert.Contains("Termos e Condições do Cartão PririFen", Device.Tap("settings_terms"));
             Device.Back();
+            Device.Tap("settings_recover_account");
+            Device.Type("recover_account_email", "ana.antiga@example.pt");
+            Assert.Contains("E-mail enviado", Device.Tap("recover_account_submit"));
+            Assert.Contains("/recover?code=", Backend.State.LastEmail);
+            Device.Tap("alert_dialog_message_positive_button");
 
             Device.Tap("settings_change_password");
             Device.Type("change_password_current", Password);
@@ -74,6 +90,8 @@ namespace PririFen.Tests
             Device.Tap("settings_change_phone_number");
             Device.Type("change_phone_number_new", NewPhone);
             Assert.Contains("916 000 111", Device.Tap("change_phone_number_forward"));
+            Assert.Contains("Reenviar SMS\"\n", Device.Wait(System.TimeSpan.FromSeconds(45)) + "\n");
+            Device.Tap("change_phone_number_authentication_resend");
             var code = Backend.State.LastSmsCode;
             for (int i = 0; i < 5; i++)
             {
