@@ -104,7 +104,8 @@ namespace PririFen.Device
         }
 
         /// <summary>Taps the n-th visible view with that id (1 = the first), on the top dialog when one is open. A tap on a
-        /// text with a link taps the link; a view that takes no clicks passes the tap to the clickable view around it.</summary>
+        /// text with a link taps the link; a view that takes no clicks passes the tap to the clickable view laid over it
+        /// (a child filling it, drawn last) or else to the clickable view around it.</summary>
         public string Tap(string id, int n = 1)
         {
             var view = Find(id, n);
@@ -116,6 +117,11 @@ namespace PririFen.Device
             }
             var target = AppHost.Read(() =>
             {
+                var cover = view.Clickable || view.HasOnClickListeners ? null : Cover(view);
+                if (cover != null)
+                {
+                    return cover;
+                }
                 for (var current = view; current != null; current = current.Parent as View)
                 {
                     if (current.Clickable || current.HasOnClickListeners)
@@ -130,6 +136,30 @@ namespace PririFen.Device
                 throw new InvalidOperationException(id + " is disabled");
             }
             return Screen();
+        }
+
+        // the clickable view drawn last that fills the view (through children that fill their parents), as a finger finds it
+        private static View Cover(View view)
+        {
+            if (!(view is ViewGroup group))
+            {
+                return null;
+            }
+            var shown = Enumerable.Range(0, group.ChildCount).Select(group.GetChildAt).Where(v => v.IsShown).Reverse().ToList();
+            foreach (var child in shown)
+            {
+                bool Fills(int size, int? parentSize) => size == ViewGroup.LayoutParams.MatchParent || (shown.Count == 1 && parentSize == ViewGroup.LayoutParams.WrapContent);
+                if (child.LayoutParameters == null || !Fills(child.LayoutParameters.Width, view.LayoutParameters?.Width) || !Fills(child.LayoutParameters.Height, view.LayoutParameters?.Height))
+                {
+                    continue;
+                }
+                var cover = child.Clickable || child.HasOnClickListeners ? child : Cover(child);
+                if (cover != null)
+                {
+                    return cover;
+                }
+            }
+            return null;
         }
 
         /// <summary>Types the text, key by key, in the EditText with that id or the first one inside it (what was there
