@@ -405,6 +405,11 @@ namespace PririFen.Device
             {
                 case TextView textView:
                     text = textView.Text;
+                    // a password field shows dots, as Android's TextView does (class text + password, or number + password)
+                    if (textView is EditText && text != null && ((int)textView.InputType & 0xfff) is 0x81 or 0xe1 or 0x12)
+                    {
+                        text = new string('•', text.Length);
+                    }
                     if (textView is CompoundButton button)
                     {
                         marks.Add(button.Checked ? "[x]" : "[ ]");
