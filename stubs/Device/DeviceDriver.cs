@@ -136,13 +136,7 @@ namespace PririFen.Device
         /// is cleared first).</summary>
         public string Type(string id, string text)
         {
-            var view = Find(id, 1);
-            var edit = AppHost.Read(() => view as EditText ?? Descendants(view).OfType<EditText>().FirstOrDefault(e => e.IsShown))
-                ?? throw new InvalidOperationException(id + " has no text field");
-            if (!AppHost.Read(() => edit.Enabled))
-            {
-                throw new InvalidOperationException(id + " is disabled");
-            }
+            var edit = Field(id);
             AppHost.Run(() =>
             {
                 edit.RequestFocus();
@@ -153,6 +147,27 @@ namespace PririFen.Device
                 }
             });
             return Screen();
+        }
+
+        /// <summary>The keyboard's action key (Done) in that text field.</summary>
+        public string Done(string id)
+        {
+            var edit = Field(id);
+            AppHost.Run(() => edit.OnEditorAction(Android.Views.InputMethods.ImeAction.Done));
+            return Screen();
+        }
+
+        // the EditText with that id, or the one inside it
+        private EditText Field(string id)
+        {
+            var view = Find(id, 1);
+            var edit = AppHost.Read(() => view as EditText ?? Descendants(view).OfType<EditText>().FirstOrDefault(e => e.IsShown))
+                ?? throw new InvalidOperationException(id + " has no text field");
+            if (!AppHost.Read(() => edit.Enabled))
+            {
+                throw new InvalidOperationException(id + " is disabled");
+            }
+            return edit;
         }
 
         /// <summary>Taps a checkbox, radio button or switch (a radio button only ever checks).</summary>

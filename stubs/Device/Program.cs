@@ -14,6 +14,7 @@ namespace PririFen.Device
   screen                  print the screen
   tap ID [N]              tap the N-th visible view with that id (default 1)
   type ID TEXT            type TEXT in the EditText with that id (or the one inside it)
+  done ID                 the keyboard's Done key in that text field
   check ID                check / uncheck a checkbox, radio button or switch
   back                    the back key
   refresh ID              pull the list down to refresh
@@ -79,6 +80,8 @@ namespace PririFen.Device
                     return device.Tap(Word(words, 0), words.Length > 1 ? int.Parse(words[1]) : 1);
                 case "type":
                     return device.Type(Word(words, 0), rest.Substring(words[0].Length).Trim());
+                case "done":
+                    return device.Done(Word(words, 0));
                 case "check":
                     return device.Check(Word(words, 0));
                 case "back":
