@@ -104,7 +104,8 @@ namespace PririFen.Device
         }
 
         /// <summary>Taps the n-th visible view with that id (1 = the first), on the top dialog when one is open. A tap on a
-        /// text with a link taps the link; a view that takes no clicks passes the tap to the clickable view around it.</summary>
+        /// text with a link taps the link; a view that takes no clicks passes the tap to a clickable child laid over it, else to
+        /// the clickable view around it.</summary>
         public string Tap(string id, int n = 1)
         {
             var view = Find(id, n);
@@ -116,6 +117,11 @@ namespace PririFen.Device
             }
             var target = AppHost.Read(() =>
             {
+                var cover = Cover(view);
+                if (cover != null)
+                {
+                    return cover;
+                }
                 for (var current = view; current != null; current = current.Parent as View)
                 {
                     if (current.Clickable || current.HasOnClickListeners)
@@ -130,6 +136,19 @@ namespace PririFen.Device
                 throw new InvalidOperationException(id + " is disabled");
             }
             return Screen();
+        }
+
+        // the view, when it takes clicks, else the top clickable child laid over all of it (as Android's touch reaches it)
+        private static View Cover(View view)
+        {
+            if (view.Clickable || view.HasOnClickListeners)
+            {
+                return view;
+            }
+            var children = view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).Select(group.GetChildAt).Where(c => c.IsShown).Reverse().ToList() : new List<View>();
+            return children.Where(c => c.LayoutParameters is { Width: ViewGroup.LayoutParams.MatchParent } size
+                    && (size.Height == ViewGroup.LayoutParams.MatchParent || children.Count == 1))
+                .Select(Cover).FirstOrDefault(c => c != null);
         }
 
         /// <summary>Types the text, key by key, in the EditText with that id or the first one inside it (what was there
