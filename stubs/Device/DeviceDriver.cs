@@ -378,7 +378,10 @@ namespace PririFen.Device
                 screen.AppendLine("[intents sent]");
                 foreach (var recorded in intents.Skip(Math.Max(0, intents.Count - 3)))
                 {
-                    screen.AppendLine("  " + recorded.Intent);
+                    // a chooser is the share sheet: its title and the intent it offers to the apps
+                    screen.AppendLine("  " + (recorded.Intent.Action == Android.Content.Intent.ActionChooser
+                        ? "chooser \"" + recorded.Intent.GetStringExtra(Android.Content.Intent.ExtraTitle) + "\": " + recorded.Intent.GetParcelableExtra(Android.Content.Intent.ExtraIntent)
+                        : recorded.Intent.ToString()));
                 }
             }
             return screen.ToString().TrimEnd();

@@ -106,6 +106,8 @@ namespace Android.Content
         public Intent AddCategory(string category) { Categories.Add(category); return this; }
         public Intent SetClass(Context packageContext, Type type) { Component = new ComponentName(packageContext, type); return this; }
 
-        public override string ToString() => $"Intent {{ act={Action} dat={Data} typ={Type} cmp={Component?.ClassName} }}";
+        // as Android's Intent.toString: only the parts that are set
+        public override string ToString() => "Intent { " + (Action != null ? $"act={Action} " : "") + (Data != null ? $"dat={Data} " : "")
+            + (Type != null ? $"typ={Type} " : "") + (Component != null ? $"cmp={Component.ClassName} " : "") + (extras != null ? "(has extras) " : "") + "}";
     }
 }
