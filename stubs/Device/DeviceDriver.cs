@@ -418,6 +418,29 @@ namespace PririFen.Device
             }
         }
 
+        // what a QR code reader reads on the bitmap (transparent pixels show the white screen behind), null when none
+        private static string Scan(Android.Graphics.Bitmap bitmap)
+        {
+            var pixels = new int[bitmap.Width * bitmap.Height];
+            bitmap.GetPixels(pixels, 0, bitmap.Width, 0, 0, bitmap.Width, bitmap.Height);
+            var luminances = pixels.Select(p =>
+            {
+                int alpha = (p >> 24) & 0xFF;
+                int gray = (((p >> 16) & 0xFF) * 299 + ((p >> 8) & 0xFF) * 587 + (p & 0xFF) * 114) / 1000;
+                return (byte)((gray * alpha + 255 * (255 - alpha)) / 255);
+            }).ToArray();
+            var source = new ZXing.RGBLuminanceSource(luminances, bitmap.Width, bitmap.Height, ZXing.RGBLuminanceSource.BitmapFormat.Gray8);
+            try
+            {
+                return new ZXing.QrCode.QRCodeReader().decode(new ZXing.BinaryBitmap(new ZXing.Common.HybridBinarizer(source)),
+                    new Dictionary<ZXing.DecodeHintType, object> { [ZXing.DecodeHintType.PURE_BARCODE] = true })?.Text;
+            }
+            catch (ZXing.ReaderException)
+            {
+                return null;
+            }
+        }
+
         private static string Describe(View view)
         {
             string id = IdName(view);
@@ -437,6 +460,14 @@ namespace PririFen.Device
                     if (text != null && text.Length > 120)
                     {
                         text = text.Substring(0, 120) + "...";
+                    }
+                    break;
+                case ImageView image when image.Drawable is Android.Graphics.Drawables.BitmapDrawable { Bitmap: not null } drawable:
+                    // a code a reader can scan shows what it carries
+                    var code = Scan(drawable.Bitmap);
+                    if (code != null)
+                    {
+                        marks.Add("[QR \"" + code + "\"]");
                     }
                     break;
                 case SwipeRefreshLayout swipe when swipe.Refreshing:
