@@ -12,7 +12,7 @@ namespace PririFen.Tests
             Assert.Contains("footer_root", LogIn());
 
             var restarted = new PririFen.Device.DeviceDriver(DataFolder).Launch();
-            Assert.Contains("footer_root", restarted);
+            Assert.Contains("highlight_action", restarted); // the main app opens on the start-up highlight (the featured news)
             Assert.DoesNotContain("login_phone_number_forward", restarted);
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Graphics;
@@ -8,6 +9,7 @@ using AndroidX.Core.Content;
 using AndroidX.Core.Content.Resources;
 using Firebase.Messaging;
 using PririFen.Droid.Code.Authentication.Fragments;
+using PririFen.Droid.Code.Highlights.Fragments;
 using PririFen.Droid.Code.Settings.Fragments;
 using Unified.Droid.Utils;
 
@@ -48,6 +50,12 @@ namespace PririFen.Droid.Code.Splash.Activities
 			await Task.Run(() =>
 			{
 				userLogged = DroidManager.Instance.UserLogged;
+
+				// The start-up highlight: the news item marked as featured, shown before the home screen
+				if (userLogged)
+				{
+					HighlightFragment.Highlight = DroidManager.Instance.LoyaltyManager?.GetCMS(1)?.FirstOrDefault(query => query.Destaque == true);
+				}
 			});
 
 			RunOnUiThread(() =>
