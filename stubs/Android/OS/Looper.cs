@@ -42,6 +42,7 @@ namespace Android.OS
 
         Looper()
         {
+            outsideThreads = BusyPoolThreads();
             thread = new Thread(Loop) { IsBackground = true, Name = "main" };
             thread.Start();
         }
