@@ -104,8 +104,8 @@ namespace PririFen.Device
         }
 
         /// <summary>Taps the n-th visible view with that id (1 = the first), on the top dialog when one is open. A tap on a
-        /// text with a link taps the link; a view that takes no clicks passes the tap to the clickable view laid over it
-        /// (a child filling it, drawn last) or else to the clickable view around it.</summary>
+        /// text with a link taps the link; a view that takes no clicks passes the tap to a clickable child laid over it, else to
+        /// the clickable view around it.</summary>
         public string Tap(string id, int n = 1)
         {
             var view = Find(id, n);
@@ -117,7 +117,7 @@ namespace PririFen.Device
             }
             var target = AppHost.Read(() =>
             {
-                var cover = view.Clickable || view.HasOnClickListeners ? null : Cover(view);
+                var cover = Cover(view);
                 if (cover != null)
                 {
                     return cover;
@@ -138,28 +138,17 @@ namespace PririFen.Device
             return Screen();
         }
 
-        // the clickable view drawn last that fills the view (through children that fill their parents), as a finger finds it
+        // the view, when it takes clicks, else the top clickable child laid over all of it (as Android's touch reaches it)
         private static View Cover(View view)
         {
-            if (!(view is ViewGroup group))
+            if (view.Clickable || view.HasOnClickListeners)
             {
-                return null;
+                return view;
             }
-            var shown = Enumerable.Range(0, group.ChildCount).Select(group.GetChildAt).Where(v => v.IsShown).Reverse().ToList();
-            foreach (var child in shown)
-            {
-                bool Fills(int size, int? parentSize) => size == ViewGroup.LayoutParams.MatchParent || (shown.Count == 1 && parentSize == ViewGroup.LayoutParams.WrapContent);
-                if (child.LayoutParameters == null || !Fills(child.LayoutParameters.Width, view.LayoutParameters?.Width) || !Fills(child.LayoutParameters.Height, view.LayoutParameters?.Height))
-                {
-                    continue;
-                }
-                var cover = child.Clickable || child.HasOnClickListeners ? child : Cover(child);
-                if (cover != null)
-                {
-                    return cover;
-                }
-            }
-            return null;
+            var children = view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).Select(group.GetChildAt).Where(c => c.IsShown).Reverse().ToList() : new List<View>();
+            return children.Where(c => c.LayoutParameters is { Width: ViewGroup.LayoutParams.MatchParent } size
+                    && (size.Height == ViewGroup.LayoutParams.MatchParent || children.Count == 1))
+                .Select(Cover).FirstOrDefault(c => c != null);
         }
 
         /// <summary>Types the text, key by key, in the EditText with that id or the first one inside it (what was there
@@ -404,7 +393,10 @@ namespace PririFen.Device
                 screen.AppendLine("[intents sent]");
                 foreach (var recorded in intents.Skip(Math.Max(0, intents.Count - 3)))
                 {
-                    screen.AppendLine("  " + recorded.Intent);
+                    // a chooser is the share sheet: its title and the intent it offers to the apps
+                    screen.AppendLine("  " + (recorded.Intent.Action == Android.Content.Intent.ActionChooser
+                        ? "chooser \"" + recorded.Intent.GetStringExtra(Android.Content.Intent.ExtraTitle) + "\": " + recorded.Intent.GetParcelableExtra(Android.Content.Intent.ExtraIntent)
+                        : recorded.Intent.ToString()));
                 }
             }
             return screen.ToString().TrimEnd();
@@ -441,6 +433,29 @@ namespace PririFen.Device
             }
         }
 
+        // what a QR code reader reads on the bitmap (transparent pixels show the white screen behind), null when none
+        private static string Scan(Android.Graphics.Bitmap bitmap)
+        {
+            var pixels = new int[bitmap.Width * bitmap.Height];
+            bitmap.GetPixels(pixels, 0, bitmap.Width, 0, 0, bitmap.Width, bitmap.Height);
+            var luminances = pixels.Select(p =>
+            {
+                int alpha = (p >> 24) & 0xFF;
+                int gray = (((p >> 16) & 0xFF) * 299 + ((p >> 8) & 0xFF) * 587 + (p & 0xFF) * 114) / 1000;
+                return (byte)((gray * alpha + 255 * (255 - alpha)) / 255);
+            }).ToArray();
+            var source = new ZXing.RGBLuminanceSource(luminances, bitmap.Width, bitmap.Height, ZXing.RGBLuminanceSource.BitmapFormat.Gray8);
+            try
+            {
+                return new ZXing.QrCode.QRCodeReader().decode(new ZXing.BinaryBitmap(new ZXing.Common.HybridBinarizer(source)),
+                    new Dictionary<ZXing.DecodeHintType, object> { [ZXing.DecodeHintType.PURE_BARCODE] = true })?.Text;
+            }
+            catch (ZXing.ReaderException)
+            {
+                return null;
+            }
+        }
+
         private static string Describe(View view)
         {
             string id = IdName(view);
@@ -465,6 +480,14 @@ namespace PririFen.Device
                     if (text != null && text.Length > 120)
                     {
                         text = text.Substring(0, 120) + "...";
+                    }
+                    break;
+                case ImageView image when image.Drawable is Android.Graphics.Drawables.BitmapDrawable { Bitmap: not null } drawable:
+                    // a code a reader can scan shows what it carries
+                    var code = Scan(drawable.Bitmap);
+                    if (code != null)
+                    {
+                        marks.Add("[QR \"" + code + "\"]");
                     }
                     break;
                 case SwipeRefreshLayout swipe when swipe.Refreshing:
