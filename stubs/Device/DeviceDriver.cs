@@ -234,6 +234,41 @@ namespace PririFen.Device
             return (retrieved ? "" : "(the app is not waiting for an SMS)\n") + Screen();
         }
 
+        /// <summary>Picks a contact in the contact picker the app opened (the latest ACTION_PICK it sent): the phone's contacts
+        /// app answers it with that contact, whose name and number the app reads through the content resolver.</summary>
+        public string Contact(string name, string phoneNumber)
+        {
+            var request = AppHost.Intents.LastOrDefault(i => i.Intent.Action == Android.Content.Intent.ActionPick && i.RequestCode >= 0)
+                ?? throw new InvalidOperationException("the app has not opened the contact picker");
+            var uri = ContactsApp.Add(name, phoneNumber);
+            AppHost.AnswerActivityResult(request, Result.Ok, new Android.Content.Intent().SetData(uri));
+            return Screen();
+        }
+
+        // the phone's contacts app: answers content://com.android.contacts/data/N with the contact picked as N
+        private sealed class ContactsApp : Android.Content.ContentProvider
+        {
+            private static readonly List<string[]> picked = new List<string[]>();
+
+            public static Android.Net.Uri Add(string name, string phoneNumber)
+            {
+                Android.Content.ContentResolver.RegisterProvider("com.android.contacts", new ContactsApp());
+                picked.Add(new[] { name, phoneNumber });
+                return Android.Net.Uri.Parse("content://com.android.contacts/data/" + picked.Count);
+            }
+
+            public override Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
+            {
+                var cursor = new Android.Database.MatrixCursor(projection);
+                if (int.TryParse(uri.ToString().Substring(uri.ToString().LastIndexOf('/') + 1), out int n) && n >= 1 && n <= picked.Count)
+                {
+                    cursor.AddRow(projection.Select(column => column == Android.Provider.ContactsContract.Contacts.InterfaceConsts.DisplayNamePrimary ? picked[n - 1][0]
+                        : column == Android.Provider.ContactsContract.CommonDataKinds.Phone.Number ? (object)picked[n - 1][1] : null).ToArray());
+                }
+                return cursor;
+            }
+        }
+
         /// <summary>Taps notification n (1 = the first) of the shade.</summary>
         public string Notification(int n)
         {
@@ -359,7 +394,11 @@ namespace PririFen.Device
                 screen.AppendLine("[intents sent]");
                 foreach (var recorded in intents.Skip(Math.Max(0, intents.Count - 3)))
                 {
-                    screen.AppendLine("  " + recorded.Intent);
+                    // a chooser: the intent it offers to the apps that take it, with what is shared
+                    var target = recorded.Intent.GetParcelableExtra(Android.Content.Intent.ExtraIntent) as Android.Content.Intent;
+                    screen.AppendLine("  " + recorded.Intent + (target == null ? "" : " -> " + target
+                        + (target.GetStringExtra(Android.Content.Intent.ExtraText) is string text ? " text=\"" + text.Replace("\n", "\\n") + "\"" : "")
+                        + (target.GetParcelableExtra(Android.Content.Intent.ExtraStream) is Java.Lang.Object stream ? " stream=" + stream : "")));
                 }
             }
             return screen.ToString().TrimEnd();
@@ -405,6 +444,14 @@ namespace PririFen.Device
             {
                 case TextView textView:
                     text = textView.Text;
+                    // an image span shows its drawable in place of the characters it covers
+                    if (textView.TextFormatted is ISpanned spanned)
+                    {
+                        foreach (var image in spanned.GetSpans(0, text.Length, typeof(ImageSpan)).OrderByDescending(spanned.GetSpanStart))
+                        {
+                            text = text.Substring(0, spanned.GetSpanStart(image)) + "[img]" + text.Substring(spanned.GetSpanEnd(image));
+                        }
+                    }
                     if (textView is CompoundButton button)
                     {
                         marks.Add(button.Checked ? "[x]" : "[ ]");

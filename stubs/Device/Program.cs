@@ -22,6 +22,7 @@ namespace PririFen.Device
   push KEY=VALUE ...      a Firebase message (title=, body= make its notification)
   sms TEXT                an SMS arrives
   notification N          tap notification N of the shade
+  contact NAME PHONE      pick this contact in the contact picker the app opened
   quit";
 
         public static int Main(string[] args)
@@ -95,6 +96,10 @@ namespace PririFen.Device
                     return device.Sms(rest);
                 case "notification":
                     return device.Notification(int.Parse(Word(words, 0)));
+                case "contact":
+                    // the name, then the number from its first word that starts with a digit or '+'
+                    int number = Array.FindIndex(words, w => char.IsDigit(w[0]) || w[0] == '+');
+                    return device.Contact(string.Join(" ", words.Take(number)), number > 0 ? string.Join(" ", words.Skip(number)) : Word(words, 1));
                 default:
                     return Help;
             }
