@@ -205,7 +205,7 @@ namespace PririFen.Backend
 			{
 				var client = Card(state, context);
 				Evaluate(state);
-				return Json(state.Challenges.Where(c => c.Type != Invite).Select(c => View(state, client, c)));
+				return Json(state.Challenges.Select(c => View(state, client, c)));
 			});
 			api.MapGet("/Challenges/GetChallengeInvite", (HttpContext context) =>
 			{
