@@ -44,6 +44,7 @@ namespace Android.OS
         {
             thread = new Thread(Loop) { IsBackground = true, Name = "main" };
             thread.Start();
+            outsideThreads = BusyPoolThreads();
         }
 
         internal bool IsCurrentThread => System.Threading.Thread.CurrentThread == thread;
