@@ -104,7 +104,8 @@ namespace PririFen.Device
         }
 
         /// <summary>Taps the n-th visible view with that id (1 = the first), on the top dialog when one is open. A tap on a
-        /// text with a link taps the link; a view that takes no clicks passes the tap to the clickable view around it.</summary>
+        /// text with a link taps the link; a view that takes no clicks passes the tap to the clickable view laid over it
+        /// (a child filling it, drawn last) or else to the clickable view around it.</summary>
         public string Tap(string id, int n = 1)
         {
             var view = Find(id, n);
@@ -116,6 +117,11 @@ namespace PririFen.Device
             }
             var target = AppHost.Read(() =>
             {
+                var cover = view.Clickable || view.HasOnClickListeners ? null : Cover(view);
+                if (cover != null)
+                {
+                    return cover;
+                }
                 for (var current = view; current != null; current = current.Parent as View)
                 {
                     if (current.Clickable || current.HasOnClickListeners)
@@ -132,17 +138,35 @@ namespace PririFen.Device
             return Screen();
         }
 
+        // the clickable view drawn last that fills the view (through children that fill their parents), as a finger finds it
+        private static View Cover(View view)
+        {
+            if (!(view is ViewGroup group))
+            {
+                return null;
+            }
+            var shown = Enumerable.Range(0, group.ChildCount).Select(group.GetChildAt).Where(v => v.IsShown).Reverse().ToList();
+            foreach (var child in shown)
+            {
+                bool Fills(int size, int? parentSize) => size == ViewGroup.LayoutParams.MatchParent || (shown.Count == 1 && parentSize == ViewGroup.LayoutParams.WrapContent);
+                if (child.LayoutParameters == null || !Fills(child.LayoutParameters.Width, view.LayoutParameters?.Width) || !Fills(child.LayoutParameters.Height, view.LayoutParameters?.Height))
+                {
+                    continue;
+                }
+                var cover = child.Clickable || child.HasOnClickListeners ? child : Cover(child);
+                if (cover != null)
+                {
+                    return cover;
+                }
+            }
+            return null;
+        }
+
         /// <summary>Types the text, key by key, in the EditText with that id or the first one inside it (what was there
         /// is cleared first).</summary>
         public string Type(string id, string text)
         {
-            var view = Find(id, 1);
-            var edit = AppHost.Read(() => view as EditText ?? Descendants(view).OfType<EditText>().FirstOrDefault(e => e.IsShown))
-                ?? throw new InvalidOperationException(id + " has no text field");
-            if (!AppHost.Read(() => edit.Enabled))
-            {
-                throw new InvalidOperationException(id + " is disabled");
-            }
+            var edit = Field(id);
             AppHost.Run(() =>
             {
                 edit.RequestFocus();
@@ -153,6 +177,27 @@ namespace PririFen.Device
                 }
             });
             return Screen();
+        }
+
+        /// <summary>The keyboard's action key (Done) in that text field.</summary>
+        public string Done(string id)
+        {
+            var edit = Field(id);
+            AppHost.Run(() => edit.OnEditorAction(Android.Views.InputMethods.ImeAction.Done));
+            return Screen();
+        }
+
+        // the EditText with that id, or the one inside it
+        private EditText Field(string id)
+        {
+            var view = Find(id, 1);
+            var edit = AppHost.Read(() => view as EditText ?? Descendants(view).OfType<EditText>().FirstOrDefault(e => e.IsShown))
+                ?? throw new InvalidOperationException(id + " has no text field");
+            if (!AppHost.Read(() => edit.Enabled))
+            {
+                throw new InvalidOperationException(id + " is disabled");
+            }
+            return edit;
         }
 
         /// <summary>Taps a checkbox, radio button or switch (a radio button only ever checks).</summary>
@@ -451,6 +496,11 @@ namespace PririFen.Device
                         {
                             text = text.Substring(0, spanned.GetSpanStart(image)) + "[img]" + text.Substring(spanned.GetSpanEnd(image));
                         }
+                    }
+                    // a password field shows dots, as Android's TextView does (class text + password, or number + password)
+                    if (textView is EditText && text != null && ((int)textView.InputType & 0xfff) is 0x81 or 0xe1 or 0x12)
+                    {
+                        text = new string('•', text.Length);
                     }
                     if (textView is CompoundButton button)
                     {
