@@ -45,6 +45,7 @@ namespace Android.OS
             outsideThreads = BusyPoolThreads();
             thread = new Thread(Loop) { IsBackground = true, Name = "main" };
             thread.Start();
+            outsideThreads = BusyPoolThreads();
         }
 
         internal bool IsCurrentThread => System.Threading.Thread.CurrentThread == thread;
