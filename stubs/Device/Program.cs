@@ -14,6 +14,7 @@ namespace PririFen.Device
   screen                  print the screen
   tap ID [N]              tap the N-th visible view with that id (default 1)
   type ID TEXT            type TEXT in the EditText with that id (or the one inside it)
+  done ID                 the keyboard's Done key in that text field
   check ID                check / uncheck a checkbox, radio button or switch
   back                    the back key
   refresh ID              pull the list down to refresh
@@ -23,6 +24,7 @@ namespace PririFen.Device
   sms TEXT                an SMS arrives
   notification N          tap notification N of the shade
   wait SECONDS            let time pass
+  contact NAME PHONE      pick this contact in the contact picker the app opened
   quit";
 
         public static int Main(string[] args)
@@ -80,6 +82,8 @@ namespace PririFen.Device
                     return device.Tap(Word(words, 0), words.Length > 1 ? int.Parse(words[1]) : 1);
                 case "type":
                     return device.Type(Word(words, 0), rest.Substring(words[0].Length).Trim());
+                case "done":
+                    return device.Done(Word(words, 0));
                 case "check":
                     return device.Check(Word(words, 0));
                 case "back":
@@ -98,6 +102,10 @@ namespace PririFen.Device
                     return device.Wait(TimeSpan.FromSeconds(double.Parse(Word(words, 0), System.Globalization.CultureInfo.InvariantCulture)));
                 case "notification":
                     return device.Notification(int.Parse(Word(words, 0)));
+                case "contact":
+                    // the name, then the number from its first word that starts with a digit or '+'
+                    int number = Array.FindIndex(words, w => char.IsDigit(w[0]) || w[0] == '+');
+                    return device.Contact(string.Join(" ", words.Take(number)), number > 0 ? string.Join(" ", words.Skip(number)) : Word(words, 1));
                 default:
                     return Help;
             }

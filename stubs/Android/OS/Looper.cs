@@ -42,8 +42,10 @@ namespace Android.OS
 
         Looper()
         {
+            outsideThreads = BusyPoolThreads();
             thread = new Thread(Loop) { IsBackground = true, Name = "main" };
             thread.Start();
+            outsideThreads = BusyPoolThreads();
         }
 
         internal bool IsCurrentThread => System.Threading.Thread.CurrentThread == thread;
