@@ -291,7 +291,7 @@ namespace PririFen.Device
             AppHost.RunUntilIdle();
             return AppHost.Read(() =>
             {
-                var matches = Roots().SelectMany(Descendants).Where(v => v.IsShown && IdName(v) == id).ToList();
+                var matches = Roots().SelectMany(Descendants).Where(v => v.IsShown && !OffScreen(v) && IdName(v) == id).ToList();
                 if (matches.Count == 0)
                 {
                     throw new InvalidOperationException("no visible view with id " + id);
@@ -302,6 +302,19 @@ namespace PririFen.Device
                 }
                 return matches[n - 1];
             });
+        }
+
+        // a view moved out of the screen (a side panel slid away) is not seen, as on the phone
+        private static bool OffScreen(View view)
+        {
+            for (var current = view; current != null; current = current.Parent as View)
+            {
+                if (Math.Abs(current.TranslationX) >= Android.Util.DisplayMetrics.Device.WidthPixels || Math.Abs(current.TranslationY) >= Android.Util.DisplayMetrics.Device.HeightPixels)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         private static string IdName(View view)
@@ -368,7 +381,7 @@ namespace PririFen.Device
         // one line per visible view that has an id or shows text; lists mark their items
         private static void RenderTree(StringBuilder screen, View view, int depth)
         {
-            if (view.Visibility != ViewStates.Visible)
+            if (view.Visibility != ViewStates.Visible || OffScreen(view))
             {
                 return;
             }
