@@ -15,7 +15,8 @@ namespace Android.Host
             set => folder = value;
         }
 
-        /// <summary>The device's last known position (latitude, longitude); null when it has no fix.</summary>
-        public static (double Latitude, double Longitude)? Location { get; set; }
+        /// <summary>The device's last known position (latitude, longitude); null when it has no fix. The phone stands in
+        /// central Lisbon (Rossio) unless told otherwise.</summary>
+        public static (double Latitude, double Longitude)? Location { get; set; } = (38.7139, -9.1394);
     }
 }
