@@ -56,6 +56,7 @@ namespace Android
             public const int Custom = 16908331;
             public const int Edit = 16908291;
             public const int Message = 16908299;
+            public const int Text1 = 16908308;
             public const int Title = 16908310;
         }
     }

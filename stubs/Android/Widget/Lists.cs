@@ -61,7 +61,8 @@ namespace Android.Widget
                 text = AppHost.Resources.TryGetName(resource, out var type, out _) && type == "layout"
                     ? LayoutInflater.From(context).Inflate(resource, parent, false) as TextView
                     : null;
-                text ??= new TextView(context);
+                // a framework item layout (simple_list_item_1, simple_spinner_item) is a TextView android:id/text1
+                text ??= new TextView(context) { Id = Android.Resource.Id.Text1 };
             }
             text.Text = items[position]?.ToString();
             return text;
