@@ -38,11 +38,14 @@ namespace PririFen.Backend
 			});
 		}
 
-		/// <summary>RestaurantApp.Model.StoreResult (StoreOB rows and their business hours).</summary>
+		/// <summary>RestaurantApp.Model.CharacteristicOption rows of a store (e.g. 6/46: service at the table).</summary>
+		public static IEnumerable<JObject> Characteristics(JObject store) => (store["Characteristics"] as JArray ?? new JArray()).Select(c => new JObject((JObject)c) { ["StoreId"] = store["StoreID"] });
+
+		/// <summary>RestaurantApp.Model.StoreResult (StoreOB rows, their characteristics and business hours).</summary>
 		public static object StoreResult(State state, IEnumerable<JObject> stores) => new
 		{
 			Stores = stores,
-			Characteristic = new object[0],
+			Characteristic = stores.SelectMany(Characteristics),
 			DeliveryCosts = new object[0],
 			BusinessHour = stores.SelectMany(Hours),
 			CharacteristicStoreFreeText = new object[0]
@@ -63,7 +66,7 @@ namespace PririFen.Backend
 			SectionContentImages = new object[0],
 			HappyHourConfig = new object[0],
 			HappyHourProduct = new object[0],
-			StoreCharacteristics = new object[0],
+			StoreCharacteristics = Characteristics(s),
 			DeliveryCosts = new object[0]
 		};
 
