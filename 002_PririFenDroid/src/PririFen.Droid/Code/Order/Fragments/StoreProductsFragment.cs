@@ -464,14 +464,14 @@ namespace PririFen.Droid.Code.Order.Fragments
         {
             foreach (var previousOrderProductItem in previousOrderItem.PreviousOrderProductItems)
             {
-                DroidManager.Instance.CurrentCart.Add(previousOrderProductItem.Product, previousOrderProductItem.Quantity);
+                DroidManager.Instance.CurrentCart.Add(previousOrderProductItem.Product, previousOrderProductItem.Quantity, (string)null);
                 var menuLevels = previousOrderProductItem.Product.GetMenu(previousOrderProductItem.Product.Store.store.StoreID);
                 for (int i = 0; i < previousOrderProductItem.ChildItems.Count; i++)
                 {
                     var childItem = previousOrderProductItem.ChildItems[i];
                     if (menuLevels[i].Products.Count > 1)
                     {
-                        DroidManager.Instance.CurrentCart.Add(childItem.Product, childItem.Quantity);
+                        DroidManager.Instance.CurrentCart.Add(childItem.Product, childItem.Quantity, (string)null);
                     }
                     AddPreviousOrderChildItem(childItem);
                 }
@@ -486,7 +486,7 @@ namespace PririFen.Droid.Code.Order.Fragments
                 var childItem = previousOrderProductItem.ChildItems[i];
                 if (menuLevels[i].Products.Count > 1)
                 {
-                    DroidManager.Instance.CurrentCart.Add(childItem.Product, childItem.Quantity);
+                    DroidManager.Instance.CurrentCart.Add(childItem.Product, childItem.Quantity, (string)null);
                 }
                 AddPreviousOrderChildItem(childItem);
             }
