@@ -104,7 +104,8 @@ namespace PririFen.Device
         }
 
         /// <summary>Taps the n-th visible view with that id (1 = the first), on the top dialog when one is open. A tap on a
-        /// text with a link taps the link; a view that takes no clicks passes the tap to the clickable view around it.</summary>
+        /// text with a link taps the link; a view that takes no clicks passes the tap to a clickable child laid over it, else to
+        /// the clickable view around it.</summary>
         public string Tap(string id, int n = 1)
         {
             var view = Find(id, n);
@@ -116,6 +117,11 @@ namespace PririFen.Device
             }
             var target = AppHost.Read(() =>
             {
+                var cover = Cover(view);
+                if (cover != null)
+                {
+                    return cover;
+                }
                 for (var current = view; current != null; current = current.Parent as View)
                 {
                     if (current.Clickable || current.HasOnClickListeners)
@@ -132,17 +138,24 @@ namespace PririFen.Device
             return Screen();
         }
 
+        // the view, when it takes clicks, else the top clickable child laid over all of it (as Android's touch reaches it)
+        private static View Cover(View view)
+        {
+            if (view.Clickable || view.HasOnClickListeners)
+            {
+                return view;
+            }
+            var children = view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).Select(group.GetChildAt).Where(c => c.IsShown).Reverse().ToList() : new List<View>();
+            return children.Where(c => c.LayoutParameters is { Width: ViewGroup.LayoutParams.MatchParent } size
+                    && (size.Height == ViewGroup.LayoutParams.MatchParent || children.Count == 1))
+                .Select(Cover).FirstOrDefault(c => c != null);
+        }
+
         /// <summary>Types the text, key by key, in the EditText with that id or the first one inside it (what was there
         /// is cleared first).</summary>
         public string Type(string id, string text)
         {
-            var view = Find(id, 1);
-            var edit = AppHost.Read(() => view as EditText ?? Descendants(view).OfType<EditText>().FirstOrDefault(e => e.IsShown))
-                ?? throw new InvalidOperationException(id + " has no text field");
-            if (!AppHost.Read(() => edit.Enabled))
-            {
-                throw new InvalidOperationException(id + " is disabled");
-            }
+            var edit = Field(id);
             AppHost.Run(() =>
             {
                 edit.RequestFocus();
@@ -153,6 +166,27 @@ namespace PririFen.Device
                 }
             });
             return Screen();
+        }
+
+        /// <summary>The keyboard's action key (Done) in that text field.</summary>
+        public string Done(string id)
+        {
+            var edit = Field(id);
+            AppHost.Run(() => edit.OnEditorAction(Android.Views.InputMethods.ImeAction.Done));
+            return Screen();
+        }
+
+        // the EditText with that id, or the one inside it
+        private EditText Field(string id)
+        {
+            var view = Find(id, 1);
+            var edit = AppHost.Read(() => view as EditText ?? Descendants(view).OfType<EditText>().FirstOrDefault(e => e.IsShown))
+                ?? throw new InvalidOperationException(id + " has no text field");
+            if (!AppHost.Read(() => edit.Enabled))
+            {
+                throw new InvalidOperationException(id + " is disabled");
+            }
+            return edit;
         }
 
         /// <summary>Taps a checkbox, radio button or switch (a radio button only ever checks).</summary>
@@ -232,6 +266,41 @@ namespace PririFen.Device
             bool retrieved = false;
             AppHost.Run(() => retrieved = Android.Gms.Auth.Api.Phone.SmsRetriever.Deliver(AppHost.Application, text));
             return (retrieved ? "" : "(the app is not waiting for an SMS)\n") + Screen();
+        }
+
+        /// <summary>Picks a contact in the contact picker the app opened (the latest ACTION_PICK it sent): the phone's contacts
+        /// app answers it with that contact, whose name and number the app reads through the content resolver.</summary>
+        public string Contact(string name, string phoneNumber)
+        {
+            var request = AppHost.Intents.LastOrDefault(i => i.Intent.Action == Android.Content.Intent.ActionPick && i.RequestCode >= 0)
+                ?? throw new InvalidOperationException("the app has not opened the contact picker");
+            var uri = ContactsApp.Add(name, phoneNumber);
+            AppHost.AnswerActivityResult(request, Result.Ok, new Android.Content.Intent().SetData(uri));
+            return Screen();
+        }
+
+        // the phone's contacts app: answers content://com.android.contacts/data/N with the contact picked as N
+        private sealed class ContactsApp : Android.Content.ContentProvider
+        {
+            private static readonly List<string[]> picked = new List<string[]>();
+
+            public static Android.Net.Uri Add(string name, string phoneNumber)
+            {
+                Android.Content.ContentResolver.RegisterProvider("com.android.contacts", new ContactsApp());
+                picked.Add(new[] { name, phoneNumber });
+                return Android.Net.Uri.Parse("content://com.android.contacts/data/" + picked.Count);
+            }
+
+            public override Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
+            {
+                var cursor = new Android.Database.MatrixCursor(projection);
+                if (int.TryParse(uri.ToString().Substring(uri.ToString().LastIndexOf('/') + 1), out int n) && n >= 1 && n <= picked.Count)
+                {
+                    cursor.AddRow(projection.Select(column => column == Android.Provider.ContactsContract.Contacts.InterfaceConsts.DisplayNamePrimary ? picked[n - 1][0]
+                        : column == Android.Provider.ContactsContract.CommonDataKinds.Phone.Number ? (object)picked[n - 1][1] : null).ToArray());
+                }
+                return cursor;
+            }
         }
 
         /// <summary>Taps notification n (1 = the first) of the shade.</summary>
@@ -372,7 +441,13 @@ namespace PririFen.Device
                 screen.AppendLine("[intents sent]");
                 foreach (var recorded in intents.Skip(Math.Max(0, intents.Count - 3)))
                 {
-                    screen.AppendLine("  " + recorded.Intent);
+                    // a chooser is the share sheet: its title, the intent it offers to the apps and what is shared
+                    var target = recorded.Intent.Action == Android.Content.Intent.ActionChooser ? recorded.Intent.GetParcelableExtra(Android.Content.Intent.ExtraIntent) as Android.Content.Intent : null;
+                    screen.AppendLine("  " + (target == null ? recorded.Intent.ToString()
+                        : "chooser \"" + recorded.Intent.GetStringExtra(Android.Content.Intent.ExtraTitle) + "\": " + target
+                        + (target.GetStringExtra(Android.Content.Intent.ExtraText) is string text ? " text=\"" + text.Replace("
+", "\n") + "\"" : "")
+                        + (target.GetParcelableExtra(Android.Content.Intent.ExtraStream) is Java.Lang.Object stream ? " stream=" + stream : "")));
                 }
             }
             return screen.ToString().TrimEnd();
@@ -409,6 +484,29 @@ namespace PririFen.Device
             }
         }
 
+        // what a QR code reader reads on the bitmap (transparent pixels show the white screen behind), null when none
+        private static string Scan(Android.Graphics.Bitmap bitmap)
+        {
+            var pixels = new int[bitmap.Width * bitmap.Height];
+            bitmap.GetPixels(pixels, 0, bitmap.Width, 0, 0, bitmap.Width, bitmap.Height);
+            var luminances = pixels.Select(p =>
+            {
+                int alpha = (p >> 24) & 0xFF;
+                int gray = (((p >> 16) & 0xFF) * 299 + ((p >> 8) & 0xFF) * 587 + (p & 0xFF) * 114) / 1000;
+                return (byte)((gray * alpha + 255 * (255 - alpha)) / 255);
+            }).ToArray();
+            var source = new ZXing.RGBLuminanceSource(luminances, bitmap.Width, bitmap.Height, ZXing.RGBLuminanceSource.BitmapFormat.Gray8);
+            try
+            {
+                return new ZXing.QrCode.QRCodeReader().decode(new ZXing.BinaryBitmap(new ZXing.Common.HybridBinarizer(source)),
+                    new Dictionary<ZXing.DecodeHintType, object> { [ZXing.DecodeHintType.PURE_BARCODE] = true })?.Text;
+            }
+            catch (ZXing.ReaderException)
+            {
+                return null;
+            }
+        }
+
         private static string Describe(View view)
         {
             string id = IdName(view);
@@ -418,6 +516,19 @@ namespace PririFen.Device
             {
                 case TextView textView:
                     text = textView.Text;
+                    // an image span shows its drawable in place of the characters it covers
+                    if (textView.TextFormatted is ISpanned spanned)
+                    {
+                        foreach (var image in spanned.GetSpans(0, text.Length, typeof(ImageSpan)).OrderByDescending(spanned.GetSpanStart))
+                        {
+                            text = text.Substring(0, spanned.GetSpanStart(image)) + "[img]" + text.Substring(spanned.GetSpanEnd(image));
+                        }
+                    }
+                    // a password field shows dots, as Android's TextView does (class text + password, or number + password)
+                    if (textView is EditText && text != null && ((int)textView.InputType & 0xfff) is 0x81 or 0xe1 or 0x12)
+                    {
+                        text = new string('•', text.Length);
+                    }
                     if (textView is CompoundButton button)
                     {
                         marks.Add(button.Checked ? "[x]" : "[ ]");
@@ -428,6 +539,14 @@ namespace PririFen.Device
                     if (text != null && text.Length > 120)
                     {
                         text = text.Substring(0, 120) + "...";
+                    }
+                    break;
+                case ImageView image when image.Drawable is Android.Graphics.Drawables.BitmapDrawable { Bitmap: not null } drawable:
+                    // a code a reader can scan shows what it carries
+                    var code = Scan(drawable.Bitmap);
+                    if (code != null)
+                    {
+                        marks.Add("[QR \"" + code + "\"]");
                     }
                     break;
                 case SwipeRefreshLayout swipe when swipe.Refreshing:
