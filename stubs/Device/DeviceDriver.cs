@@ -445,8 +445,7 @@ namespace PririFen.Device
                     var target = recorded.Intent.Action == Android.Content.Intent.ActionChooser ? recorded.Intent.GetParcelableExtra(Android.Content.Intent.ExtraIntent) as Android.Content.Intent : null;
                     screen.AppendLine("  " + (target == null ? recorded.Intent.ToString()
                         : "chooser \"" + recorded.Intent.GetStringExtra(Android.Content.Intent.ExtraTitle) + "\": " + target
-                        + (target.GetStringExtra(Android.Content.Intent.ExtraText) is string text ? " text=\"" + text.Replace("
-", "\n") + "\"" : "")
+                        + (target.GetStringExtra(Android.Content.Intent.ExtraText) is string text ? " text=\"" + text.Replace("\n", "\\n") + "\"" : "")
                         + (target.GetParcelableExtra(Android.Content.Intent.ExtraStream) is Java.Lang.Object stream ? " stream=" + stream : "")));
                 }
             }
