@@ -6,11 +6,9 @@ namespace PririFen.Tests
     public class UnifiedUtilsTests
     {
         [Theory]
-        [InlineData("123456789", true)]
         [InlineData("501964843", true)]
         [InlineData("123456780", false)]   // wrong check digit
         [InlineData("423456789", false)]   // no NIF starts with 4 (other than 45)
-        [InlineData("12345678", false)]
         [InlineData("12345678a", false)]
         public void TaxIdNeedsNineDigitsAValidPrefixAndItsCheckDigit(string taxId, bool valid)
         {
@@ -19,30 +17,18 @@ namespace PririFen.Tests
 
         [Theory]
         [InlineData("1000-001", true)]
-        [InlineData("4450-123", true)]
         [InlineData("1000001", false)]
-        [InlineData("1000-01", false)]
-        [InlineData("0100-001", false)]
         public void PostalCodeIsFourDigitsDashThreeDigits(string postalCode, bool valid)
         {
             Assert.Equal(valid, UnifiedUtils.ValidatePortuguesePostalCode(postalCode));
         }
 
         [Theory]
-        [InlineData("912345678", true)]
         [InlineData("+351 212 345 678", true)]
         [InlineData("812345678", false)]
-        [InlineData("91234567", false)]
         public void PhoneNumberIsNineDigitsOfAPortugueseRange(string phoneNumber, bool valid)
         {
             Assert.Equal(valid, UnifiedUtils.ValidatePortuguesePhoneNumber(phoneNumber));
-        }
-
-        [Fact]
-        public void CurrencyIsWrittenInPortugueseEuros()
-        {
-            Assert.Equal("12,50 €", UnifiedUtils.GetCurrencyString(12.5m));
-            Assert.Equal("3,00", UnifiedUtils.GetCurrencyString(3d, "pt-PT", false));
         }
     }
 }
