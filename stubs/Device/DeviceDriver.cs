@@ -433,15 +433,6 @@ namespace PririFen.Device
                     screen.AppendLine("  " + (i + 1) + ". " + notification.Title + " | " + notification.Text);
                 }
             }
-            var toasts = AppHost.Toasts;
-            if (toasts.Count > 0)
-            {
-                screen.AppendLine("[toasts]");
-                foreach (var toast in toasts.Skip(Math.Max(0, toasts.Count - 3)))
-                {
-                    screen.AppendLine("  \"" + toast + "\"");
-                }
-            }
             var intents = AppHost.Intents;
             if (intents.Count > 0)
             {

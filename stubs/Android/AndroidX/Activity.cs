@@ -3,7 +3,6 @@
 // callbacks, newest first, whose owner is started; with none, the activity's default (pop fragments, else finish).
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace AndroidX.Lifecycle
 {
@@ -33,15 +32,11 @@ namespace AndroidX.Activity
 
         public OnBackPressedDispatcher(Action fallbackOnBackPressed) { fallback = fallbackOnBackPressed; }
 
-        public void AddCallback(OnBackPressedCallback onBackPressedCallback) => AddCallback(null, onBackPressedCallback);
-
         public void AddCallback(AndroidX.Lifecycle.ILifecycleOwner owner, OnBackPressedCallback onBackPressedCallback)
         {
             onBackPressedCallback.Dispatcher = this;
             callbacks.Add((owner, onBackPressedCallback));
         }
-
-        internal void Remove(OnBackPressedCallback callback) => callbacks.RemoveAll(entry => entry.Callback == callback);
 
         static bool Active(AndroidX.Lifecycle.ILifecycleOwner owner) => owner switch
         {
@@ -50,8 +45,6 @@ namespace AndroidX.Activity
             AndroidX.Fragment.App.Fragment fragment => fragment.IsStartedInternal,
             _ => true,
         };
-
-        public bool HasEnabledCallbacks() => callbacks.Any(entry => entry.Callback.Enabled && Active(entry.Owner));
 
         public void OnBackPressed()
         {
@@ -78,8 +71,6 @@ namespace AndroidX.Activity
         public bool Enabled { get; set; }
 
         public abstract void HandleOnBackPressed();
-
-        public void Remove() => Dispatcher?.Remove(this);
     }
 }
 

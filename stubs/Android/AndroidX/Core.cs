@@ -1,20 +1,14 @@
 // Stand-in for AndroidX.Core (ContextCompat, ActivityCompat, ResourcesCompat, ViewCompat): the compat helpers over
 // the host's own context, activity, resources and view.
-using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using Android.Content.Res;
 using Android.Graphics;
-using Android.Graphics.Drawables;
-using Android.Views;
 
 namespace AndroidX.Core.Content
 {
     public partial class ContextCompat : Java.Lang.Object
     {
         public static int GetColor(Context context, int id) => context.Resources.GetColor(id).ToArgb();
-        public static Drawable GetDrawable(Context context, int id) => context.Resources.GetDrawable(id);
-        public static ColorStateList GetColorStateList(Context context, int id) => ColorStateList.ValueOf(context.Resources.GetColor(id));
         public static Permission CheckSelfPermission(Context context, string permission) => context.CheckSelfPermission(permission);
     }
 }
@@ -24,7 +18,6 @@ namespace AndroidX.Core.Content.Resources
     public sealed partial class ResourcesCompat : Java.Lang.Object
     {
         public static int GetColor(Android.Content.Res.Resources res, int id, Android.Content.Res.Resources.Theme theme) => res.GetColor(id, theme).ToArgb();
-        public static Drawable GetDrawable(Android.Content.Res.Resources res, int id, Android.Content.Res.Resources.Theme theme) => res.GetDrawable(id, theme);
 
         /// <summary>A font of the app (a file in Resources/font/) as a plain typeface named after it.</summary>
         public static Typeface GetFont(Context context, int id)
@@ -42,8 +35,6 @@ namespace AndroidX.Core.App
     public partial class ActivityCompat : AndroidX.Core.Content.ContextCompat
     {
         public static void RequestPermissions(Android.App.Activity activity, string[] permissions, int requestCode) => activity.RequestPermissions(permissions, requestCode);
-        public static bool ShouldShowRequestPermissionRationale(Android.App.Activity activity, string permission) => activity.ShouldShowRequestPermissionRationale(permission);
-        public static void FinishAffinity(Android.App.Activity activity) => activity.Finish();
     }
 }
 
@@ -53,8 +44,6 @@ namespace AndroidX.Core.View
     {
         public static float GetTranslationZ(Android.Views.View view) => view.TranslationZ;
         public static void SetTranslationZ(Android.Views.View view, float z) => view.TranslationZ = z;
-        public static void SetElevation(Android.Views.View view, float elevation) => view.Elevation = elevation;
-        public static void SetBackgroundTintList(Android.Views.View view, ColorStateList tint) => view.BackgroundTintList = tint;
     }
 }
 

@@ -23,7 +23,7 @@ namespace AndroidX.Fragment.App
 
         public FragmentActivity() { }
 
-        public FragmentManager SupportFragmentManager => fragments ??= new FragmentManager(this, null);
+        public FragmentManager SupportFragmentManager => fragments ??= new FragmentManager(this);
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -72,8 +72,6 @@ namespace AndroidX.Fragment.App
 
     public partial class Fragment : Java.Lang.Object, AndroidX.Lifecycle.ILifecycleOwner
     {
-        FragmentManager childFragmentManager;
-
         public Fragment() { }
 
         internal FragmentState State { get; set; }
@@ -88,40 +86,26 @@ namespace AndroidX.Fragment.App
         public Context Context => Host;
         public View View { get; internal set; }
         public string Tag { get; internal set; }
-        public int Id => ContainerId;
-        public Bundle Arguments { get; set; }
         public FragmentManager ParentFragmentManager { get; internal set; }
-        public FragmentManager FragmentManager => ParentFragmentManager;
-        public Fragment ParentFragment => ParentFragmentManager?.ParentFragment;
-        public FragmentManager ChildFragmentManager => childFragmentManager ??= new FragmentManager(Host, this);
-        internal FragmentManager ChildManagerIfAny => childFragmentManager;
 
         public bool IsAdded => Host != null && ParentFragmentManager?.IsAdded(this) == true;
-        public bool IsHidden { get; internal set; }
         public bool IsRemoving { get; internal set; }
-        public bool IsDetached => false;
-        public bool IsResumed => State == FragmentState.Resumed;
-        public bool IsVisible => IsAdded && !IsHidden && View != null && View.IsAttachedToWindow && View.Visibility == ViewStates.Visible;
+        public bool IsVisible => IsAdded && View != null && View.IsAttachedToWindow && View.Visibility == ViewStates.Visible;
 
-        public Java.Lang.Object EnterTransition { get; set; }
         public Java.Lang.Object ExitTransition { get; set; }
-        public Java.Lang.Object ReenterTransition { get; set; }
         public Java.Lang.Object ReturnTransition { get; set; }
         public Java.Lang.Object SharedElementEnterTransition { get; set; }
         public Java.Lang.Object SharedElementReturnTransition { get; set; }
 
         public FragmentActivity RequireActivity() => Host ?? throw new InvalidOperationException($"Fragment {this} not attached to an activity.");
         public Context RequireContext() => Host ?? throw new InvalidOperationException($"Fragment {this} not attached to a context.");
-        public View RequireView() => View ?? throw new InvalidOperationException($"Fragment {this} did not return a View from OnCreateView() or this was called before OnCreateView().");
 
         public Resources Resources => RequireContext().Resources;
         public LayoutInflater LayoutInflater => LayoutInflater.From(RequireContext());
 
         public string GetString(int resId) => Resources.GetString(resId);
-        public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
 
         public void StartActivity(Intent intent) => RequireActivity().StartActivity(intent);
-        public void StartActivityForResult(Intent intent, int requestCode) => RequireActivity().StartActivityForResult(intent, requestCode);
 
         public void PostponeEnterTransition() { }
         public void StartPostponedEnterTransition() { }
@@ -140,10 +124,7 @@ namespace AndroidX.Fragment.App
         public virtual void OnDestroyView() { }
         public virtual void OnDestroy() { }
         public virtual void OnDetach() { }
-        public virtual void OnHiddenChanged(bool hidden) { }
         public virtual Android.Views.Animations.Animation OnCreateAnimation(int transit, bool enter, int nextAnim) => null;
-        public virtual void OnActivityResult(int requestCode, int resultCode, Intent data) { }
-        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
 
         public override string ToString() => $"{GetType().Name}{{{(Tag != null ? " tag=" + Tag : "")}{(ContainerId != 0 ? $" id=0x{ContainerId:x}" : "")} }}";
     }

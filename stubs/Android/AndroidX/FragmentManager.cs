@@ -1,6 +1,6 @@
-// Stand-in for AndroidX.Fragment.App (FragmentManager, FragmentTransaction): transactions (add, replace, remove,
-// hide, show) run after the current UI work (or at once with CommitNow/ExecutePendingTransactions); the back stack
-// remembers them and popping reverses them. Custom animations are accepted (the fragment is asked for its animation).
+// Stand-in for AndroidX.Fragment.App (FragmentManager, FragmentTransaction): transactions (add, replace) run after the
+// current UI work (or at once with ExecutePendingTransactions); the back stack remembers them and popping reverses
+// them. Custom animations are accepted (the fragment is asked for its animation).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,10 +11,7 @@ namespace AndroidX.Fragment.App
 {
     public partial class FragmentManager : Java.Lang.Object
     {
-        public const int PopBackStackInclusive = 1;
-
         readonly FragmentActivity host;
-        readonly Fragment parent;
         readonly List<Fragment> added = new List<Fragment>();
         readonly List<FragmentTransaction> backStack = new List<FragmentTransaction>();
         readonly List<Action> pending = new List<Action>();
@@ -23,20 +20,15 @@ namespace AndroidX.Fragment.App
         bool executing;
         int nextIndex;
 
-        internal FragmentManager(FragmentActivity host, Fragment parent)
+        internal FragmentManager(FragmentActivity host)
         {
             this.host = host;
-            this.parent = parent;
-            state = parent?.State ?? FragmentState.Initializing;
+            state = FragmentState.Initializing;
         }
 
         public partial interface IBackStackEntry
         {
-            int Id { get; }
-            string Name { get; }
         }
-
-        internal Fragment ParentFragment => parent;
 
         internal bool IsAdded(Fragment fragment) => added.Contains(fragment);
 
@@ -44,16 +36,9 @@ namespace AndroidX.Fragment.App
 
         public int BackStackEntryCount => backStack.Count;
 
-        public IBackStackEntry GetBackStackEntryAt(int index) => backStack[index];
-
         public event EventHandler BackStackChanged;
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
-
-        public Fragment FindFragmentByTag(string tag) =>
-            added.LastOrDefault(f => f.Tag == tag) ?? backStack.SelectMany(t => t.Fragments).LastOrDefault(f => f.Tag == tag);
-
-        public Fragment FindFragmentById(int id) => added.LastOrDefault(f => f.ContainerId == id);
 
         // ----- running transactions
 
@@ -66,14 +51,11 @@ namespace AndroidX.Fragment.App
             Looper.MainLooper.Post(() => ExecutePendingTransactions());
         }
 
-        internal int Commit(FragmentTransaction transaction, bool now)
+        internal int Commit(FragmentTransaction transaction)
         {
             var index = transaction.AddedToBackStack ? nextIndex++ : -1;
             transaction.Index = index;
-            if (now)
-                Execute(transaction);
-            else
-                Enqueue(() => Execute(transaction));
+            Enqueue(() => Execute(transaction));
             return index;
         }
 
@@ -117,15 +99,6 @@ namespace AndroidX.Fragment.App
                         }
                         AddFragment(op.Fragment, op.ContainerId, op.Tag, op.EnterAnim);
                         break;
-                    case FragmentTransaction.Cmd.Remove:
-                        RemoveFragment(op.Fragment, transaction.AddedToBackStack, op.ExitAnim);
-                        break;
-                    case FragmentTransaction.Cmd.Hide:
-                        SetHidden(op.Fragment, true);
-                        break;
-                    case FragmentTransaction.Cmd.Show:
-                        SetHidden(op.Fragment, false);
-                        break;
                 }
             }
             if (transaction.AddedToBackStack)
@@ -149,15 +122,6 @@ namespace AndroidX.Fragment.App
                         foreach (var old in op.Removed)
                             AddFragment(old, old.ContainerId, old.Tag, op.PopEnterAnim);
                         op.Removed.Clear();
-                        break;
-                    case FragmentTransaction.Cmd.Remove:
-                        AddFragment(op.Fragment, op.ContainerId, op.Fragment.Tag, op.PopEnterAnim);
-                        break;
-                    case FragmentTransaction.Cmd.Hide:
-                        SetHidden(op.Fragment, false);
-                        break;
-                    case FragmentTransaction.Cmd.Show:
-                        SetHidden(op.Fragment, true);
                         break;
                 }
             }
@@ -197,17 +161,7 @@ namespace AndroidX.Fragment.App
             MoveToState(fragment, keepInstance ? (FragmentState)Math.Min((int)state, (int)FragmentState.Created) : FragmentState.Initializing, exitAnim);
         }
 
-        void SetHidden(Fragment fragment, bool hidden)
-        {
-            if (fragment.IsHidden == hidden)
-                return;
-            fragment.IsHidden = hidden;
-            if (fragment.View != null)
-                fragment.View.Visibility = hidden ? ViewStates.Gone : ViewStates.Visible;
-            fragment.OnHiddenChanged(hidden);
-        }
-
-        /// <summary>The host (activity, or parent fragment) moved to a new state: every added fragment follows.</summary>
+        /// <summary>The host activity moved to a new state: every added fragment follows.</summary>
         internal void DispatchState(FragmentState newState)
         {
             state = newState;
@@ -226,7 +180,7 @@ namespace AndroidX.Fragment.App
         {
             if (fragment.ContainerId == 0)
                 return null;
-            var view = parent != null ? parent.View?.FindViewById(fragment.ContainerId) : host.FindViewById(fragment.ContainerId);
+            var view = host.FindViewById(fragment.ContainerId);
             if (view is ViewGroup container)
                 return container;
             var name = Android.Host.AppHost.Resources.GetName(fragment.ContainerId) ?? "unknown";
@@ -244,7 +198,6 @@ namespace AndroidX.Fragment.App
                         fragment.OnAttach(host);
                         fragment.OnCreate(null);
                         fragment.State = FragmentState.Created;
-                        fragment.ChildManagerIfAny?.DispatchState(FragmentState.Created);
                         break;
                     case FragmentState.Created:
                         var container = FindContainer(fragment);
@@ -254,8 +207,6 @@ namespace AndroidX.Fragment.App
                         {
                             if (animation != 0)
                                 fragment.OnCreateAnimation(0, true, animation);
-                            if (fragment.IsHidden)
-                                view.Visibility = ViewStates.Gone;
                             container?.AddView(view);
                             fragment.OnViewCreated(view, null);
                         }
@@ -264,17 +215,14 @@ namespace AndroidX.Fragment.App
                             view.RestoreHierarchyState(fragment.SavedViewState);
                         fragment.SavedViewState = null;
                         fragment.State = FragmentState.ViewCreated;
-                        fragment.ChildManagerIfAny?.DispatchState(FragmentState.ViewCreated);
                         break;
                     case FragmentState.ViewCreated:
                         fragment.OnStart();
                         fragment.State = FragmentState.Started;
-                        fragment.ChildManagerIfAny?.DispatchState(FragmentState.Started);
                         break;
                     case FragmentState.Started:
                         fragment.OnResume();
                         fragment.State = FragmentState.Resumed;
-                        fragment.ChildManagerIfAny?.DispatchState(FragmentState.Resumed);
                         break;
                 }
             }
@@ -283,17 +231,14 @@ namespace AndroidX.Fragment.App
                 switch (fragment.State)
                 {
                     case FragmentState.Resumed:
-                        fragment.ChildManagerIfAny?.DispatchState(FragmentState.Started);
                         fragment.OnPause();
                         fragment.State = FragmentState.Started;
                         break;
                     case FragmentState.Started:
-                        fragment.ChildManagerIfAny?.DispatchState(FragmentState.ViewCreated);
                         fragment.OnStop();
                         fragment.State = FragmentState.ViewCreated;
                         break;
                     case FragmentState.ViewCreated:
-                        fragment.ChildManagerIfAny?.DispatchState(FragmentState.Created);
                         if (fragment.View != null && animation != 0)
                             fragment.OnCreateAnimation(0, false, animation);
                         if (fragment.View != null && target == FragmentState.Created)
@@ -308,7 +253,6 @@ namespace AndroidX.Fragment.App
                         fragment.State = FragmentState.Created;
                         break;
                     case FragmentState.Created:
-                        fragment.ChildManagerIfAny?.DispatchState(FragmentState.Initializing);
                         fragment.OnDestroy();
                         fragment.OnDetach();
                         fragment.IsDestroyedInternal = true;
@@ -319,45 +263,20 @@ namespace AndroidX.Fragment.App
             }
         }
 
-        // ----- the back stack
-
-        public void PopBackStack() => Enqueue(() => Pop(null, 0));
-
-        public void PopBackStack(string name, int flags) => Enqueue(() => Pop(name, flags));
-
         public bool PopBackStackImmediate()
         {
             ExecutePendingTransactions();
-            return Pop(null, 0);
+            return Pop();
         }
 
-        public bool PopBackStackImmediate(string name, int flags)
-        {
-            ExecutePendingTransactions();
-            return Pop(name, flags);
-        }
-
-        /// <summary>Pops the top entry, or (with a name) every entry above the newest one of that name (and it too when inclusive).</summary>
-        bool Pop(string name, int flags)
+        /// <summary>Pops the top entry.</summary>
+        bool Pop()
         {
             if (backStack.Count == 0)
                 return false;
-            var keep = backStack.Count - 1;
-            if (name != null)
-            {
-                var index = backStack.FindLastIndex(t => t.Name == name);
-                if (index < 0)
-                    return false;
-                keep = (flags & PopBackStackInclusive) != 0 ? index : index + 1;
-            }
-            if (keep >= backStack.Count)
-                return false;
-            while (backStack.Count > keep)
-            {
-                var top = backStack[backStack.Count - 1];
-                backStack.RemoveAt(backStack.Count - 1);
-                Reverse(top);
-            }
+            var top = backStack[backStack.Count - 1];
+            backStack.RemoveAt(backStack.Count - 1);
+            Reverse(top);
             BackStackChanged?.Invoke(this, EventArgs.Empty);
             return true;
         }
@@ -365,7 +284,7 @@ namespace AndroidX.Fragment.App
 
     public partial class FragmentTransaction : Java.Lang.Object, FragmentManager.IBackStackEntry
     {
-        internal enum Cmd { Add, Replace, Remove, Hide, Show }
+        internal enum Cmd { Add, Replace }
 
         internal sealed class Op
         {
@@ -385,13 +304,8 @@ namespace AndroidX.Fragment.App
         internal FragmentTransaction(FragmentManager manager) { this.manager = manager; }
 
         internal IReadOnlyList<Op> Ops => ops;
-        internal IEnumerable<Fragment> Fragments => ops.Select(op => op.Fragment).Concat(ops.SelectMany(op => op.Removed));
         internal bool AddedToBackStack { get; private set; }
         internal int Index { get; set; } = -1;
-
-        public int Id => Index;
-        public string Name { get; private set; }
-        public bool IsEmpty => ops.Count == 0;
 
         FragmentTransaction Add(Cmd command, Fragment fragment, int containerId, string tag)
         {
@@ -399,14 +313,8 @@ namespace AndroidX.Fragment.App
             return this;
         }
 
-        public FragmentTransaction Add(int containerViewId, Fragment fragment) => Add(Cmd.Add, fragment, containerViewId, null);
         public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) => Add(Cmd.Add, fragment, containerViewId, tag);
-        public FragmentTransaction Add(Fragment fragment, string tag) => Add(Cmd.Add, fragment, 0, tag);
-        public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Add(Cmd.Replace, fragment, containerViewId, null);
         public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) => Add(Cmd.Replace, fragment, containerViewId, tag);
-        public FragmentTransaction Remove(Fragment fragment) => Add(Cmd.Remove, fragment, fragment.ContainerId, null);
-        public FragmentTransaction Hide(Fragment fragment) => Add(Cmd.Hide, fragment, fragment.ContainerId, null);
-        public FragmentTransaction Show(Fragment fragment) => Add(Cmd.Show, fragment, fragment.ContainerId, null);
 
         public FragmentTransaction SetCustomAnimations(int enter, int exit) => SetCustomAnimations(enter, exit, 0, 0);
 
@@ -420,33 +328,19 @@ namespace AndroidX.Fragment.App
         }
 
         public FragmentTransaction AddSharedElement(View sharedElement, string name) => this;
-        public FragmentTransaction SetReorderingAllowed(bool reorderingAllowed) => this;
 
         public FragmentTransaction AddToBackStack(string name)
         {
             AddedToBackStack = true;
-            Name = name;
             return this;
         }
 
-        int CommitInternal(bool now)
+        public int Commit()
         {
             if (committed)
                 throw new InvalidOperationException("commit already called");
             committed = true;
-            return manager.Commit(this, now);
+            return manager.Commit(this);
         }
-
-        public int Commit() => CommitInternal(false);
-        public int CommitAllowingStateLoss() => CommitInternal(false);
-
-        public void CommitNow()
-        {
-            if (AddedToBackStack)
-                throw new InvalidOperationException("This transaction is already being added to the back stack");
-            CommitInternal(true);
-        }
-
-        public void CommitNowAllowingStateLoss() => CommitNow();
     }
 }

@@ -15,66 +15,29 @@ namespace Android.App
     {
         Canceled = 0,
         Ok = -1,
-        FirstUser = 1,
-    }
-
-    public enum LaunchMode
-    {
-        Multiple = 0,
-        SingleTop = 1,
-        SingleTask = 2,
-        SingleInstance = 3,
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed partial class ActivityAttribute : Attribute
     {
         public bool MainLauncher { get; set; }
-        public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
-        public string Name { get; set; }
         public bool NoHistory { get; set; }
-        public bool Exported { get; set; }
-        public LaunchMode LaunchMode { get; set; }
-        public ScreenOrientation ScreenOrientation { get; set; }
-        public ConfigChanges ConfigurationChanges { get; set; }
-        public Android.Views.SoftInput WindowSoftInputMode { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed partial class ServiceAttribute : Attribute
     {
         public bool Exported { get; set; }
-        public bool Enabled { get; set; }
-        public string Name { get; set; }
-        public string Permission { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed partial class ApplicationAttribute : Attribute
-    {
-        public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
     }
 
     public partial class Application : ContextWrapper
     {
         public Application() { }
-
-        /// <summary>The app's application context.</summary>
-        public static Context Context => AppHost.Application;
-
-        public virtual void OnCreate() { }
     }
 
     public abstract partial class Service : ContextWrapper
     {
         protected Service() { }
-
-        public virtual void OnCreate() { }
-        public virtual void OnDestroy() { }
     }
 
     public partial class Activity : ContextWrapper
@@ -86,8 +49,6 @@ namespace Android.App
         Window window;
         Activity caller;
         int callerRequestCode = -1;
-        Result resultCode = Result.Canceled;
-        Intent resultData;
 
         public Activity() { }
 
@@ -95,11 +56,9 @@ namespace Android.App
         public bool IsFinishing { get; private set; }
         public bool IsDestroyed => state == State.Destroyed;
         internal bool IsStarted => state == State.Started || state == State.Resumed || state == State.Paused;
-        public Application Application => AppHost.Application;
         public Window Window => window ??= new Window(this, () => everResumed && state != State.Destroyed);
         public View CurrentFocus => Window.CurrentFocus;
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
-        public string Title { get; set; }
 
         // ----- lifecycle (the app overrides these and calls the base)
 
@@ -111,7 +70,6 @@ namespace Android.App
         protected virtual void OnPause() { }
         protected virtual void OnStop() { }
         protected virtual void OnDestroy() { }
-        protected virtual void OnNewIntent(Intent intent) { }
         protected virtual void OnActivityResult(int requestCode, [Android.Runtime.GeneratedEnum] Result resultCode, Intent data) { }
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Permission[] grantResults) { }
 
@@ -176,11 +134,7 @@ namespace Android.App
 
         public void SetContentView(int layoutResID) => Window.SetContentView(LayoutInflater.Inflate(layoutResID, Window.ContentParent, false));
 
-        public void SetContentView(View view) => Window.SetContentView(view);
-
         public View FindViewById(int id) => Window.FindViewById(id);
-
-        public T FindViewById<T>(int id) where T : View => (T)Window.FindViewById(id);
 
         /// <summary>Runs the action now when on the UI thread, else posts it there.</summary>
         public void RunOnUiThread(Action action)
@@ -194,16 +148,6 @@ namespace Android.App
         // ----- starting and finishing
 
         public void StartActivityForResult(Intent intent, int requestCode) => Launch(this, intent, requestCode);
-
-        public void StartActivityForResult(Type activityType, int requestCode) => Launch(this, new Intent(this, activityType), requestCode);
-
-        public void SetResult(Result resultCode) => SetResult(resultCode, null);
-
-        public void SetResult(Result resultCode, Intent data)
-        {
-            this.resultCode = resultCode;
-            resultData = data;
-        }
 
         internal void DispatchActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
 
@@ -280,7 +224,7 @@ namespace Android.App
                 if (wasTop && below != null)
                 {
                     if (caller == below && callerRequestCode >= 0)
-                        below.OnActivityResult(callerRequestCode, resultCode, resultData);
+                        below.OnActivityResult(callerRequestCode, Result.Canceled, null);
                     below.PerformStart();
                     below.PerformResume();
                 }
@@ -305,38 +249,5 @@ namespace Android.App
                 OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => Permission.Granted).ToArray());
             });
         }
-
-        public bool ShouldShowRequestPermissionRationale(string permission) => false;
-    }
-}
-
-namespace Android.Content.PM
-{
-    public enum ScreenOrientation
-    {
-        Unspecified = -1,
-        Landscape = 0,
-        Portrait = 1,
-        User = 2,
-        Behind = 3,
-        Sensor = 4,
-        Nosensor = 5,
-        SensorPortrait = 7,
-        FullSensor = 10,
-        Locked = 14,
-    }
-
-    [Flags]
-    public enum ConfigChanges
-    {
-        Keyboard = 16,
-        KeyboardHidden = 32,
-        Locale = 4,
-        Orientation = 128,
-        ScreenLayout = 256,
-        UiMode = 512,
-        ScreenSize = 1024,
-        SmallestScreenSize = 2048,
-        Density = 4096,
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android (Android.App.Dialog, AlertDialog (+Builder), DatePickerDialog, Android.Content.IDialogInterface):
+// Stand-in for Mono.Android (Android.App.Dialog, AlertDialog, DatePickerDialog, Android.Content.IDialogInterface):
 // a dialog is on screen (AppHost.Dialogs) from Show until dismissed; its own window holds its content.
 using System;
 using System.Globalization;
@@ -12,8 +12,6 @@ namespace Android.Content
 {
     public partial interface IDialogInterface
     {
-        void Cancel();
-        void Dismiss();
     }
 
     public partial class DialogClickEventArgs : EventArgs
@@ -41,9 +39,6 @@ namespace Android.App
         public Context Context { get; }
         public Window Window { get; }
         public bool IsShowing { get; private set; }
-        public bool Cancelable => cancelable;
-        public string Title { get; private set; }
-        public LayoutInflater LayoutInflater => LayoutInflater.From(Context);
 
         public event EventHandler DismissEvent;
         public event EventHandler CancelEvent;
@@ -54,12 +49,7 @@ namespace Android.App
         protected virtual void OnStop() { }
 
         public void SetCancelable(bool flag) => cancelable = flag;
-        public void SetCanceledOnTouchOutside(bool cancel) { }
-        public virtual void SetTitle(string title) => Title = title;
         public void SetContentView(View view) => Window.SetContentView(view);
-        public void SetContentView(int layoutResID) => Window.SetContentView(LayoutInflater.Inflate(layoutResID, Window.ContentParent, false));
-        public View FindViewById(int id) => Window.FindViewById(id);
-        public T FindViewById<T>(int id) where T : View => (T)Window.FindViewById(id);
 
         public void Create()
         {
@@ -91,12 +81,6 @@ namespace Android.App
             Looper.MainLooper.Post(() => DismissEvent?.Invoke(this, EventArgs.Empty));
         }
 
-        public void Hide()
-        {
-            IsShowing = false;
-            AppHost.dialogs.Remove(this);
-        }
-
         public virtual void Cancel()
         {
             CancelEvent?.Invoke(this, EventArgs.Empty);
@@ -113,18 +97,15 @@ namespace Android.App
 
     public enum DialogButtonType
     {
-        Neutral = -3,
         Negative = -2,
         Positive = -1,
     }
 
-    /// <summary>Title, message, an optional view and up to three buttons (ids android:button1/2/3); a button click runs
+    /// <summary>An optional view and up to three buttons (ids android:button1/2/3); a button click runs
     /// its listener and closes the dialog.</summary>
     public partial class AlertDialog : Dialog
     {
         readonly LinearLayout panel;
-        readonly TextView titleView;
-        readonly TextView messageView;
         readonly FrameLayout custom;
         readonly LinearLayout buttons;
 
@@ -133,28 +114,11 @@ namespace Android.App
         protected AlertDialog(Context context, int themeResId) : base(context, themeResId)
         {
             panel = new LinearLayout(context) { Orientation = Orientation.Vertical };
-            titleView = new TextView(context) { Id = Android.Resource.Id.Title, Visibility = ViewStates.Gone };
-            messageView = new TextView(context) { Id = Android.Resource.Id.Message, Visibility = ViewStates.Gone };
             custom = new FrameLayout(context) { Id = Android.Resource.Id.Custom };
             buttons = new LinearLayout(context) { Orientation = Orientation.Horizontal };
-            panel.AddView(titleView);
-            panel.AddView(messageView);
             panel.AddView(custom);
             panel.AddView(buttons);
             SetContentView(panel);
-        }
-
-        public override void SetTitle(string title)
-        {
-            base.SetTitle(title);
-            titleView.Text = title;
-            titleView.Visibility = string.IsNullOrEmpty(title) ? ViewStates.Gone : ViewStates.Visible;
-        }
-
-        public void SetMessage(string message)
-        {
-            messageView.Text = message;
-            messageView.Visibility = string.IsNullOrEmpty(message) ? ViewStates.Gone : ViewStates.Visible;
         }
 
         public void SetView(View view)
@@ -177,69 +141,6 @@ namespace Android.App
             };
             buttons.AddView(button);
         }
-
-        public Button GetButton(int whichButton) => buttons.FindViewById<Button>(whichButton == (int)DialogButtonType.Positive ? Android.Resource.Id.Button1 : whichButton == (int)DialogButtonType.Negative ? Android.Resource.Id.Button2 : Android.Resource.Id.Button3);
-
-        public partial class Builder : Java.Lang.Object
-        {
-            readonly Context context;
-            readonly int theme;
-            string title;
-            string message;
-            View view;
-            bool cancelable = true;
-            (string Text, EventHandler<DialogClickEventArgs> Handler)? positive, negative, neutral;
-            EventHandler dismiss;
-
-            public Builder(Context context) : this(context, 0) { }
-
-            public Builder(Context context, int themeResId)
-            {
-                this.context = context;
-                theme = themeResId;
-            }
-
-            public Context Context => context;
-
-            public Builder SetTitle(string title) { this.title = title; return this; }
-            public Builder SetTitle(int titleId) => SetTitle(context.GetString(titleId));
-            public Builder SetMessage(string message) { this.message = message; return this; }
-            public Builder SetMessage(int messageId) => SetMessage(context.GetString(messageId));
-            public Builder SetView(View view) { this.view = view; return this; }
-            public Builder SetView(int layoutResId) => SetView(LayoutInflater.From(context).Inflate(layoutResId, null));
-            public Builder SetCancelable(bool cancelable) { this.cancelable = cancelable; return this; }
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { positive = (text, handler); return this; }
-            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(context.GetString(textId), handler);
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { negative = (text, handler); return this; }
-            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(context.GetString(textId), handler);
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { neutral = (text, handler); return this; }
-            public Builder SetOnDismissListener(EventHandler handler) { dismiss = handler; return this; }
-
-            public AlertDialog Create()
-            {
-                var dialog = new AlertDialog(context, theme);
-                dialog.SetTitle(title);
-                dialog.SetMessage(message);
-                dialog.SetView(view);
-                dialog.SetCancelable(cancelable);
-                if (positive is var (positiveText, positiveHandler))
-                    dialog.SetButton((int)DialogButtonType.Positive, positiveText, positiveHandler);
-                if (negative is var (negativeText, negativeHandler))
-                    dialog.SetButton((int)DialogButtonType.Negative, negativeText, negativeHandler);
-                if (neutral is var (neutralText, neutralHandler))
-                    dialog.SetButton((int)DialogButtonType.Neutral, neutralText, neutralHandler);
-                if (dismiss != null)
-                    dialog.DismissEvent += dismiss;
-                return dialog;
-            }
-
-            public AlertDialog Show()
-            {
-                var dialog = Create();
-                dialog.Show();
-                return dialog;
-            }
-        }
     }
 
     /// <summary>A date picker (its date is typed as dd/MM/yyyy in its field, id android:edit) with OK (button1) and Cancelar (button2).</summary>
@@ -259,8 +160,6 @@ namespace Android.App
         }
 
         public DatePicker DatePicker { get; }
-
-        public void UpdateDate(int year, int month, int dayOfMonth) => DatePicker.UpdateDate(year, month, dayOfMonth);
 
         public partial class DateSetEventArgs : EventArgs
         {
@@ -303,8 +202,6 @@ namespace Android.Widget
         /// <summary>0-based, as on Android.</summary>
         public int Month => Value.Month - 1;
         public int DayOfMonth => Value.Day;
-        public long MinDate { get; set; }
-        public long MaxDate { get; set; }
 
         public void UpdateDate(int year, int month, int dayOfMonth) => dateField.Text = new DateTime(year, month + 1, dayOfMonth).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
     }

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android (Android.Content.Context, ContextWrapper, BroadcastReceiver, IntentFilter, ContentResolver):
+// Stand-in for Mono.Android (Android.Content.Context, ContextWrapper, BroadcastReceiver, ContentResolver):
 // every context reads the app's resources and starts activities/broadcasts through the host.
 using System;
 using System.Collections.Generic;
@@ -13,8 +13,6 @@ namespace Android.Content
     {
         public const string InputMethodService = "input_method";
         public const string NotificationService = "notification";
-        public const string WindowService = "window";
-        public const string ClipboardService = "clipboard";
         public const string LayoutInflaterService = "layout_inflater";
 
         // System services by name, made on first use (the classes live in this assembly; some come from the other half).
@@ -28,17 +26,7 @@ namespace Android.Content
         public virtual Android.Content.Res.Resources.Theme Theme => Resources.AppTheme;
         public virtual string PackageName => "pt.velrolin.mobile.android.pririfen";
         public virtual ContentResolver ContentResolver => ContentResolver.Instance;
-        public virtual Context ApplicationContext => AppHost.Application;
         public virtual Android.Content.PM.PackageManager PackageManager => Android.Content.PM.PackageManager.Instance;
-        public virtual Java.IO.File FilesDir => Folder("files");
-        public virtual Java.IO.File CacheDir => Folder("cache");
-
-        static Java.IO.File Folder(string name)
-        {
-            var path = Path.Combine(DeviceData.Folder, name);
-            Directory.CreateDirectory(path);
-            return new Java.IO.File(path);
-        }
 
         public Java.IO.File GetExternalFilesDir(string type)
         {
@@ -49,11 +37,7 @@ namespace Android.Content
 
         public string GetString(int resId) => Resources.GetString(resId);
 
-        public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
-
         public Android.Graphics.Drawables.Drawable GetDrawable(int id) => Resources.GetDrawable(id);
-
-        public Android.Graphics.Color GetColor(int id) => Resources.GetColor(id);
 
         public Java.Lang.Object GetSystemService(string name)
         {
@@ -77,12 +61,10 @@ namespace Android.Content
         /// <summary>An app activity class starts; any other intent is recorded for the device (share, mail, browser...).</summary>
         public virtual void StartActivity(Intent intent) => Android.App.Activity.Launch(this, intent, -1);
 
-        public void StartActivity(Type type) => StartActivity(new Intent(this, type));
-
-        /// <summary>Delivers the intent to the receivers whose filter has its action (manifest [IntentFilter] and registered).</summary>
+        /// <summary>Delivers the intent to the app's receivers whose [IntentFilter] has its action.</summary>
         public virtual void SendBroadcast(Intent intent)
         {
-            var targets = AppHost.receivers.Where(r => r.Filter.HasAction(intent.Action)).Select(r => r.Receiver).ToList();
+            var targets = new List<BroadcastReceiver>();
             foreach (var type in AppHost.AppAssembly.GetTypes().Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract))
             {
                 if (type.GetCustomAttributes<IntentFilterAttribute>().Any(filter => filter.Actions.Contains(intent.Action)))
@@ -91,14 +73,6 @@ namespace Android.Content
             foreach (var receiver in targets)
                 receiver.OnReceive(this, intent);
         }
-
-        public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
-        {
-            AppHost.receivers.Add((receiver, filter));
-            return null;
-        }
-
-        public void UnregisterReceiver(BroadcastReceiver receiver) => AppHost.receivers.RemoveAll(r => r.Receiver == receiver);
     }
 
     public partial class ContextWrapper
@@ -111,21 +85,9 @@ namespace Android.Content
         public abstract void OnReceive(Context context, Intent intent);
     }
 
-    public partial class IntentFilter : Java.Lang.Object
-    {
-        readonly List<string> actions = new List<string>();
-
-        public IntentFilter() { }
-        public IntentFilter(string action) { actions.Add(action); }
-
-        public void AddAction(string action) => actions.Add(action);
-        public bool HasAction(string action) => actions.Contains(action);
-    }
-
     [AttributeUsage(AttributeTargets.Class)]
     public sealed partial class BroadcastReceiverAttribute : Attribute
     {
-        public bool Enabled { get; set; }
         public bool Exported { get; set; }
         public string Name { get; set; }
         public string Permission { get; set; }
@@ -136,9 +98,6 @@ namespace Android.Content
     {
         public IntentFilterAttribute(string[] actions) { Actions = actions; }
         public string[] Actions { get; }
-        public string[] Categories { get; set; }
-        public string DataScheme { get; set; }
-        public string DataHost { get; set; }
     }
 
     /// <summary>Answers queries on a content authority (e.g. the contacts the contact picker returns).</summary>

@@ -1,19 +1,14 @@
 // Stand-in for Mono.Android (Android.Content.Intent, ActivityFlags, ComponentName): an action or an app class to start,
 // with data and extras.
 using System;
-using System.Collections.Generic;
 
 namespace Android.Content
 {
     [Flags]
     public enum ActivityFlags
     {
-        NoHistory = 0x40000000,
-        SingleTop = 0x20000000,
         NewTask = 0x10000000,
-        ClearTop = 0x04000000,
         ClearTask = 0x00008000,
-        GrantReadUriPermission = 1,
     }
 
     public sealed partial class ComponentName : Java.Lang.Object
@@ -32,8 +27,6 @@ namespace Android.Content
 
     public partial class Intent : Java.Lang.Object, Android.OS.IParcelable
     {
-        public const string ActionDial = "android.intent.action.DIAL";
-        public const string ActionMain = "android.intent.action.MAIN";
         public const string ActionPick = "android.intent.action.PICK";
         public const string ActionSend = "android.intent.action.SEND";
         public const string ActionSendto = "android.intent.action.SENDTO";
@@ -52,23 +45,12 @@ namespace Android.Content
         public Intent(string action) { Action = action; }
         public Intent(string action, Android.Net.Uri uri) { Action = action; Data = uri; }
         public Intent(Context packageContext, Type type) { Component = new ComponentName(packageContext, type); }
-        public Intent(Intent other)
-        {
-            Action = other.Action;
-            Data = other.Data;
-            Type = other.Type;
-            Flags = other.Flags;
-            Component = other.Component;
-            if (other.extras != null)
-                ReplaceExtras(other.extras);
-        }
 
         public string Action { get; set; }
         public Android.Net.Uri Data { get; set; }
         public string Type { get; set; }
         public ActivityFlags Flags { get; set; }
         public ComponentName Component { get; set; }
-        public ICollection<string> Categories { get; } = new List<string>();
         public Android.OS.Bundle Extras => extras;
 
         Android.OS.Bundle Bundle => extras ??= new Android.OS.Bundle();
@@ -83,27 +65,15 @@ namespace Android.Content
 
         public Intent PutExtra(string name, string value) { Bundle.PutString(name, value); return this; }
         public Intent PutExtra(string name, string[] value) { Bundle.PutStringArray(name, value); return this; }
-        public Intent PutExtra(string name, int value) { Bundle.PutInt(name, value); return this; }
-        public Intent PutExtra(string name, long value) { Bundle.PutLong(name, value); return this; }
-        public Intent PutExtra(string name, bool value) { Bundle.PutBoolean(name, value); return this; }
         public Intent PutExtra(string name, Android.OS.IParcelable value) { Bundle.PutParcelable(name, value); return this; }
-        public Intent PutExtras(Android.OS.Bundle bundle) { Bundle.PutAll(bundle); return this; }
-        public Intent ReplaceExtras(Android.OS.Bundle bundle) { extras = new Android.OS.Bundle(); extras.PutAll(bundle); return this; }
 
         public string GetStringExtra(string name) => extras?.GetString(name);
-        public string[] GetStringArrayExtra(string name) => extras?.GetStringArray(name);
-        public int GetIntExtra(string name, int defaultValue) => extras?.GetInt(name, defaultValue) ?? defaultValue;
-        public long GetLongExtra(string name, long defaultValue) => extras?.GetLong(name, defaultValue) ?? defaultValue;
-        public bool GetBooleanExtra(string name, bool defaultValue) => extras?.GetBoolean(name, defaultValue) ?? defaultValue;
         public Java.Lang.Object GetParcelableExtra(string name) => extras?.GetParcelable(name);
-        public bool HasExtra(string name) => extras?.ContainsKey(name) == true;
 
-        public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent SetType(string type) { Type = type; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-        public Intent AddCategory(string category) { Categories.Add(category); return this; }
         public Intent SetClass(Context packageContext, Type type) { Component = new ComponentName(packageContext, type); return this; }
 
         // as Android's Intent.toString: only the parts that are set

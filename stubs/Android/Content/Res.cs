@@ -26,21 +26,11 @@ namespace Android.Content.Res
 
         public string GetString(int id) => Data.GetString(id);
 
-        public string GetString(int id, params Java.Lang.Object[] formatArgs) => JavaFormat.Format(Data.GetString(id), formatArgs);
-
-        public string[] GetStringArray(int id) => Data.GetStringArray(id);
-
         public Color GetColor(int id) => new Color(Data.GetColor(id));
 
         public Color GetColor(int id, Theme theme) => new Color(Data.GetColor(id));
 
         public float GetDimension(int id) => Data.GetDimension(id);
-
-        public int GetDimensionPixelSize(int id) => (int)Math.Round(Data.GetDimension(id));
-
-        public int GetInteger(int id) => Data.GetInteger(id);
-
-        public bool GetBoolean(int id) => Data.GetBoolean(id);
 
         public Drawable GetDrawable(int id) => GetDrawable(id, null);
 
@@ -56,17 +46,11 @@ namespace Android.Content.Res
             return new BitmapDrawable(type + "/" + name);
         }
 
-        public int GetIdentifier(string name, string defType, string defPackage) => Data.GetId(defType, name);
-
-        public string GetResourceEntryName(int resid) => Data.GetName(resid) ?? throw new NotFoundException($"Resource ID #0x{resid:x8}");
-
         public sealed partial class Theme : Java.Lang.Object
         {
             readonly Resources resources;
 
             internal Theme(Resources resources) { this.resources = resources; }
-
-            public Resources Resources => resources;
 
             /// <summary>The values the layout gave to the attributes of a styleable (e.g. Resource.Styleable.ListButton).</summary>
             public TypedArray ObtainStyledAttributes(Android.Util.IAttributeSet set, int[] attrs, int defStyleAttr, int defStyleRes)
@@ -97,21 +81,11 @@ namespace Android.Content.Res
 
         static AppResources Data => AppHost.Resources;
 
-        public int Length() => values.Length;
-
-        public bool HasValue(int index) => values[index] != null;
-
         public string GetString(int index) => Data.ResolveString(values[index]);
 
         public Color GetColor(int index, int defValue) => new Color(values[index] == null ? defValue : Data.ResolveColor(values[index]));
 
         public float GetDimension(int index, float defValue) => values[index] == null ? defValue : Data.ResolveDimension(values[index]);
-
-        public bool GetBoolean(int index, bool defValue) => values[index] == null ? defValue : bool.Parse(values[index]);
-
-        public int GetInt(int index, int defValue) => values[index] == null ? defValue : int.Parse(values[index]);
-
-        public int GetResourceId(int index, int defValue) => values[index] == null ? defValue : Data.ResolveReference(values[index]) is var id && id != 0 ? id : defValue;
 
         public Drawable GetDrawable(int index)
         {
@@ -170,14 +144,5 @@ namespace Android.Content.PM
             var version = Android.Host.AppHost.AppAssembly.GetName().Version;
             return new PackageInfo { PackageName = packageName, VersionName = version?.ToString(3) ?? "1.0.0", LongVersionCode = version?.Major ?? 1 };
         }
-
-        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => GetPackageInfo(packageName, (int)flags);
-    }
-
-    [Flags]
-    public enum PackageInfoFlags
-    {
-        Activities = 1,
-        MetaData = 128,
     }
 }

@@ -8,7 +8,6 @@ namespace Android.Gms.Common.Apis
     public partial class CommonStatusCodes : Java.Lang.Object
     {
         public const int Success = 0;
-        public const int Timeout = 15;
     }
 
     public sealed partial class Statuses : Java.Lang.Object, Android.OS.IParcelable
@@ -29,8 +28,6 @@ namespace Android.Gms.Tasks
     /// <summary>The result of a Play services call; the calls here complete at once.</summary>
     public abstract partial class Task : Java.Lang.Object
     {
-        public bool IsComplete => true;
-        public bool IsSuccessful => true;
     }
 
     internal sealed class CompletedTask : Task { }

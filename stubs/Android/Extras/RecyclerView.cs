@@ -25,7 +25,6 @@ namespace AndroidX.RecyclerView.Widget
         private bool fullLayoutPending;
         private bool layoutPosted;
 
-        public RecyclerView(Context context) : this(context, null) { }
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public void SetAdapter(Adapter adapter)
@@ -67,9 +66,6 @@ namespace AndroidX.RecyclerView.Widget
                 layoutManager.FirstVisiblePosition = position;
             }
         }
-
-        /// <summary>The holders of the items in adapter order (one per item: every item is bound).</summary>
-        public IReadOnlyList<ViewHolder> ViewHolders => holders;
 
         /// <summary>Device hook: the user swipes the item at an adapter position; attached ItemTouchHelpers call OnSwiped.</summary>
         public bool Swipe(int position)
@@ -294,7 +290,6 @@ namespace AndroidX.RecyclerView.Widget
     public partial class LinearSmoothScroller : RecyclerView.SmoothScroller
     {
         public const int SnapToStart = -1;
-        public const int SnapToEnd = 1;
         public const int SnapToAnyOrNone = 0;
 
         public LinearSmoothScroller(Context context) { }
@@ -305,8 +300,6 @@ namespace AndroidX.RecyclerView.Widget
 
     public partial class ItemTouchHelper : RecyclerView.ItemDecoration
     {
-        public const int Up = 1;
-        public const int Down = 2;
         public const int Left = 4;
         public const int Right = 8;
 

@@ -9,7 +9,6 @@ namespace AndroidX.SwipeRefreshLayout.Widget
 {
     public partial class SwipeRefreshLayout : ViewGroup
     {
-        public SwipeRefreshLayout(Context context) : this(context, null) { }
         public SwipeRefreshLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public event EventHandler Refresh;

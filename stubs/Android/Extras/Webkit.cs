@@ -13,13 +13,11 @@ namespace Android.Webkit
     {
         private WebViewClient client = new WebViewClient();
 
-        public WebView(Context context) : this(context, null) { }
         public WebView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public WebSettings Settings { get; } = new WebSettings();
         public bool HorizontalScrollBarEnabled { get; set; } = true;
         public WebChromeClient WebChromeClient { get; private set; }
-        public WebViewClient WebViewClient => client;
 
         /// <summary>The address of the page shown ("about:blank" for loaded data).</summary>
         public string Url { get; private set; }
@@ -78,8 +76,6 @@ namespace Android.Webkit
             }
 
             public Android.Net.Uri Url { get; }
-            public bool IsForMainFrame => true;
-            public string Method => "GET";
         }
     }
 

@@ -20,13 +20,6 @@ namespace Android.Graphics
             }
         }
 
-        public static Bitmap DecodeStream(Stream stream)
-        {
-            var memory = new MemoryStream();
-            stream.CopyTo(memory);
-            return DecodeByteArray(memory.ToArray(), 0, (int)memory.Length);
-        }
-
         static int BigEndian(ReadOnlySpan<byte> data, int at) => data[at] << 24 | data[at + 1] << 16 | data[at + 2] << 8 | data[at + 3];
 
         static Bitmap DecodePng(ReadOnlySpan<byte> data)

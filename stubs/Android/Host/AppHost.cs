@@ -1,5 +1,5 @@
 // Part of the Android host stand-in: what the phone (stubs/Device) uses to start the app and look at its screen. Holds the
-// app assembly and its resources, the activity stack, the dialogs on screen, the intents and toasts the app sent, the
+// app assembly and its resources, the activity stack, the dialogs on screen, the intents the app sent, the
 // granted permissions, and runs the UI thread until it is idle.
 using System;
 using System.Collections.Generic;
@@ -40,10 +40,8 @@ namespace Android.Host
         internal static readonly List<Activity> activities = new List<Activity>();
         internal static readonly List<Dialog> dialogs = new List<Dialog>();
         internal static readonly List<RecordedIntent> intents = new List<RecordedIntent>();
-        internal static readonly List<string> toasts = new List<string>();
         internal static readonly HashSet<string> permissions = new HashSet<string>();
         internal static readonly Dictionary<string, Java.Lang.Object> systemServices = new Dictionary<string, Java.Lang.Object>();
-        internal static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> receivers = new List<(BroadcastReceiver, IntentFilter)>();
 
         /// <summary>
         /// The app's assembly (the one marked [assembly: ResourceDesigner(..., IsApplication = true)]). Found among the loaded
@@ -109,9 +107,6 @@ namespace Android.Host
         /// <summary>The UI thread.</summary>
         public static Looper Looper => Looper.MainLooper;
 
-        /// <summary>The activities started and not finished, the top one last.</summary>
-        public static IReadOnlyList<Activity> Activities => activities.ToList();
-
         /// <summary>The activity on screen (null when the app has closed).</summary>
         public static Activity CurrentActivity => activities.LastOrDefault();
 
@@ -120,12 +115,6 @@ namespace Android.Host
 
         /// <summary>The intents the app sent outside itself, oldest first.</summary>
         public static IReadOnlyList<RecordedIntent> Intents => intents.ToList();
-
-        /// <summary>The toasts the app showed, oldest first.</summary>
-        public static IReadOnlyList<string> Toasts => toasts.ToList();
-
-        /// <summary>The permissions the user granted (all that the app asked for).</summary>
-        public static IReadOnlyCollection<string> GrantedPermissions => permissions.ToList();
 
         /// <summary>The activity class marked [Activity(MainLauncher = true)] in the app.</summary>
         public static Type LauncherActivity => AppAssembly.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
@@ -222,10 +211,7 @@ namespace Android.Host
             Run(() => request.From?.DispatchActivityResult(request.RequestCode, resultCode, data));
         }
 
-        /// <summary>Delivers a broadcast to the app's receivers (manifest ones by [IntentFilter], and registered ones).</summary>
-        public static void SendBroadcast(Intent intent) => Run(() => Application.SendBroadcast(intent));
-
-        /// <summary>Forgets every activity, dialog, intent, toast, permission and queued action: a fresh phone for the next run.</summary>
+        /// <summary>Forgets every activity, dialog, intent, permission and queued action: a fresh phone for the next run.</summary>
         public static void Reset()
         {
             Run(() =>
@@ -235,10 +221,8 @@ namespace Android.Host
                 activities.Clear();
                 dialogs.Clear();
                 intents.Clear();
-                toasts.Clear();
                 permissions.Clear();
                 systemServices.Clear();
-                receivers.Clear();
             });
             Looper.Clear();
             Looper.TakeCrashes();

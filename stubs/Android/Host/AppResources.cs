@@ -134,12 +134,6 @@ namespace Android.Host
 
         public float GetDimension(int id) => ResolveDimension(Value("dimen", Require(id, "dimen")).Value.Trim());
 
-        public int GetInteger(int id) => int.Parse(Value("integer", Require(id, "integer")).Value.Trim(), CultureInfo.InvariantCulture);
-
-        public bool GetBoolean(int id) => bool.Parse(Value("bool", Require(id, "bool")).Value.Trim());
-
-        public string[] GetStringArray(int id) => Value("array", Require(id, "array")).Elements("item").Select(item => ResolveString(StringValue(item))).ToArray();
-
         /// <summary>The XML of a layout, e.g. Resources/layout/main.xml for Resource.Layout.main.</summary>
         public XDocument GetLayout(int id) => GetXml("layout", Require(id, "layout"));
 

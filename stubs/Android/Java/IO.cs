@@ -9,7 +9,6 @@ namespace Java.IO
         public File(File parent, string child) { Path = System.IO.Path.Combine(parent.Path, child); }
 
         public string Path { get; }
-        public string AbsolutePath => System.IO.Path.GetFullPath(Path);
         public string Name => System.IO.Path.GetFileName(Path);
 
         public bool Exists() => System.IO.File.Exists(Path) || Directory.Exists(Path);
@@ -17,14 +16,6 @@ namespace Java.IO
         public bool Mkdir()
         {
             if (Exists() || !Directory.Exists(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(Path))))
-                return false;
-            Directory.CreateDirectory(Path);
-            return true;
-        }
-
-        public bool Mkdirs()
-        {
-            if (Exists())
                 return false;
             Directory.CreateDirectory(Path);
             return true;

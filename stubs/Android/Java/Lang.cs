@@ -54,7 +54,6 @@ namespace Java.Lang
     {
         readonly string value;
         public String(string value) { this.value = value ?? ""; }
-        public int Length() => value.Length;
         public override bool Equals(object obj) => obj is String other && other.value == value;
         public override int GetHashCode() => value.GetHashCode();
         public override string ToString() => value;

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android (Android.OS.Looper, Handler, SystemClock): the app's one UI thread. Posted actions run in
+// Stand-in for Mono.Android (Android.OS.Looper, Handler): the app's one UI thread. Posted actions run in
 // order on that thread, delayed ones when their time comes; `await` on the UI thread comes back to it.
 using System;
 using System.Collections.Generic;
@@ -20,8 +20,6 @@ namespace Android.OS
                     return mainLooper ??= new Looper();
             }
         }
-
-        public static Looper MyLooper() => mainLooper != null && mainLooper.IsCurrentThread ? mainLooper : null;
 
         sealed class Message
         {
@@ -217,31 +215,12 @@ namespace Android.OS
     {
         readonly Looper looper;
 
-        public Handler() : this(Looper.MyLooper() ?? Looper.MainLooper) { }
         public Handler(Looper looper) { this.looper = looper; }
-
-        public Looper Looper => looper;
 
         public bool Post(Action action)
         {
             looper.Post(action);
             return true;
         }
-
-        public bool Post(Java.Lang.IRunnable runnable) => Post(runnable.Run);
-
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            looper.Post(action, delayMillis);
-            return true;
-        }
-
-        public void RemoveCallbacks(Action action) => looper.Remove(action);
-    }
-
-    public static partial class SystemClock
-    {
-        public static long UptimeMillis() => Looper.MainLooper.Now;
-        public static long ElapsedRealtime() => Looper.MainLooper.Now;
     }
 }

@@ -17,11 +17,6 @@ namespace Android.OS
 
         public Bundle() { }
 
-        public ICollection<string> KeySet() => values.Keys;
-        public bool ContainsKey(string key) => values.ContainsKey(key);
-        public bool IsEmpty => values.Count == 0;
-        public void Remove(string key) => values.Remove(key);
-
         public Java.Lang.Object Get(string key)
         {
             if (!values.TryGetValue(key, out var value))
@@ -40,48 +35,26 @@ namespace Android.OS
 
         public void PutString(string key, string value) => values[key] = value;
         public string GetString(string key) => values.TryGetValue(key, out var value) ? value as string ?? (value as Java.Lang.String)?.ToString() : null;
-        public string GetString(string key, string defaultValue) => GetString(key) ?? defaultValue;
         public void PutStringArray(string key, string[] value) => values[key] = value;
-        public string[] GetStringArray(string key) => GetRaw(key) as string[];
-        public void PutInt(string key, int value) => values[key] = value;
-        public int GetInt(string key, int defaultValue = 0) => GetRaw(key) is int value ? value : defaultValue;
-        public void PutLong(string key, long value) => values[key] = value;
-        public long GetLong(string key, long defaultValue = 0) => GetRaw(key) switch { long value => value, int value => value, _ => defaultValue };
-        public void PutBoolean(string key, bool value) => values[key] = value;
-        public bool GetBoolean(string key, bool defaultValue = false) => GetRaw(key) is bool value ? value : defaultValue;
         public void PutParcelable(string key, IParcelable value) => values[key] = value;
         public Java.Lang.Object GetParcelable(string key) => GetRaw(key) as Java.Lang.Object;
-        public void PutAll(Bundle bundle)
-        {
-            foreach (var pair in bundle.values)
-                values[pair.Key] = pair.Value;
-        }
     }
 
     public enum BuildVersionCodes
     {
-        Lollipop = 21,
-        M = 23,
-        N = 24,
-        O = 26,
         P = 28,
-        Q = 29,
-        R = 30,
-        S = 31,
         Tiramisu = 33,
     }
 
     public partial class Build : Java.Lang.Object
     {
         public static string Device => "pririfen_device";
-        public static string Manufacturer => "PririFen";
         public static string Model => "PririFen Device";
         public static string Serial => "unknown";
 
         public partial class VERSION : Java.Lang.Object
         {
             public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;
-            public static string Release => "13";
         }
     }
 
@@ -139,7 +112,5 @@ namespace Android.OS
     public partial class Environment : Java.Lang.Object
     {
         public static string DirectoryPictures => "Pictures";
-        public static string DirectoryDownloads => "Download";
-        public static string DirectoryDocuments => "Documents";
     }
 }

@@ -9,9 +9,6 @@ namespace Android.Runtime
 
     public enum JniHandleOwnership
     {
-        DoNotTransfer = 0,
-        TransferLocalRef = 1,
-        TransferGlobalRef = 2,
     }
 
     /// <summary>Marks the assembly whose nested class <see cref="FullName"/> holds the app's resource ids.</summary>
@@ -42,8 +39,6 @@ namespace Android
         /// <summary>Framework layouts (an adapter given one of these shows its items in plain text views).</summary>
         public sealed partial class Layout
         {
-            public const int SimpleListItem1 = 17367043;
-            public const int SimpleSpinnerDropDownItem = 17367049;
             public const int SimpleSpinnerItem = 17367048;
         }
 
@@ -55,9 +50,7 @@ namespace Android
             public const int Content = 16908290;
             public const int Custom = 16908331;
             public const int Edit = 16908291;
-            public const int Message = 16908299;
             public const int Text1 = 16908308;
-            public const int Title = 16908310;
         }
     }
 }

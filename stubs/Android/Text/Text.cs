@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android (Android.Text core: ITextWatcher, IEditable, text-change event args, InputTypes, TextUtils,
+// Stand-in for Mono.Android (Android.Text core: ITextWatcher, IEditable, text-change event args, InputTypes,
 // input filters; Android.Text.Method: IKeyListener, DigitsKeyListener, IMovementMethod).
 using System;
 using System.Collections.Generic;
@@ -16,14 +16,8 @@ namespace Android.Text
     public partial interface IEditable : Java.Lang.ICharSequence
     {
         int Length();
-        char CharAt(int index);
         IEditable Append(char text);
-        IEditable Append(string text);
-        IEditable Insert(int where, string text);
         IEditable Insert(int where, string text, int start, int end);
-        IEditable Delete(int st, int en);
-        IEditable Replace(int st, int en, string text);
-        void Clear();
     }
 
     public partial class TextChangedEventArgs : EventArgs
@@ -59,23 +53,11 @@ namespace Android.Text
         NumberVariationPassword = 16,
         DatetimeVariationDate = 16,
         TextVariationEmailAddress = 32,
-        TextVariationPersonName = 96,
-        TextVariationPostalAddress = 112,
         TextVariationPassword = 128,
         TextVariationVisiblePassword = 144,
-        NumberFlagSigned = 4096,
         NumberFlagDecimal = 8192,
-        TextFlagCapCharacters = 4096,
         TextFlagCapWords = 8192,
-        TextFlagCapSentences = 16384,
         TextFlagMultiLine = 131072,
-        TextFlagNoSuggestions = 524288,
-    }
-
-    public static partial class TextUtils
-    {
-        public static bool IsEmpty(string str) => string.IsNullOrEmpty(str);
-        public static bool IsEmpty(Java.Lang.ICharSequence str) => string.IsNullOrEmpty(str?.ToString());
     }
 
     public partial interface IInputFilter
@@ -114,7 +96,5 @@ namespace Android.Text.Method
         public string Accepted { get; }
 
         public static DigitsKeyListener GetInstance(string accepted) => new DigitsKeyListener(accepted);
-
-        internal bool Accepts(char c) => Accepted.IndexOf(c) >= 0;
     }
 }

@@ -5,13 +5,7 @@ namespace Android.Util
 {
     public enum DisplayMetricsDensity
     {
-        Low = 120,
-        Medium = 160,
-        Default = 160,
-        High = 240,
-        Xhigh = 320,
         Xxhigh = 480,
-        Xxxhigh = 640,
     }
 
     public partial class DisplayMetrics : Java.Lang.Object
@@ -62,11 +56,6 @@ namespace Android.Util
             return 0;
         }
 
-        public static int Debug(string tag, string msg) => Write("D", tag, msg);
-        public static int Info(string tag, string msg) => Write("I", tag, msg);
         public static int Warn(string tag, string msg) => Write("W", tag, msg);
-        public static int Error(string tag, string msg) => Write("E", tag, msg);
-        public static int Error(string tag, string msg, Exception tr) => Write("E", tag, msg + Environment.NewLine + tr);
-        public static int Verbose(string tag, string msg) => 0;
     }
 }

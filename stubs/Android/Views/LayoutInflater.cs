@@ -14,10 +14,6 @@ namespace Android.Util
 {
     public partial interface IAttributeSet
     {
-        int AttributeCount { get; }
-        string GetAttributeName(int index);
-        string GetAttributeValue(int index);
-        string GetAttributeValue(string namespaceURI, string name);
     }
 }
 
@@ -39,9 +35,6 @@ namespace Android.Views
         /// <summary>The layout element (tag and attributes) the view was built from.</summary>
         public XElement Element { get; }
 
-        public int AttributeCount => attributes.Count;
-        public string GetAttributeName(int index) => attributes[index].Name.LocalName;
-        public string GetAttributeValue(int index) => attributes[index].Value;
         public string GetAttributeValue(string namespaceURI, string name) => (string)Element.Attribute(XName.Get(name, namespaceURI ?? ""));
 
         internal string Android(string name) => GetAttributeValue(AndroidNamespace, name);

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android (Android.Views.View): a view with id, tag, visibility, enabled state, click/long-click/
+// Stand-in for Mono.Android (Android.Views.View): a view with id, tag, visibility, enabled state, click/
 // touch/focus events, background, layout parameters and a plain geometry (sizes come from the layout parameters,
 // the parent and the screen once the view is on screen).
 using System;
@@ -23,13 +23,9 @@ namespace Android.Views
         ViewGroup.LayoutParams layoutParameters;
         ViewTreeObserver treeObserver;
         ViewPropertyAnimator animator;
-        Dictionary<int, Java.Lang.Object> keyedTags;
 
         public int Id { get; set; } = NoId;
         public Java.Lang.Object Tag { get; set; }
-
-        public Java.Lang.Object GetTag(int key) => keyedTags != null && keyedTags.TryGetValue(key, out var value) ? value : null;
-        public void SetTag(int key, Java.Lang.Object tag) => (keyedTags ??= new Dictionary<int, Java.Lang.Object>())[key] = tag;
 
         public Resources Resources => Context?.Resources ?? Resources.App;
 
@@ -69,7 +65,6 @@ namespace Android.Views
         public float Alpha { get; set; } = 1f;
         public float ScaleX { get; set; } = 1f;
         public float ScaleY { get; set; } = 1f;
-        public float Rotation { get; set; }
         public float TranslationX { get; set; }
         public float TranslationY { get; set; }
         public float TranslationZ { get; set; }
@@ -80,8 +75,6 @@ namespace Android.Views
         public bool LongClickable { get; set; }
         public bool Focusable { get; set; }
         public bool FocusableInTouchMode { get; set; }
-        public bool Selected { get; set; }
-        public bool Activated { get; set; }
         public string ContentDescription { get; set; }
         public int MinimumHeight { get; private set; }
         public int MinimumWidth { get; private set; }
@@ -92,7 +85,6 @@ namespace Android.Views
 
         public void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
         public void SetBackgroundResource(int resid) => Background = resid == 0 ? null : Resources.GetDrawable(resid);
-        public void SetBackgroundDrawable(Drawable background) => Background = background;
 
         public void SetPadding(int left, int top, int right, int bottom)
         {
@@ -164,10 +156,6 @@ namespace Android.Views
                 ViewTreeObserver.ScheduleGlobalLayout();
         }
 
-        public void RequestLayout() => OnLayoutChanged();
-        public void ForceLayout() => OnLayoutChanged();
-        public void Invalidate() { }
-
         public View FindViewById(int id) => id == NoId ? null : FindViewTraversal(id);
 
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
@@ -225,20 +213,6 @@ namespace Android.Views
         public int Top => IsAttachedToWindow && ParentGroup != null ? ParentGroup.ChildTop(this) : 0;
         public int Right => Left + Width;
         public int Bottom => Top + Height;
-        public float GetX() => Left + TranslationX;
-        public float GetY() => Top + TranslationY;
-
-        public void GetLocationOnScreen(int[] location)
-        {
-            int x = 0, y = 0;
-            for (View view = this; view != null; view = view.Parent as View)
-            {
-                x += view.Left;
-                y += view.Top;
-            }
-            location[0] = x;
-            location[1] = y;
-        }
 
         public void GetWindowVisibleDisplayFrame(Rect outRect) =>
             outRect.Set(0, 0, Android.Util.DisplayMetrics.Device.WidthPixels, Android.Util.DisplayMetrics.Device.HeightPixels);
@@ -265,26 +239,13 @@ namespace Android.Views
             return true;
         }
 
-        public bool RemoveCallbacks(Action action)
-        {
-            Android.OS.Looper.MainLooper.Remove(action);
-            return true;
-        }
-
         public ViewPropertyAnimator Animate() => animator ??= new ViewPropertyAnimator(this);
 
         // ----- input
 
         public event EventHandler Click;
-        public event EventHandler<LongClickEventArgs> LongClick;
         public event EventHandler<TouchEventArgs> Touch;
         public event EventHandler<FocusChangeEventArgs> FocusChange;
-
-        public partial class LongClickEventArgs : EventArgs
-        {
-            public LongClickEventArgs(bool handled) { Handled = handled; }
-            public bool Handled { get; set; }
-        }
 
         public partial class TouchEventArgs : EventArgs
         {
@@ -312,18 +273,6 @@ namespace Android.Views
             var handler = Click;
             handler?.Invoke(this, EventArgs.Empty);
             return handler != null;
-        }
-
-        public bool CallOnClick() => PerformClick();
-
-        public virtual bool PerformLongClick()
-        {
-            var handler = LongClick;
-            if (handler == null)
-                return false;
-            var args = new LongClickEventArgs(true);
-            handler(this, args);
-            return args.Handled;
         }
 
         public virtual bool DispatchTouchEvent(MotionEvent e)
@@ -359,10 +308,6 @@ namespace Android.Views
             DispatchTouchEvent(MotionEvent.Obtain(0, 100, MotionEventActions.Up, Width / 2f, Height / 2f, 0));
             return true;
         }
-
-        // ----- focus (one focused view per window)
-
-        public bool IsFocused => AttachedWindow?.FocusedView == this;
 
         public bool HasFocus
         {

@@ -14,29 +14,15 @@ namespace Android.Views
 
         public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
 
-        public int IndexOfChild(View child) => children.IndexOf(child);
-
-        /// <summary>The children, in drawing order (host-side shortcut for walking the screen).</summary>
-        public IReadOnlyList<View> Children => children.ToList();
-
         public Android.Animation.LayoutTransition LayoutTransition { get; set; }
         public bool ClipChildren { get; private set; } = true;
         public void SetClipChildren(bool clipChildren) => ClipChildren = clipChildren;
-        public void SetClipToPadding(bool clipToPadding) { }
 
         public void AddView(View child) => AddView(child, -1);
 
         public void AddView(View child, int index) => AddView(child, index, child.LayoutParameters ?? GenerateDefaultLayoutParams());
 
         public void AddView(View child, LayoutParams @params) => AddView(child, -1, @params);
-
-        public void AddView(View child, int width, int height)
-        {
-            var @params = GenerateDefaultLayoutParams();
-            @params.Width = width;
-            @params.Height = height;
-            AddView(child, -1, @params);
-        }
 
         public virtual void AddView(View child, int index, LayoutParams @params)
         {
@@ -177,7 +163,6 @@ namespace Android.Views
 
         public partial class LayoutParams : Java.Lang.Object
         {
-            public const int FillParent = -1;
             public const int MatchParent = -1;
             public const int WrapContent = -2;
 
@@ -207,8 +192,6 @@ namespace Android.Views
             public int TopMargin { get; set; }
             public int RightMargin { get; set; }
             public int BottomMargin { get; set; }
-            public int MarginStart { get => LeftMargin; set => LeftMargin = value; }
-            public int MarginEnd { get => RightMargin; set => RightMargin = value; }
 
             public void SetMargins(int left, int top, int right, int bottom)
             {

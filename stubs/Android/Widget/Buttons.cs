@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android (Android.Widget: CompoundButton, CheckBox, RadioButton, Switch, RadioGroup, ImageView,
+// Stand-in for Mono.Android (Android.Widget: CompoundButton, CheckBox, RadioButton, RadioGroup, ImageView,
 // ImageButton, ProgressBar): checkable buttons (a tap toggles them), radio groups keeping one button checked, images.
 using System;
 using Android.Content;
@@ -68,8 +68,6 @@ namespace Android.Widget
 
         public Drawable ButtonDrawable { get; private set; }
         public void SetButtonDrawable(int resId) => ButtonDrawable = resId == 0 ? null : Resources.GetDrawable(resId);
-        public void SetButtonDrawable(Drawable drawable) => ButtonDrawable = drawable;
-        public ColorStateList ButtonTintList { get; set; }
     }
 
     public partial class CheckBox : CompoundButton
@@ -80,7 +78,6 @@ namespace Android.Widget
 
     public partial class RadioButton : CompoundButton
     {
-        public RadioButton(Context context) : base(context) { }
         public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         /// <summary>A tap checks a radio button; it does not uncheck it.</summary>
@@ -91,25 +88,12 @@ namespace Android.Widget
         }
     }
 
-    public partial class Switch : CompoundButton
-    {
-        public Switch(Context context) : base(context) { }
-        public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public partial class ToggleButton : CompoundButton
-    {
-        public ToggleButton(Context context) : base(context) { }
-        public ToggleButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
     /// <summary>Keeps at most one of its radio buttons checked and tells which one.</summary>
     public partial class RadioGroup : LinearLayout
     {
         int checkedId = NoId;
         bool protect;
 
-        public RadioGroup(Context context) : this(context, null) { }
         public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs) { Orientation = Orientation.Vertical; }
 
         public int CheckedRadioButtonId => checkedId;
@@ -195,11 +179,7 @@ namespace Android.Widget
         {
             readonly string name;
             ScaleType(string name) { this.name = name; }
-            public static ScaleType Center { get; } = new ScaleType("CENTER");
-            public static ScaleType CenterCrop { get; } = new ScaleType("CENTER_CROP");
-            public static ScaleType CenterInside { get; } = new ScaleType("CENTER_INSIDE");
             public static ScaleType FitCenter { get; } = new ScaleType("FIT_CENTER");
-            public static ScaleType FitXy { get; } = new ScaleType("FIT_XY");
             public override string ToString() => name;
         }
 
@@ -215,14 +195,12 @@ namespace Android.Widget
         public void SetImageResource(int resId) => Drawable = resId == 0 ? null : Resources.GetDrawable(resId);
         public void SetImageBitmap(Bitmap bm) => Drawable = bm == null ? null : new BitmapDrawable(Resources, bm);
         public void SetScaleType(ScaleType scaleType) => this.scaleType = scaleType;
-        public ScaleType GetScaleType() => scaleType;
         public void SetColorFilter(Color color) => ColorFilter = color;
         public void ClearColorFilter() => ColorFilter = null;
     }
 
     public partial class ImageButton : ImageView
     {
-        public ImageButton(Context context) : this(context, null) { }
         public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; Focusable = true; }
     }
 
@@ -230,7 +208,6 @@ namespace Android.Widget
     {
         int progress;
 
-        public ProgressBar(Context context) : base(context) { }
         public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public int Max { get; set; } = 100;
@@ -239,8 +216,6 @@ namespace Android.Widget
             get => progress;
             set => progress = Math.Clamp(value, 0, Max);
         }
-        public bool Indeterminate { get; set; }
         public ColorStateList ProgressTintList { get; set; }
-        public void SetProgress(int progress, bool animate) => Progress = progress;
     }
 }

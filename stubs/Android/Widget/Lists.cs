@@ -1,5 +1,5 @@
-// Stand-in for Mono.Android (Android.Widget: adapters, AdapterView, ListView, Spinner, Toast): lists show a view per
-// adapter item; a spinner shows its selected item and, when tapped, a dialog listing the items; toasts are recorded.
+// Stand-in for Mono.Android (Android.Widget: adapters, AdapterView, ListView, Spinner): lists show a view per
+// adapter item; a spinner shows its selected item and, when tapped, a dialog listing the items.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +13,6 @@ namespace Android.Widget
     public partial interface IAdapter
     {
         int Count { get; }
-        Java.Lang.Object GetItem(int position);
         long GetItemId(int position);
         View GetView(int position, View convertView, ViewGroup parent);
     }
@@ -24,13 +23,9 @@ namespace Android.Widget
 
     public abstract partial class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter
     {
-        internal event Action Changed;
-
         public abstract int Count { get; }
-        public abstract Java.Lang.Object GetItem(int position);
         public virtual long GetItemId(int position) => position;
         public abstract View GetView(int position, View convertView, ViewGroup parent);
-        public void NotifyDataSetChanged() => Changed?.Invoke();
     }
 
     /// <summary>Shows each item's text in a TextView (of the given app layout, or a plain one for framework layouts).</summary>
@@ -48,10 +43,6 @@ namespace Android.Widget
         }
 
         public override int Count => items.Count;
-        public override Java.Lang.Object GetItem(int position) => items[position] as Java.Lang.Object ?? new Java.Lang.String(items[position]?.ToString());
-        public void SetDropDownViewResource(int resource) { }
-        public void Add(object item) { items.Add(item); NotifyDataSetChanged(); }
-        public void Clear() { items.Clear(); NotifyDataSetChanged(); }
 
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
@@ -61,7 +52,7 @@ namespace Android.Widget
                 text = AppHost.Resources.TryGetName(resource, out var type, out _) && type == "layout"
                     ? LayoutInflater.From(context).Inflate(resource, parent, false) as TextView
                     : null;
-                // a framework item layout (simple_list_item_1, simple_spinner_item) is a TextView android:id/text1
+                // a framework item layout (simple_spinner_item) is a TextView android:id/text1
                 text ??= new TextView(context) { Id = Android.Resource.Id.Text1 };
             }
             text.Text = items[position]?.ToString();
@@ -72,14 +63,12 @@ namespace Android.Widget
     public partial class ArrayAdapter<T> : ArrayAdapter
     {
         public ArrayAdapter(Context context, int textViewResourceId, IList<T> objects) : base(context, textViewResourceId, objects.ToList()) { }
-        public ArrayAdapter(Context context, int textViewResourceId, T[] objects) : base(context, textViewResourceId, objects) { }
     }
 
     public abstract partial class AdapterView : ViewGroup
     {
         IAdapter adapter;
 
-        protected AdapterView(Context context) : base(context) { }
         protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public const int InvalidPosition = -1;
@@ -124,20 +113,13 @@ namespace Android.Widget
             get => adapter;
             set
             {
-                if (adapter is BaseAdapter oldAdapter)
-                    oldAdapter.Changed -= Refresh;
                 adapter = value;
-                if (adapter is BaseAdapter newAdapter)
-                    newAdapter.Changed += Refresh;
                 Refresh();
             }
         }
 
         public int Count => adapter?.Count ?? 0;
         public int SelectedItemPosition { get; private set; } = InvalidPosition;
-        public Java.Lang.Object SelectedItem => SelectedItemPosition >= 0 && SelectedItemPosition < Count ? adapter.GetItem(SelectedItemPosition) : null;
-
-        public Java.Lang.Object GetItemAtPosition(int position) => adapter?.GetItem(position);
 
         public virtual void SetSelection(int position)
         {
@@ -162,26 +144,17 @@ namespace Android.Widget
 
     public abstract partial class AbsListView : AdapterView
     {
-        protected AbsListView(Context context) : base(context) { }
         protected AbsListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         internal override bool StacksVertically => true;
 
-        public void SmoothScrollToPosition(int position) { }
         public void SmoothScrollToPositionFromTop(int position, int offset) { }
     }
 
     /// <summary>Shows a view for every item of its adapter; tapping one raises ItemClick.</summary>
     public partial class ListView : AbsListView
     {
-        public ListView(Context context) : base(context) { }
         public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        public IListAdapter Adapter
-        {
-            get => (IListAdapter)AdapterInternal;
-            set => AdapterInternal = value;
-        }
 
         internal override void Refresh()
         {
@@ -199,7 +172,6 @@ namespace Android.Widget
     /// <summary>Shows its selected item; a tap opens a dialog listing the items, and choosing one selects it.</summary>
     public partial class Spinner : AdapterView
     {
-        public Spinner(Context context) : base(context) { Clickable = true; }
         public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
 
         public ISpinnerAdapter Adapter
@@ -242,30 +214,5 @@ namespace Android.Widget
             dialog.Show();
             return true;
         }
-    }
-
-    public enum ToastLength
-    {
-        Short = 0,
-        Long = 1,
-    }
-
-    /// <summary>A short message over the screen: recorded for the device (AppHost.Toasts).</summary>
-    public partial class Toast : Java.Lang.Object
-    {
-        Toast(string text, ToastLength duration)
-        {
-            Text = text;
-            Duration = duration;
-        }
-
-        public string Text { get; }
-        public ToastLength Duration { get; }
-
-        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text, duration);
-        public static Toast MakeText(Context context, Java.Lang.ICharSequence text, ToastLength duration) => new Toast(text?.ToString(), duration);
-        public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(context.GetString(resId), duration);
-
-        public void Show() => AppHost.toasts.Add(Text);
     }
 }

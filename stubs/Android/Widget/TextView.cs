@@ -25,9 +25,7 @@ namespace Android.Widget
 
         public enum BufferType
         {
-            Normal = 0,
             Spannable = 1,
-            Editable = 2,
         }
 
         public string Text
@@ -44,16 +42,10 @@ namespace Android.Widget
         }
 
         public void SetText(Java.Lang.ICharSequence text, BufferType type) => TextFormatted = text;
-        public void SetText(string text) => Text = text;
-        public void SetText(int resid) => Text = Resources.GetString(resid);
-
-        public int Length() => text.Length;
 
         public string Hint { get; set; }
-        public void SetHint(int resid) => Hint = Resources.GetString(resid);
 
         public Typeface Typeface { get; set; } = Typeface.Default;
-        public void SetTypeface(Typeface tf, TypefaceStyle style) => Typeface = Typeface.Create(tf, style);
         public GravityFlags Gravity { get; set; } = GravityFlags.Top | GravityFlags.Start;
         public PaintFlags PaintFlags { get; set; }
         public Android.Text.Method.IMovementMethod MovementMethod { get; set; }
@@ -61,7 +53,6 @@ namespace Android.Widget
         public InputTypes InputType { get; set; }
         public ImeAction ImeOptions { get; set; }
         public int CurrentTextColor { get; private set; } = unchecked((int)0xFF000000);
-        public int CurrentHintTextColor { get; private set; } = unchecked((int)0xFF808080);
         public float TextSize { get; private set; } = 42f;
         public bool AllCaps { get; private set; }
         public int MaxLines { get; private set; } = int.MaxValue;
@@ -69,20 +60,13 @@ namespace Android.Widget
         public int MinWidth { get; private set; }
 
         public void SetTextColor(Color color) => CurrentTextColor = color;
-        public void SetTextColor(Android.Content.Res.ColorStateList colors) => CurrentTextColor = colors.DefaultColor;
-        public void SetHintTextColor(Color color) => CurrentHintTextColor = color;
         public void SetTextSize(ComplexUnitType unit, float size) => TextSize = TypedValue.ApplyDimension(unit, size, Resources.DisplayMetrics);
-        public void SetTextSize(float size) => SetTextSize(ComplexUnitType.Sp, size);
         public void SetAllCaps(bool allCaps) => AllCaps = allCaps;
         public void SetMinHeight(int minHeight) => MinHeight = minHeight;
         public void SetMinWidth(int minWidth) => MinWidth = minWidth;
-        public void SetMaxLines(int maxLines) => MaxLines = maxLines;
-        public void SetLines(int lines) => MaxLines = lines;
-        public void SetSingleLine() => SetSingleLine(true);
         public void SetSingleLine(bool singleLine) => MaxLines = singleLine ? 1 : int.MaxValue;
 
         public void SetFilters(IInputFilter[] filters) => this.filters = filters ?? Array.Empty<IInputFilter>();
-        public IInputFilter[] GetFilters() => filters;
 
         internal override int WrapHeight() => Math.Max(base.WrapHeight(), MinHeight);
 
@@ -118,15 +102,6 @@ namespace Android.Widget
             foreach (var watcher in watchers.ToList())
                 watcher.AfterTextChanged(EditableText);
             AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(EditableText));
-        }
-
-        /// <summary>The keyboard typing one character at the end (the key listener may refuse it).</summary>
-        internal bool TypeCharacter(char c)
-        {
-            if (KeyListener is Android.Text.Method.DigitsKeyListener digits && !digits.Accepts(c))
-                return false;
-            Replace(text.Length, text.Length, c.ToString(), null);
-            return true;
         }
 
         // ----- editor actions (the keyboard's action key)
@@ -169,13 +144,8 @@ namespace Android.Widget
             public Editable(TextView owner) { this.owner = owner; }
 
             public int Length() => owner.text.Length;
-            public char CharAt(int index) => owner.text[index];
             public IEditable Append(char text) => Replace(owner.text.Length, owner.text.Length, text.ToString());
-            public IEditable Append(string text) => Replace(owner.text.Length, owner.text.Length, text);
-            public IEditable Insert(int where, string text) => Replace(where, where, text);
             public IEditable Insert(int where, string text, int start, int end) => Replace(where, where, text.Substring(start, end - start));
-            public IEditable Delete(int st, int en) => Replace(st, en, "");
-            public void Clear() => Replace(0, owner.text.Length, "");
 
             public IEditable Replace(int st, int en, string text)
             {
@@ -197,19 +167,6 @@ namespace Android.Widget
             FocusableInTouchMode = true;
             Clickable = true;
         }
-
-        public int SelectionStart { get; private set; }
-        public int SelectionEnd { get; private set; }
-
-        public void SetSelection(int index) => SetSelection(index, index);
-
-        public void SetSelection(int start, int stop)
-        {
-            SelectionStart = Math.Clamp(start, 0, Length());
-            SelectionEnd = Math.Clamp(stop, 0, Length());
-        }
-
-        public void SelectAll() => SetSelection(0, Length());
 
         internal override object SaveState() => Text;
 
