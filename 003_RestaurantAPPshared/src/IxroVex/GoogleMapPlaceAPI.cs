@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -20,21 +19,6 @@ namespace RestaurantApp.GoogleMapPlaceAPI
     /// </summary>
     public class Viewport
     {
-        public Location northeast { get; set; }
-        public Location southwest { get; set; }
-    }
-
-    public class Geometry
-    {
-        public Location location { get; set; }
-        public Viewport viewport { get; set; }
-    }
-
-    public class Result
-    {
-        public string name { get; set; }
-        public string formatted_address { get; set; }
-        public Geometry geometry { get; set; }
     }
 
     /// <summary>
@@ -42,8 +26,6 @@ namespace RestaurantApp.GoogleMapPlaceAPI
     /// </summary>
     public class GoogleMapPlaceClass
     {
-        public List<Result> results { get; set; }
-        public string status { get; set; }
     }
 
     /// <summary>
