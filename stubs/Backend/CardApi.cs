@@ -86,7 +86,6 @@ namespace PririFen.Backend
 		public static void Map(RouteGroupBuilder api, State state)
 		{
 			api.MapGet("/GetPoints", (HttpContext context) => Json(Card(state, context).Points));
-			api.MapGet("/GetConvertedPoints", (HttpContext context) => Json(Math.Round(Card(state, context).Points / state.PointsPerEuro / 10m, 2)));
 			api.MapGet("/Transactions/CardTransactions", (HttpContext context) =>
 			{
 				var client = Card(state, context);
@@ -107,26 +106,7 @@ namespace PririFen.Backend
 					TotalItemCount = all.Count
 				});
 			});
-			api.MapGet("/Transactions/CardTransactionsTopDays", (HttpContext context) =>
-			{
-				var client = Card(state, context);
-				var days = int.TryParse(Query(context, "TopDays"), out var top) ? top : 10;
-				var recent = client.Transactions.Where(t => t.Date >= DateTime.Now.Date.AddDays(-days)).OrderByDescending(t => t.Date).ToList();
-				return Json(new
-				{
-					Resume = recent.GroupBy(t => t.Date.Date).Select(g => new { DATA = g.Key, VALOR_PAGO = g.Sum(t => t.Paid), VALES_DESCONTO_GANHO = (decimal?)g.Sum(t => t.Discount) }),
-					Transactions = recent.Select(t => Transaction(state, t, false))
-				});
-			});
 			api.MapGet("/card/CardStatistic", (HttpContext context) => Json(Statistic(Card(state, context))));
-			api.MapGet("/card/CardStatisticDiscounts", (HttpContext context) => Json(Statistic(Card(state, context))));
-			api.MapGet("/Ranking/Position", (HttpContext context) =>
-			{
-				var client = Card(state, context);
-				var ranking = state.Clients.OrderByDescending(c => c.Transactions.Sum(t => t.Points)).ToList();
-				var earned = client.Transactions.Sum(t => t.Points);
-				return Json(new { Position = ranking.IndexOf(client) + 1, Points = earned, PointsToTop = ranking[0].Transactions.Sum(t => t.Points) - earned });
-			});
 			api.MapGet("/Vouchers/PromotionVoucherClientList", (HttpContext context) => Json(Card(state, context).Vouchers.OrderByDescending(v => v.Date).Select(v => Voucher(state, v))));
 			api.MapPost("/Vouchers/CreateForExternalVoucher", (HttpContext context) =>
 			{

@@ -3,7 +3,6 @@
 // challenge's points (a card transaction), a trophy and an inbox message.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;

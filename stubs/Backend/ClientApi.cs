@@ -97,14 +97,6 @@ namespace PririFen.Backend
 
 		public static void Map(WebApplication app, State state)
 		{
-			app.MapGet("/api/client/login", (HttpContext context) =>
-			{
-				var username = Query(context, "username");
-				var client = state.ByCard(username) ?? state.ByEmail(username) ?? throw new ApiException(404, 404, "Utilizador não encontrado");
-				if (client.Password == null || client.Password != Query(context, "password"))
-					throw new ApiException(401, 401, "Palavra-passe errada");
-				return Json(UserLogin(state, client));
-			});
 			app.MapGet("/api/client/loginFromLoyalty", (HttpContext context) =>
 			{
 				var client = state.FromToken("L", Query(context, "token") ?? "") ?? throw new ApiException(401, 401, "Cartão não autenticado");
@@ -131,17 +123,6 @@ namespace PririFen.Backend
 				if (body.GetValue("TermsAndConditionsVersion", StringComparison.OrdinalIgnoreCase) is JValue { Type: JTokenType.Integer } terms)
 					client.TermsVersion = (short)terms;
 				return Json(UserLogin(state, client));
-			});
-			app.MapGet("/api/client/Exist", (HttpContext context) =>
-			{
-				var username = Query(context, "username");
-				return Json(state.ByCard(username) != null || state.ByEmail(username) != null ? "0" : state.SendSmsCode(username, 4));
-			});
-			app.MapGet("/api/client/resetpassword", (HttpContext context) =>
-			{
-				var client = state.ByEmail(Query(context, "email")) ?? state.ByCard(Query(context, "email")) ?? throw new ApiException(404, 404, "Utilizador não encontrado");
-				state.Email(client.Email, "Recuperar palavra-passe", $"Use o código {state.SendSmsCode(client.Phone, 5)} para definir uma nova palavra-passe.");
-				return Results.Ok();
 			});
 			app.MapGet("/api/client", (HttpContext context) => Json(Profile(User(state, context))));
 			app.Put("/api/client/update", async (HttpContext context) =>

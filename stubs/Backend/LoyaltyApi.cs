@@ -2,7 +2,6 @@
 // registration, log in, card data, passwords, phone (card number) change, CMS pages, purchases registered by
 // invoice code. Paths are under /loyalty/; the card is named by the AccessToken header.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
@@ -126,11 +125,6 @@ namespace PririFen.Backend
 					return Json("0");
 				return Json(state.SendSmsCode(phone, int.TryParse(Query(context, "pinSize"), out var size) ? size : 4, Query(context, "hash")));
 			});
-			api.MapGet("/Account/SecurityValidationCode", (HttpContext context) =>
-			{
-				var client = state.ByEmail(Query(context, "email"));
-				return Json(client != null ? "0" : state.SendSmsCode(Query(context, "email"), 4));
-			});
 			api.Post("/AccountWithPhone/Register", async (HttpContext context) => Json(Register(state, await Body(context) as JObject ?? new JObject())));
 			api.Post("/Account/Register", async (HttpContext context) => Json(Register(state, await Body(context) as JObject ?? new JObject())));
 			api.MapGet("/Card/GetCardAndToken", (HttpContext context) =>
@@ -148,7 +142,6 @@ namespace PririFen.Backend
 				return Json(new { CodCard = client.Card, AccessToken = state.Token("L", client) });
 			});
 			api.MapGet("/Card/GetCardForPhone", (HttpContext context) => Json((state.ByPhone(Query(context, "Phone")) ?? throw new ApiException(404, 404, "Cartão não encontrado")).Card));
-			api.MapGet("/Card/GetCardForEmail", (HttpContext context) => Json((state.ByEmail(Query(context, "Email")) ?? throw new ApiException(404, 404, "Cartão não encontrado")).Card));
 			api.MapGet("/Card/CardAvailable", (HttpContext context) =>
 			{
 				if (state.ByCard(Query(context, "card")) != null)
@@ -176,11 +169,6 @@ namespace PririFen.Backend
 				Update(client, await Body(context) as JObject ?? new JObject());
 				return Json(Registered(state, client));
 			});
-			api.MapGet("/Account/ChangeAccountEmail", (HttpContext context) =>
-			{
-				Update(Card(state, context), new JObject { ["Email"] = Query(context, "NewEmail") });
-				return Results.Ok();
-			});
 			api.MapPost("/Account/SetPassword", (HttpContext context) =>
 			{
 				var client = Card(state, context);
@@ -199,25 +187,6 @@ namespace PririFen.Backend
 					throw new ApiException(400, 81, "Palavra-passe em falta");
 				client.Password = (string)body["newPassword"];
 				return Json("OK");
-			});
-			api.Put("/Account/ChangePasswordWithCode", async (HttpContext context) =>
-			{
-				var body = await Body(context) as JObject ?? new JObject();
-				var client = state.ByCard((string)body["codCard"]) ?? throw new ApiException(404, 404, "Cartão não encontrado");
-				if (!state.UseSmsCode(client.Phone, (string)body["currentPassword"]))
-					throw new ApiException(400, 1, "Código errado");
-				if (string.IsNullOrWhiteSpace((string)body["newPassword"]))
-					throw new ApiException(400, 81, "Palavra-passe em falta");
-				client.Password = (string)body["newPassword"];
-				return Json("OK");
-			});
-			api.MapGet("/Account/ResetPasswordSMS", (HttpContext context) => ResetBySms(state, Query(context, "phone"), Query(context, "ResetLength"), Query(context, "hash")));
-			api.MapGet("/Account/ResetPasswordCardSMS", (HttpContext context) => ResetBySms(state, Query(context, "phone"), null, null));
-			api.MapGet("/Account/ResetPassword", (HttpContext context) =>
-			{
-				var client = state.ByEmail(Query(context, "email")) ?? throw new ApiException(404, 404, "E-mail desconhecido");
-				state.Email(client.Email, "Recuperar palavra-passe", $"Use o código {state.SendSmsCode(client.Phone, 5)} para definir uma nova palavra-passe do cartão {client.Card}.");
-				return Results.Ok();
 			});
 			api.Post("/Account/SendLinkEmailAccountToken", async (HttpContext context) =>
 			{
@@ -263,13 +232,6 @@ namespace PririFen.Backend
 				ChallengeApi.Evaluate(state);
 				return Results.Content($"<!DOCTYPE html><html lang=\"pt\"><body><h1>Conta recuperada</h1><p>Os {account["Points"]} pontos da conta antiga estão agora no cartão {client.Card}.</p></body></html>", "text/html; charset=utf-8");
 			});
-		}
-
-		private static IResult ResetBySms(State state, string phone, string length, string hash)
-		{
-			var client = state.ByPhone(phone) ?? throw new ApiException(404, 404, "Cartão não encontrado");
-			state.SendSmsCode(client.Phone, int.TryParse(length, out var size) ? size : 4, hash);
-			return Results.Ok();
 		}
 	}
 }

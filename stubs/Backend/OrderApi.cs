@@ -326,18 +326,6 @@ namespace PririFen.Backend
 				var paid = order.Status == 1 || order.Status == 2;
 				return Json(new { Paid = paid, LatestResultCode = paid ? "PAID" : payment?.Cancelled == true || order.Status == 3 ? "CANCELED" : "PENDING", ShortTransactionId = order.ShortId, Token = (string)null });
 			});
-			app.MapPost("/api/payment/cancel", (HttpContext context) =>
-			{
-				var order = ClientOrder(state, User(state, context), Query(context, "transactionId"));
-				if (order.Status != 4)
-					throw new ApiException(400, 210, "A encomenda já não espera pagamento", new { ShortTransactionId = order.ShortId });
-				order.Payments.ForEach(p => p.Cancelled = true);
-				order.Status = 3;
-				foreach (var need in order.Lines.GroupBy(l => l.ProductId))
-					if (StoreApi.Stock(state, order.StoreId).FirstOrDefault(s => s.ProductID == need.Key) is StockEntry entry)
-						entry.Stock += need.Sum(l => l.Quantity);
-				return Json(true);
-			});
 			app.MapGet("/api/transaction/history", (HttpContext context) =>
 			{
 				var client = User(state, context);
@@ -359,7 +347,6 @@ namespace PririFen.Backend
 				User(state, context);
 				return Json(new object[0]);
 			});
-			app.MapGet("/api/transaction/get", (HttpContext context) => Json(Transaction(state, ClientOrder(state, User(state, context), Query(context, "transactionID")))));
 		}
 	}
 }

@@ -3,7 +3,6 @@
 // unless a test marks it paid (State.MarkPaid, State.ApproveNext), which is not reachable over HTTP.
 using System.Globalization;
 using System.Linq;
-using System.Net;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 

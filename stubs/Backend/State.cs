@@ -19,7 +19,6 @@ namespace PririFen.Backend
 		public DateTime Created { get; set; }
 		public string Card { get; set; }
 		public string Phone { get; set; }
-		public string CountryCode { get; set; } = "351";
 		public string Password { get; set; }
 		public string Name { get; set; }
 		public string Email { get; set; }
@@ -42,7 +41,6 @@ namespace PririFen.Backend
 		public List<Voucher> Vouchers { get; set; } = new List<Voucher>();
 		public List<Message> Messages { get; set; } = new List<Message>();
 		public List<Invite> Invites { get; set; } = new List<Invite>();
-		public List<long> Likes { get; set; } = new List<long>();
 		public List<JObject> SurveyAnswers { get; set; } = new List<JObject>();
 		public List<long> FavoriteStores { get; set; } = new List<long>();
 		public List<Completion> Completions { get; set; } = new List<Completion>();
@@ -64,7 +62,6 @@ namespace PririFen.Backend
 		public int PrizesRedeemed { get; set; }
 		public int VouchersRedeemed { get; set; }
 		public int? Rating { get; set; }
-		public int? SurveyId { get; set; }
 		public bool Reviewed { get; set; }
 		public bool Delivery { get; set; }
 		public string Invoice { get; set; }
@@ -300,8 +297,6 @@ namespace PririFen.Backend
 		}
 
 		public Client ByCard(string card) => Clients.FirstOrDefault(c => c.Card == card) ?? ByPhone(card);
-
-		public Client ByEmail(string email) => string.IsNullOrWhiteSpace(email) ? null : Clients.FirstOrDefault(c => string.Equals(c.Email, email.Trim(), StringComparison.OrdinalIgnoreCase));
 
 		/// <summary>Generates a security code for the phone and "sends" it: the SMS is written to the console.</summary>
 		public string SendSmsCode(string phone, int size, string hash = null)

@@ -218,19 +218,6 @@ namespace PririFen.Backend
 				var client = User(state, context);
 				return Json(StoreResult(state, state.Stores.Where(s => client.FavoriteStores.Contains((long)s["StoreID"])).ToList()));
 			});
-			app.MapPost("/api/client/favoritestores/add", (HttpContext context) =>
-			{
-				var client = User(state, context);
-				var store = StoreById(state, long.TryParse(Query(context, "storeId"), out var id) ? id : 0);
-				if (!client.FavoriteStores.Contains(id))
-					client.FavoriteStores.Add(id);
-				return Json(true);
-			});
-			app.MapDelete("/api/client/favoritestores/delete", (HttpContext context) =>
-			{
-				User(state, context).FavoriteStores.Remove(long.TryParse(Query(context, "storeId"), out var id) ? id : 0);
-				return Json(true);
-			});
 		}
 	}
 }
