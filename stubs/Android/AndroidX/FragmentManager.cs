@@ -26,10 +26,6 @@ namespace AndroidX.Fragment.App
             state = FragmentState.Initializing;
         }
 
-        public partial interface IBackStackEntry
-        {
-        }
-
         internal bool IsAdded(Fragment fragment) => added.Contains(fragment);
 
         public IList<Fragment> Fragments => added.ToList();
@@ -282,7 +278,7 @@ namespace AndroidX.Fragment.App
         }
     }
 
-    public partial class FragmentTransaction : Java.Lang.Object, FragmentManager.IBackStackEntry
+    public partial class FragmentTransaction : Java.Lang.Object
     {
         internal enum Cmd { Add, Replace }
 

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android (Android.App.Dialog, AlertDialog, DatePickerDialog, Android.Content.IDialogInterface):
+// Stand-in for Mono.Android (Android.App.Dialog, AlertDialog, DatePickerDialog, Android.Content.DialogClickEventArgs):
 // a dialog is on screen (AppHost.Dialogs) from Show until dismissed; its own window holds its content.
 using System;
 using System.Globalization;
@@ -10,10 +10,6 @@ using Android.Widget;
 
 namespace Android.Content
 {
-    public partial interface IDialogInterface
-    {
-    }
-
     public partial class DialogClickEventArgs : EventArgs
     {
         public DialogClickEventArgs(int which) { Which = which; }
@@ -23,7 +19,7 @@ namespace Android.Content
 
 namespace Android.App
 {
-    public partial class Dialog : Java.Lang.Object, IDialogInterface
+    public partial class Dialog : Java.Lang.Object
     {
         bool created;
         bool cancelable = true;

@@ -17,11 +17,9 @@ namespace Android.Widget
         View GetView(int position, View convertView, ViewGroup parent);
     }
 
-    public partial interface IListAdapter : IAdapter { }
-
     public partial interface ISpinnerAdapter : IAdapter { }
 
-    public abstract partial class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter
+    public abstract partial class BaseAdapter : Java.Lang.Object, ISpinnerAdapter
     {
         public abstract int Count { get; }
         public virtual long GetItemId(int position) => position;
