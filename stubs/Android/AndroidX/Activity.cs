@@ -34,7 +34,6 @@ namespace AndroidX.Activity
 
         public void AddCallback(AndroidX.Lifecycle.ILifecycleOwner owner, OnBackPressedCallback onBackPressedCallback)
         {
-            onBackPressedCallback.Dispatcher = this;
             callbacks.Add((owner, onBackPressedCallback));
         }
 
@@ -66,7 +65,6 @@ namespace AndroidX.Activity
     {
         public OnBackPressedCallback(bool enabled) { Enabled = enabled; }
 
-        internal OnBackPressedDispatcher Dispatcher { get; set; }
 
         public bool Enabled { get; set; }
 

@@ -89,7 +89,6 @@ namespace AndroidX.Fragment.App
         public FragmentManager ParentFragmentManager { get; internal set; }
 
         public bool IsAdded => Host != null && ParentFragmentManager?.IsAdded(this) == true;
-        public bool IsRemoving { get; internal set; }
         public bool IsVisible => IsAdded && View != null && View.IsAttachedToWindow && View.Visibility == ViewStates.Visible;
 
         public Java.Lang.Object ExitTransition { get; set; }

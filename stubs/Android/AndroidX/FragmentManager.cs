@@ -50,7 +50,6 @@ namespace AndroidX.Fragment.App
         internal int Commit(FragmentTransaction transaction)
         {
             var index = transaction.AddedToBackStack ? nextIndex++ : -1;
-            transaction.Index = index;
             Enqueue(() => Execute(transaction));
             return index;
         }
@@ -132,7 +131,6 @@ namespace AndroidX.Fragment.App
             fragment.ParentFragmentManager = this;
             fragment.ContainerId = containerId;
             fragment.Tag ??= tag;
-            fragment.IsRemoving = false;
             fragment.IsDestroyedInternal = false;
             added.Add(fragment);
             MoveToState(fragment, state, enterAnim);
@@ -142,7 +140,6 @@ namespace AndroidX.Fragment.App
         {
             if (!added.Remove(fragment))
                 return;
-            fragment.IsRemoving = true;
             // as on Android, a fragment leaving with an exit animation keeps its activity until the animation has run
             if (!keepInstance && exitAnim != 0 && fragment.State > FragmentState.Created)
             {
@@ -301,7 +298,6 @@ namespace AndroidX.Fragment.App
 
         internal IReadOnlyList<Op> Ops => ops;
         internal bool AddedToBackStack { get; private set; }
-        internal int Index { get; set; } = -1;
 
         FragmentTransaction Add(Cmd command, Fragment fragment, int containerId, string tag)
         {

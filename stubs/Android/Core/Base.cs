@@ -31,11 +31,8 @@ namespace Android.Views
         public View(Android.Content.Context context, Android.Util.IAttributeSet attrs)
         {
             Context = context;
-            Attributes = attrs;
         }
         public Android.Content.Context Context { get; }
-        /// <summary>The layout attributes it was inflated with (null when built in code).</summary>
-        public Android.Util.IAttributeSet Attributes { get; }
     }
     public partial class ViewGroup : View
     {

@@ -33,17 +33,14 @@ namespace Android.Webkit
 
         public void LoadData(string data, string mimeType, string encoding) => Load("about:blank", data);
 
-        /// <summary>No script engine here: the script is kept as the last one evaluated; the callback gets "null".</summary>
+        /// <summary>No script engine here: the callback gets "null".</summary>
         public void EvaluateJavascript(string script, IValueCallback resultCallback)
         {
-            LastScript = script;
             if (resultCallback != null)
             {
                 Post(() => resultCallback.OnReceiveValue(new Java.Lang.String("null")));
             }
         }
-
-        public string LastScript { get; private set; }
 
         /// <summary>Device hook: the user follows a link or the page redirects to an address.</summary>
         public void Navigate(string url)

@@ -20,13 +20,11 @@ namespace Android.Host
         readonly Dictionary<(string Folder, string Name), string> files = new Dictionary<(string, string), string>();
 
         public Assembly Assembly { get; }
-        public Type ResourceClass { get; }
         internal Type StyleableClass { get; }
 
         public AppResources(Assembly assembly, Type resourceClass)
         {
             Assembly = assembly;
-            ResourceClass = resourceClass;
             if (resourceClass != null)
             {
                 foreach (var nested in resourceClass.GetNestedTypes())

@@ -24,7 +24,6 @@ namespace Android.OS
         sealed class Message
         {
             public long Due;
-            public long Sequence;
             public Action Action;
             public object Token;
         }
@@ -33,7 +32,6 @@ namespace Android.OS
         readonly Stopwatch clock = Stopwatch.StartNew();
         readonly List<Exception> crashes = new List<Exception>();
         readonly Thread thread;
-        long sequence;
         long clockOffset;
         bool running;
         int pendingOperations;
@@ -55,7 +53,7 @@ namespace Android.OS
         {
             lock (queue)
             {
-                var message = new Message { Due = Now + Math.Max(0, delayMillis), Sequence = sequence++, Action = action, Token = token };
+                var message = new Message { Due = Now + Math.Max(0, delayMillis), Action = action, Token = token };
                 var index = queue.FindIndex(m => m.Due > message.Due);
                 queue.Insert(index < 0 ? queue.Count : index, message);
                 Monitor.PulseAll(queue);
