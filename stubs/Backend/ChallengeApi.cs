@@ -231,7 +231,7 @@ namespace PririFen.Backend
 					return Json(102);
 				if (PurchasePoints(client, DateTime.MinValue) < challenge.MinPoints || client.Invites.Count(i => i.ChallengeId == challenge.Id) >= challenge.InviteMax)
 					return Json(103);
-				client.Invites.Add(new Invite { ChallengeId = challenge.Id, Name = ((string)body["Invite_Name"]).Trim(), Phone = phone, Date = DateTime.Now });
+				client.Invites.Add(new Invite { ChallengeId = challenge.Id, Name = ((string)body["Invite_Name"]).Trim(), Phone = phone });
 				state.Sms(phone, $"{client.Name} convidou-o para o PririFen: instale a app e ganhe uma oferta na primeira compra.");
 				return Json(0);
 			});

@@ -149,10 +149,7 @@ namespace PririFen.Backend
 				var device = state.Devices.FirstOrDefault(d => d.Uid == uid);
 				if (device == null)
 					state.Devices.Add(device = new Device { Uid = uid });
-				device.Platform = int.TryParse(form["platformId"], out var platform) ? platform : 0;
 				device.Token = form["FCMToken"];
-				device.Name = form["deviceName"];
-				device.Model = form["deviceModel"];
 				var authorization = context.Request.Headers.Authorization.ToString();
 				device.ClientId = authorization.StartsWith("Bearer ") ? state.FromToken("M", authorization.Substring(7))?.Id : null;
 				Console.WriteLine($"[push] dispositivo {uid} registado (cliente {device.ClientId?.ToString() ?? "nenhum"})");

@@ -110,7 +110,7 @@ namespace PririFen.Backend
 			if (invoice.ClaimedBy != null)
 				return new { StatusCode = 2, StatusMessage = "Fatura já registada" };
 			invoice.ClaimedBy = client.Id;
-			OrderApi.AddTransaction(state, client, invoice.StoreCode, invoice.Date, invoice.Value, 0, 0, invoice.Lines, false).Invoice = invoice.Code;
+			OrderApi.AddTransaction(state, client, invoice.StoreCode, invoice.Date, invoice.Value, 0, 0, invoice.Lines, false);
 			return new { StatusCode = 0, StatusMessage = "OK" };
 		}
 

@@ -159,7 +159,6 @@ namespace PririFen.Backend
 			transaction.PrizesRedeemed = order.PrizePoints > 0 ? order.Lines.Count(l => l.Parent == null && state.Products.Any(p => (long)p["ProductID"] == l.ProductId && p["PointsPrice"] != null)) : 0;
 			foreach (var voucher in client.Vouchers.Where(v => order.Vouchers.Contains(v.Id)))
 				voucher.State = 0;
-			order.CardTransactionId = transaction.Id;
 			client.Messages.Add(new Message { Id = state.NextId(), Date = DateTime.Now, Icon = "ORDER", LinkId = order.Id.ToString(), Title = $"Encomenda {order.ShortId}", Text = status == 2 ? $"A sua encomenda em {store["Name"]} está paga e em preparação." : $"A sua encomenda em {store["Name"]} será paga na loja." });
 		}
 
@@ -187,7 +186,7 @@ namespace PririFen.Backend
 					throw new ApiException(400, 142, "Meio de pagamento indisponível nesta loja");
 				if ((decimal?)method["MinimumValueForPurchases"] > order.Total)
 					throw new ApiException(400, 248, "Valor abaixo do mínimo da loja");
-				payment = new Payment { Id = state.NextId(), OrderId = order.Id, MethodTypeId = code, Amount = order.ToPay };
+				payment = new Payment { Id = state.NextId(), MethodTypeId = code, Amount = order.ToPay };
 				order.Payments.Add(payment);
 				order.Status = 4;
 				if (code == 1 || code == 20)

@@ -64,7 +64,6 @@ namespace PririFen.Backend
 		public int? Rating { get; set; }
 		public bool Reviewed { get; set; }
 		public bool Delivery { get; set; }
-		public string Invoice { get; set; }
 		public string Description { get; set; }
 		public double? DaysAgo { get => null; set => Date = State.Ago(value); }
 		public List<Line> Lines { get; set; } = new List<Line>();
@@ -132,8 +131,6 @@ namespace PririFen.Backend
 		public long ChallengeId { get; set; }
 		public string Name { get; set; }
 		public string Phone { get; set; }
-		public DateTime Date { get; set; }
-		public double? DaysAgo { get => null; set => Date = State.Ago(value); }
 	}
 
 	public class Invoice
@@ -187,14 +184,12 @@ namespace PririFen.Backend
 		public int Status { get; set; }
 		public int PaymentCode { get; set; }
 		public List<Payment> Payments { get; set; } = new List<Payment>();
-		public long? CardTransactionId { get; set; }
 		public decimal ToPay => Math.Max(0, Total - Discount);
 	}
 
 	public class Payment
 	{
 		public long Id { get; set; }
-		public long OrderId { get; set; }
 		public int MethodTypeId { get; set; }
 		public decimal Amount { get; set; }
 		public string Phone { get; set; }
@@ -205,11 +200,8 @@ namespace PririFen.Backend
 	public class Device
 	{
 		public string Uid { get; set; }
-		public int Platform { get; set; }
 		public string Token { get; set; }
 		public long? ClientId { get; set; }
-		public string Name { get; set; }
-		public string Model { get; set; }
 	}
 
 	/// <summary>The seed file's contents, and the state that the requests change.</summary>
