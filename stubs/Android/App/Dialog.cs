@@ -10,11 +10,7 @@ using Android.Widget;
 
 namespace Android.Content
 {
-    public partial class DialogClickEventArgs : EventArgs
-    {
-        public DialogClickEventArgs(int which) { Which = which; }
-        public int Which { get; }
-    }
+    public partial class DialogClickEventArgs : EventArgs { }
 }
 
 namespace Android.App
@@ -132,7 +128,7 @@ namespace Android.App
             var button = new Button(Context) { Id = id, Text = text };
             button.Click += (sender, e) =>
             {
-                handler?.Invoke(this, new DialogClickEventArgs(whichButton));
+                handler?.Invoke(this, new DialogClickEventArgs());
                 Dismiss();
             };
             buttons.AddView(button);
@@ -151,7 +147,7 @@ namespace Android.App
             DatePicker.UpdateDate(year, monthOfYear, dayOfMonth);
             SetView(DatePicker);
             SetButton((int)DialogButtonType.Positive, "OK", (sender, e) =>
-                this.callBack?.Invoke(this, new DateSetEventArgs(DatePicker, DatePicker.Year, DatePicker.Month, DatePicker.DayOfMonth)));
+                this.callBack?.Invoke(this, new DateSetEventArgs(DatePicker.Year, DatePicker.Month, DatePicker.DayOfMonth)));
             SetButton((int)DialogButtonType.Negative, "Cancelar", null);
         }
 
@@ -159,15 +155,13 @@ namespace Android.App
 
         public partial class DateSetEventArgs : EventArgs
         {
-            public DateSetEventArgs(DatePicker view, int year, int monthOfYear, int dayOfMonth)
+            public DateSetEventArgs(int year, int monthOfYear, int dayOfMonth)
             {
-                View = view;
                 Year = year;
                 MonthOfYear = monthOfYear;
                 DayOfMonth = dayOfMonth;
             }
 
-            public DatePicker View { get; }
             public int Year { get; }
             /// <summary>0-based, as on Android.</summary>
             public int MonthOfYear { get; }

@@ -16,10 +16,8 @@ namespace Android.Content
         public ComponentName(Context context, Type type)
         {
             Type = type;
-            PackageName = context?.PackageName;
         }
 
-        public string PackageName { get; }
         /// <summary>The app class the component names.</summary>
         public Type Type { get; }
         public string ClassName => Type.FullName;

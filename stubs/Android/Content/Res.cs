@@ -120,12 +120,7 @@ namespace Android.Content.PM
         Granted = 0,
     }
 
-    public partial class PackageInfo : Java.Lang.Object
-    {
-        public string PackageName { get; set; }
-        public string VersionName { get; set; }
-        public long LongVersionCode { get; set; }
-    }
+    public partial class PackageInfo : Java.Lang.Object { }
 
     /// <summary>Only the app itself is installed on the device.</summary>
     public partial class PackageManager : Java.Lang.Object
@@ -141,8 +136,7 @@ namespace Android.Content.PM
         {
             if (packageName != Android.Host.AppHost.Application.PackageName)
                 throw new NameNotFoundException(packageName);
-            var version = Android.Host.AppHost.AppAssembly.GetName().Version;
-            return new PackageInfo { PackageName = packageName, VersionName = version?.ToString(3) ?? "1.0.0", LongVersionCode = version?.Major ?? 1 };
+            return new PackageInfo();
         }
     }
 }

@@ -44,10 +44,8 @@ namespace Firebase.Messaging
         {
             bundle.TryGetValue("google.message_id", out string messageId);
             bundle.TryGetValue("collapse_key", out string collapseKey);
-            bundle.TryGetValue("from", out string from);
             MessageId = messageId;
             CollapseKey = collapseKey;
-            From = from;
             Data = bundle.Where(pair => !pair.Key.StartsWith("google.") && !pair.Key.StartsWith("gcm.") && pair.Key != "from" && pair.Key != "collapse_key")
                 .ToDictionary(pair => pair.Key, pair => pair.Value);
             bundle.TryGetValue("gcm.notification.title", out string title);
@@ -61,7 +59,6 @@ namespace Firebase.Messaging
         public IDictionary<string, string> Data { get; }
         public string CollapseKey { get; }
         public string MessageId { get; }
-        public string From { get; }
 
         /// <summary>The notification part, null for a data-only message.</summary>
         public Notification GetNotification() => notification;

@@ -29,19 +29,18 @@ namespace Android.Text
             public Java.Lang.Object What;
             public int Start;
             public int End;
-            public SpanTypes Flags;
         }
 
         internal readonly List<Span> Spans = new List<Span>();
 
-        public void Set(Java.Lang.Object what, int start, int end, SpanTypes flags, int length)
+        public void Set(Java.Lang.Object what, int start, int end, int length)
         {
             if (start < 0 || end < start || end > length)
             {
                 throw new IndexOutOfRangeException("setSpan (" + start + " ... " + end + ") ends beyond length " + length);
             }
             Spans.RemoveAll(s => s.What == what);
-            Spans.Add(new Span { What = what, Start = start, End = end, Flags = flags });
+            Spans.Add(new Span { What = what, Start = start, End = end });
         }
 
         public Java.Lang.Object[] Get(int start, int end, Type kind)
@@ -74,7 +73,7 @@ namespace Android.Text
             text = source ?? "";
         }
 
-        public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags) => spans.Set(what, start, end, flags, text.Length);
+        public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags) => spans.Set(what, start, end, text.Length);
         public Java.Lang.Object[] GetSpans(int start, int end, Type kind) => spans.Get(start, end, kind);
         public int GetSpanStart(Java.Lang.Object what) => spans.StartOf(what);
         public int GetSpanEnd(Java.Lang.Object what) => spans.EndOf(what);
@@ -101,7 +100,7 @@ namespace Android.Text
             return this;
         }
 
-        public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags) => spans.Set(what, start, end, flags, text.Length);
+        public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags) => spans.Set(what, start, end, text.Length);
         public Java.Lang.Object[] GetSpans(int start, int end, Type kind) => spans.Get(start, end, kind);
         public int GetSpanStart(Java.Lang.Object what) => spans.StartOf(what);
         public int GetSpanEnd(Java.Lang.Object what) => spans.EndOf(what);

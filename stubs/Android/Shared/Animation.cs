@@ -42,28 +42,20 @@ namespace Android.Views.Animations
                 started = false;
                 var views = targets.ToList();
                 targets.Clear();
-                AnimationStart?.Invoke(this, new AnimationStartEventArgs(this));
+                AnimationStart?.Invoke(this, new AnimationStartEventArgs());
                 if (FillAfter)
                 {
                     views.ForEach(ApplyEnd);
                 }
-                AnimationEnd?.Invoke(this, new AnimationEndEventArgs(this));
+                AnimationEnd?.Invoke(this, new AnimationEndEventArgs());
             });
         }
 
         protected virtual void ApplyEnd(Android.Views.View view) { }
 
-        public partial class AnimationStartEventArgs : EventArgs
-        {
-            public AnimationStartEventArgs(Animation animation) { Animation = animation; }
-            public Animation Animation { get; }
-        }
+        public partial class AnimationStartEventArgs : EventArgs { }
 
-        public partial class AnimationEndEventArgs : EventArgs
-        {
-            public AnimationEndEventArgs(Animation animation) { Animation = animation; }
-            public Animation Animation { get; }
-        }
+        public partial class AnimationEndEventArgs : EventArgs { }
     }
 
     public partial class AlphaAnimation : Animation
@@ -87,14 +79,10 @@ namespace Android.Views.Animations
             {
                 throw new ArgumentException("Resource ID #0x0 is not an animation");
             }
-            return new LoadedAnimation(id);
+            return new LoadedAnimation();
         }
 
-        private class LoadedAnimation : Animation
-        {
-            public LoadedAnimation(int id) { ResourceId = id; }
-            public int ResourceId { get; }
-        }
+        private class LoadedAnimation : Animation { }
     }
 }
 
@@ -180,12 +168,8 @@ namespace Android.Transitions
 
         public static TransitionInflater From(Context context) => new TransitionInflater();
 
-        public Transition InflateTransition(int resource) => new InflatedTransition(resource);
+        public Transition InflateTransition(int resource) => new InflatedTransition();
 
-        private class InflatedTransition : Transition
-        {
-            public InflatedTransition(int resource) { ResourceId = resource; }
-            public int ResourceId { get; }
-        }
+        private class InflatedTransition : Transition { }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for Mono.Android (Android.Text core: ITextWatcher, IEditable, text-change event args, InputTypes,
 // input filters; Android.Text.Method: IKeyListener, DigitsKeyListener, IMovementMethod).
 using System;
-using System.Collections.Generic;
 
 namespace Android.Text
 {
@@ -22,25 +21,17 @@ namespace Android.Text
 
     public partial class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(IEnumerable<char> text, int start, int beforeCount, int afterCount)
+        public TextChangedEventArgs(int beforeCount, int afterCount)
         {
-            Text = text;
-            Start = start;
             BeforeCount = beforeCount;
             AfterCount = afterCount;
         }
 
-        public IEnumerable<char> Text { get; }
-        public int Start { get; }
         public int BeforeCount { get; }
         public int AfterCount { get; }
     }
 
-    public partial class AfterTextChangedEventArgs : EventArgs
-    {
-        public AfterTextChangedEventArgs(IEditable editable) { Editable = editable; }
-        public IEditable Editable { get; }
-    }
+    public partial class AfterTextChangedEventArgs : EventArgs { }
 
     [Flags]
     public enum InputTypes

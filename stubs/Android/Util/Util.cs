@@ -11,7 +11,7 @@ namespace Android.Util
     public partial class DisplayMetrics : Java.Lang.Object
     {
         /// <summary>The device's screen: 1080 x 2340 pixels at 480 dpi (density 3).</summary>
-        public static DisplayMetrics Device { get; } = new DisplayMetrics { Density = 3f, ScaledDensity = 3f, DensityDpi = DisplayMetricsDensity.Xxhigh, WidthPixels = 1080, HeightPixels = 2340, Xdpi = 480f, Ydpi = 480f };
+        public static DisplayMetrics Device { get; } = new DisplayMetrics { Density = 3f, ScaledDensity = 3f, DensityDpi = DisplayMetricsDensity.Xxhigh, WidthPixels = 1080, HeightPixels = 2340, Xdpi = 480f };
 
         public float Density { get; set; }
         public float ScaledDensity { get; set; }
@@ -19,7 +19,6 @@ namespace Android.Util
         public int HeightPixels { get; set; }
         public int WidthPixels { get; set; }
         public float Xdpi { get; set; }
-        public float Ydpi { get; set; }
     }
 
     public enum ComplexUnitType

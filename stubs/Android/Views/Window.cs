@@ -1,5 +1,5 @@
-// Stand-in for Mono.Android (Android.Views: Window, ViewTreeObserver, ViewPropertyAnimator, MotionEvent, KeyEvent and
-// the view enums): an activity's or dialog's window with its decor view, focus and flags.
+// Stand-in for Mono.Android (Android.Views: Window, ViewTreeObserver, ViewPropertyAnimator, MotionEvent and the
+// view enums): an activity's or dialog's window with its decor view, focus and flags.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -56,12 +56,10 @@ namespace Android.Views
 
         internal Window(Context context, Func<bool> onScreen)
         {
-            Context = context;
             this.onScreen = onScreen;
             decor = new DecorView(context, this);
         }
 
-        public Context Context { get; }
         public View DecorView => decor;
         internal ViewGroup ContentParent => decor.Content;
         internal bool IsOnScreen => onScreen();
@@ -196,10 +194,6 @@ namespace Android.Views
 
         public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
             new MotionEvent { DownTime = downTime, EventTime = eventTime, Action = action };
-    }
-
-    public partial class KeyEvent : Java.Lang.Object
-    {
     }
 }
 

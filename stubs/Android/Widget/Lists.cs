@@ -76,35 +76,12 @@ namespace Android.Widget
 
         public partial class ItemSelectedEventArgs : EventArgs
         {
-            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id)
-            {
-                Parent = parent;
-                View = view;
-                Position = position;
-                Id = id;
-            }
+            public ItemSelectedEventArgs(int position) { Position = position; }
 
-            public AdapterView Parent { get; }
-            public View View { get; }
             public int Position { get; }
-            public long Id { get; }
         }
 
-        public partial class ItemClickEventArgs : EventArgs
-        {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
-            {
-                Parent = parent;
-                View = view;
-                Position = position;
-                Id = id;
-            }
-
-            public AdapterView Parent { get; }
-            public View View { get; }
-            public int Position { get; }
-            public long Id { get; }
-        }
+        public partial class ItemClickEventArgs : EventArgs { }
 
         internal IAdapter AdapterInternal
         {
@@ -126,13 +103,13 @@ namespace Android.Widget
             SelectedItemPosition = position;
             Refresh();
             // as on Android, the listener hears of the selection after the current UI work (also of the first one)
-            Android.OS.Looper.MainLooper.Post(() => ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(0), position, adapter.GetItemId(position))));
+            Android.OS.Looper.MainLooper.Post(() => ItemSelected?.Invoke(this, new ItemSelectedEventArgs(position)));
         }
 
         public bool PerformItemClick(View view, int position, long id)
         {
             var handler = ItemClick;
-            handler?.Invoke(this, new ItemClickEventArgs(this, view, position, id));
+            handler?.Invoke(this, new ItemClickEventArgs());
             return handler != null;
         }
 

@@ -92,16 +92,16 @@ namespace Android.Widget
             var current = new Java.Lang.String(text);
             foreach (var watcher in watchers.ToList())
                 watcher.BeforeTextChanged(current, start, before, after);
-            BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(text, start, before, after));
+            BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(before, after));
             text = text.Substring(0, start) + insert + text.Substring(end);
             formatted = styled != null && styled.ToString() == text ? styled : null;
             var changed = new Java.Lang.String(text);
             foreach (var watcher in watchers.ToList())
                 watcher.OnTextChanged(changed, start, before, after);
-            TextChanged?.Invoke(this, new TextChangedEventArgs(text, start, before, after));
+            TextChanged?.Invoke(this, new TextChangedEventArgs(before, after));
             foreach (var watcher in watchers.ToList())
                 watcher.AfterTextChanged(EditableText);
-            AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(EditableText));
+            AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs());
         }
 
         // ----- editor actions (the keyboard's action key)
@@ -110,15 +110,13 @@ namespace Android.Widget
 
         public partial class EditorActionEventArgs : EventArgs
         {
-            public EditorActionEventArgs(bool handled, ImeAction actionId, KeyEvent e)
+            public EditorActionEventArgs(bool handled, ImeAction actionId)
             {
                 Handled = handled;
                 ActionId = actionId;
-                Event = e;
             }
 
             public ImeAction ActionId { get; }
-            public KeyEvent Event { get; }
             public bool Handled { get; set; }
         }
 
@@ -128,7 +126,7 @@ namespace Android.Widget
             var handler = EditorAction;
             if (handler != null)
             {
-                var args = new EditorActionEventArgs(true, actionCode, null);
+                var args = new EditorActionEventArgs(true, actionCode);
                 handler(this, args);
                 if (args.Handled)
                     return;
