@@ -65,7 +65,6 @@ namespace AndroidX.Activity
     {
         public OnBackPressedCallback(bool enabled) { Enabled = enabled; }
 
-
         public bool Enabled { get; set; }
 
         public abstract void HandleOnBackPressed();
