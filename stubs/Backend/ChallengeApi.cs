@@ -150,7 +150,7 @@ namespace PririFen.Backend
 					count = c.Goal;
 					var invites = client.Invites.Where(i => i.ChallengeId == c.Id).ToList();
 					progress = invites.Count(i => Purchases(state, i.Phone) >= c.Goal);
-					completed = progress > 0;
+					completed = progress >= c.InviteMax;
 					done = invites.Select(i => new { Target_Type = Invite, Target_Description = "Amigo convidado", Code = state.ByPhone(i.Phone)?.Card ?? "0", Description = i.Phone, FriendlyName = i.Name, Qtd = Purchases(state, i.Phone) });
 					break;
 				case Rank:
@@ -204,12 +204,12 @@ namespace PririFen.Backend
 			{
 				var client = Card(state, context);
 				Evaluate(state);
-				return Json(state.Challenges.Select(c => View(state, client, c)));
+				return Json(state.Challenges.Where(c => c.Type != Invite || client.FriendlyOffer).Select(c => View(state, client, c)));
 			});
 			api.MapGet("/Challenges/GetChallengeInvite", (HttpContext context) =>
 			{
 				var client = Card(state, context);
-				return Json(state.Challenges.Where(c => c.Type == Invite || c.Type == Rank).Select(c => View(state, client, c)));
+				return Json(state.Challenges.Where(c => c.Type == Invite && client.FriendlyOffer || c.Type == Rank).Select(c => View(state, client, c)));
 			});
 			api.Post("/Challenges/GetChallengeByTrophieId", async (HttpContext context) =>
 			{

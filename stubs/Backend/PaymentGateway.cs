@@ -1,6 +1,6 @@
 // Stand-in for the card payment gateway (SIBS): the card form page that PaymentMethodSIBSFragment shows in its WebView
 // and the confirmation address its WebViewClient watches (…/ConfirmSibs). It charges nothing: a payment stays unpaid
-// unless a test marks it paid (State.MarkPaid, State.ApproveNext), which is not reachable over HTTP.
+// unless a test approves it (State.ApproveNext), which is not reachable over HTTP.
 using System.Globalization;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;

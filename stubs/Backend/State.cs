@@ -1,5 +1,5 @@
 // Stand-in for the data kept by the maker's restaurant API and loyalty API servers: the in-memory state of
-// stubs/Backend, seeded from seed.json at every start, with the hooks that tests use (mark a payment paid,
+// stubs/Backend, seeded from seed.json at every start, with the hooks that tests use (approve the next payment,
 // read the last SMS code).
 using System;
 using System.Collections.Generic;
@@ -36,6 +36,8 @@ namespace PririFen.Backend
 		public int LanguageId { get; set; } = 1;
 		public bool? MBWay { get; set; }
 		public bool? QrCodeRansom { get; set; }
+		/// <summary>In the friendly-offer campaign (the invite challenge is served to the client).</summary>
+		public bool FriendlyOffer { get; set; } = true;
 		public DateTime? Recovered { get; set; }
 		public List<CardTransaction> Transactions { get; set; } = new List<CardTransaction>();
 		public List<Voucher> Vouchers { get; set; } = new List<Voucher>();
@@ -231,6 +233,8 @@ namespace PririFen.Backend
 		public List<JObject> Products { get; set; }
 		public JObject Menus { get; set; }
 		public List<JObject> Ingredients { get; set; }
+		/// <summary>Products offered with another (RestaurantApp.Model.SectionProductSuggestion rows).</summary>
+		public List<JObject> Suggestions { get; set; }
 		public List<StockEntry> Stock { get; set; }
 		public List<JObject> Prizes { get; set; }
 		/// <summary>Accounts of the former loyalty system, joined to a card by a link sent to their e-mail.</summary>
@@ -379,28 +383,6 @@ namespace PririFen.Backend
 			var approved = ApproveNextPayment;
 			ApproveNextPayment = false;
 			return approved;
-		}
-
-		/// <summary>Test hook: marks the order's pending payment (by default the last order's) paid, as the gateway would
-		/// confirm it; the order becomes a purchase on the card. Returns the order, or null when none waits for payment.</summary>
-		public Order MarkPaid(long? orderId = null)
-		{
-			Gate.Wait();
-			try
-			{
-				var order = orderId == null ? Orders.LastOrDefault() : Orders.FirstOrDefault(o => o.Id == orderId);
-				var payment = order?.Payments.LastOrDefault(p => !p.Cancelled);
-				if (order == null || order.Status != 4 || payment == null)
-					return null;
-				payment.Paid = true;
-				OrderApi.Complete(this, order, 2);
-				ChallengeApi.Evaluate(this);
-				return order;
-			}
-			finally
-			{
-				Gate.Release();
-			}
 		}
 	}
 }

@@ -112,7 +112,7 @@ namespace PririFen.Backend
 				ProductMenuLevel = state.Menus["SectionProductMenuLevel"].Where(m => menuIds.Contains((long)m["ProductMenuID"])),
 				ProductFamily = families,
 				ProductALLFamily = families,
-				ProductSuggestion = empty,
+				ProductSuggestion = state.Suggestions.Where(s => ids.Contains((long)s["ProductID"]) && ids.Contains((long)s["ProductSuggestionID"])),
 				ProductIngredient = state.Ingredients.Where(i => ids.Contains((long)i["ProductID"])),
 				ProductNutritionalValues = empty,
 				ProductDeliveryExclusion = empty,

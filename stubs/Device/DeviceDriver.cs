@@ -103,7 +103,8 @@ namespace PririFen.Device
             return AppHost.Read(Render);
         }
 
-        /// <summary>Taps the n-th visible view with that id (1 = the first), on the top dialog when one is open. A tap on a
+        /// <summary>Taps the n-th visible view with that id (1 = the first), or else without an id showing that text, on the
+        /// top dialog when one is open. A tap on a
         /// text with a link taps the link; a view that takes no clicks passes the tap to a clickable child laid over it, else to
         /// the clickable view around it.</summary>
         public string Tap(string id, int n = 1)
@@ -254,7 +255,9 @@ namespace PririFen.Device
             return Screen();
         }
 
-        /// <summary>A Firebase message arrives: "title" and "body" make its notification part, the rest its data.</summary>
+        /// <summary>A Firebase message arrives: "title" and "body" make its notification part, the rest its data. While no
+        /// activity is shown, the system shows a message's notification part itself: its tap starts the launcher with the
+        /// message's data as extras (the title and text as "title" and "message").</summary>
         public string Push(IDictionary<string, string> values)
         {
             var bundle = new Dictionary<string, string> { ["google.message_id"] = "0:" + Guid.NewGuid().ToString("N") };
@@ -262,8 +265,23 @@ namespace PririFen.Device
             {
                 bundle[pair.Key == "title" || pair.Key == "body" ? "gcm.notification." + pair.Key : pair.Key] = pair.Value;
             }
+            var message = new RemoteMessage(bundle);
+            var shown = message.GetNotification();
+            if (AppHost.CurrentActivity == null && shown != null)
+            {
+                var intent = new Android.Content.Intent(AppHost.Application, AppHost.LauncherActivity);
+                foreach (var pair in message.Data)
+                {
+                    intent.PutExtra(pair.Key, pair.Value);
+                }
+                intent.PutExtra("title", shown.Title).PutExtra("message", shown.Body);
+                AppHost.Run(() => new NotificationManager().Notify(message.MessageId.GetHashCode(), new Notification.Builder(AppHost.Application, null)
+                    .SetContentTitle(shown.Title).SetContentText(shown.Body)
+                    .SetContentIntent(PendingIntent.GetActivity(AppHost.Application, 0, intent, PendingIntentFlags.OneShot)).Build()));
+                return Screen();
+            }
             var service = FirebaseMessagingService.AppService ?? throw new InvalidOperationException("the app has no messaging service");
-            AppHost.Run(() => service.OnMessageReceived(new RemoteMessage(bundle)));
+            AppHost.Run(() => service.OnMessageReceived(message));
             return Screen();
         }
 
@@ -367,10 +385,16 @@ namespace PririFen.Device
             AppHost.RunUntilIdle();
             return AppHost.Read(() =>
             {
-                var matches = Roots().SelectMany(Descendants).Where(v => v.IsShown && !OffScreen(v) && IdName(v) == id).ToList();
+                var shown = Roots().SelectMany(Descendants).Where(v => v.IsShown && !OffScreen(v)).ToList();
+                var matches = shown.Where(v => IdName(v) == id).ToList();
                 if (matches.Count == 0)
                 {
-                    throw new InvalidOperationException("no visible view with id " + id);
+                    // a view without an id (built in code) is found by the text it shows
+                    matches = shown.Where(v => IdName(v) == null && v is TextView text && text.Text == id).ToList();
+                }
+                if (matches.Count == 0)
+                {
+                    throw new InvalidOperationException("no visible view with id or text " + id);
                 }
                 if (n < 1 || n > matches.Count)
                 {

@@ -12,7 +12,7 @@ namespace PririFen.Device
     {
         private const string Help = @"commands:
   screen                  print the screen
-  tap ID [N]              tap the N-th visible view with that id (default 1)
+  tap ID [N]              tap the N-th visible view with that id (default 1), or without an id showing that text
   type ID TEXT            type TEXT in the EditText with that id (or the one inside it)
   done ID                 the keyboard's Done key in that text field
   check ID                check / uncheck a checkbox, radio button or switch
@@ -79,7 +79,8 @@ namespace PririFen.Device
                 case "screen":
                     return device.Screen();
                 case "tap":
-                    return device.Tap(Word(words, 0), words.Length > 1 ? int.Parse(words[1]) : 1);
+                    // ID or TEXT (with spaces), then N when the last word is a number
+                    return words.Length > 1 && int.TryParse(words[^1], out int n) ? device.Tap(string.Join(" ", words[..^1]), n) : device.Tap(rest);
                 case "type":
                     return device.Type(Word(words, 0), rest.Substring(words[0].Length).Trim());
                 case "done":

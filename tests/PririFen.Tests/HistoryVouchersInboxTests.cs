@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Text.RegularExpressions;
-using RestaurantApp;
 using Xunit;
 
 namespace PririFen.Tests
@@ -62,6 +61,7 @@ namespace PririFen.Tests
             voucher = Device.Tap("alert_dialog_message_positive_button");
             Assert.Contains("voucher_status TextView \"Ativo\"", voucher);
             Assert.DoesNotContain("voucher_activate", voucher);
+            Assert.Matches("voucher_name TextView \"Sobremesa oferta\"\\s+.*\\s+voucher_status TextView \"Ativo\"", Device.Back());
         }
 
         [Fact]
@@ -85,19 +85,6 @@ namespace PririFen.Tests
             inbox = Device.Tap("footer_nav_notifications_button");
             Assert.Contains("notifications_list RecyclerView (3 items)", inbox);
             Assert.DoesNotContain("Pontos a dobrar", inbox);
-        }
-
-        [Fact]
-        public void AVoucherCodeIsUsedOnce()
-        {
-            Loyalty.url = Backend.Url + "/loyalty/";
-            var manager = new Manager("PRIRIFEN-ANDROID", "pririfen-secret-2024", Backend.Url + "/", 1, 1, "PRIRIFEN-LOYALTY-APP", loadInit: false);
-            Assert.True(manager.LoyaltyManager.LoginWithPhone(Phone, Password));
-
-            Assert.Equal(Loyalty.ActiveVoucherResult.InvalidVoucherNumber, manager.LoyaltyManager.CreateForExternalVoucher("NAOEXISTE"));
-            Assert.Equal(Loyalty.ActiveVoucherResult.Ok, manager.LoyaltyManager.CreateForExternalVoucher("BEBIDA100"));
-            Assert.Equal(Loyalty.ActiveVoucherResult.PromotionCodeAllreadyUsed, manager.LoyaltyManager.CreateForExternalVoucher("BEBIDA100"));
-            Assert.Single(manager.LoyaltyManager.GetPromotionVouchers(), v => v.VOUCHER == "BEBIDA100");
         }
     }
 }

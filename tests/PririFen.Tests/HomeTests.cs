@@ -31,19 +31,23 @@ namespace PririFen.Tests
             Assert.Contains("footer_nav_challenges_button Button \"Desafios\" (disabled)", Device.Tap("footer_nav_challenges_button"));
             Assert.Contains("tuga_points", Device.Tap("footer_nav_resiste_button"));
 
-            // the friendly-offer campaign ends: the news carousel takes the banner's place
-            Backend.State.Challenges.RemoveAll(challenge => challenge.Type == 8);
-            home = Device.Refresh("tuga_refresh");
-            Assert.DoesNotContain("tuga_resiste_highlight_button", home);
-            Assert.Contains("tuga_resiste_news_list RecyclerView (3 items)", home);
-            Assert.Contains("highlight_details_title TextView \"Frango Dourado em Cascais\"", Device.Tap("tuga_resiste_news_item_button", 2));
-
             // the accepted terms are kept by the server
             var restarted = new DeviceDriver(DataFolder);
             restarted.Launch();
             home = restarted.Tap("highlight_action");
             Assert.Contains("tuga_points", home);
             Assert.DoesNotContain("[dialog]", home);
+
+            // Carla Sousa, on her phone, is outside the friendly-offer campaign: the news carousel takes the banner's place
+            var carla = new DeviceDriver(System.IO.Path.Combine(DataFolder, "carla"));
+            carla.Launch();
+            carla.Type("login_phone_number_input", "914567890");
+            carla.Tap("login_phone_number_forward");
+            carla.Type("login_password_input", "Lisboa2024");
+            home = carla.Tap("login_password_forward");
+            Assert.DoesNotContain("tuga_resiste_highlight_button", home);
+            Assert.Contains("tuga_resiste_news_list RecyclerView (3 items)", home);
+            Assert.Contains("highlight_details_title TextView \"Frango Dourado em Cascais\"", carla.Tap("tuga_resiste_news_item_button", 2));
         }
 
         [Fact]

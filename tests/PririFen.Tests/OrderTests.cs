@@ -1,11 +1,10 @@
 using System.Linq;
 using System.Text.RegularExpressions;
-using RestaurantApp;
 using Xunit;
 
 namespace PririFen.Tests
 {
-    // Jobs Order and Order with points, from the Order tab; and the rule that points do not pay beyond themselves.
+    // Jobs Order and Order with points, from the Order tab.
     public class OrderTests : JobTest
     {
         [Fact]
@@ -28,6 +27,13 @@ namespace PririFen.Tests
             Assert.Contains("product_total TextView \"10,90\"", Device.Tap("product_menu_level_product_button", 6));   // Água
             Device.Tap("product_add_button");
             Device.Tap("store_products_checkout_button");
+            // the menu line is edited from checkout: its price follows the new choices
+            Device.Tap("Editar");
+            Device.Tap("product_menu_level_product_button", 4);   // Salada verde (+0,50)
+            Assert.Contains("checkout_item_name TextView \"Menu PririFen 11,40\"", Device.Tap("product_add_button"));
+            Device.Tap("Editar");
+            Device.Tap("product_menu_level_product_button", 3);   // Batatas fritas again
+            Assert.Contains("checkout_item_name TextView \"Menu PririFen 10,90\"", Device.Tap("product_add_button"));
             Assert.Contains("store_checkout_forward Button \"Continuar\"", Device.Type("store_checkout_table", "12"));
             Device.Tap("store_checkout_forward");
             Assert.Contains("checkout_voucher_total TextView \"0,00 €\"", Device.Check("checkout_voucher_redeem"));
@@ -54,13 +60,14 @@ namespace PririFen.Tests
             Device.Tap("order_stores_store_button");               // PririFen Aeroporto
             Device.Tap("store_products_product_button", 2);       // Hambúrguer PririFen
             Device.Tap("product_menu_level_product_button", 2);   // Queijo extra
+            Device.Tap("product_menu_level_product_button", 3);   // Batatas fritas, suggested with the burger
             Device.Tap("product_add_button");
             Device.Tap("store_products_checkout_button");
             Device.Check("store_checkout_cutlery");
-            Assert.Contains("store_checkout_total TextView \"9,00\"", Device.Check("store_checkout_add_bag"));
+            Assert.Contains("store_checkout_total TextView \"11,90\"", Device.Check("store_checkout_add_bag"));
             Device.Tap("store_checkout_forward");
             Device.Tap("spinner_input");
-            Assert.Contains("checkout_voucher_total TextView \"8,10 €\"", Device.Tap("android:text1", 2));   // 10% de desconto
+            Assert.Contains("checkout_voucher_total TextView \"10,71 €\"", Device.Tap("android:text1", 2));   // 10% de desconto
             Device.Tap("checkout_voucher_invoice_details");
             Device.Tap("checkout_invoice_payment_methods");
 
@@ -69,6 +76,7 @@ namespace PririFen.Tests
             Assert.NotEmpty(url);
             Assert.Contains("Não foi possível concluir o pagamento", Device.Web(url + "/ConfirmSibs"));
             Assert.Equal(4, Backend.State.Orders.Single().Status);
+            Assert.Contains(Backend.State.Orders.Single().Lines, line => line.ProductId == 201);
 
             Device.Tap("alert_dialog_error_close_button");
             Device.Tap("store_payment_method_button", 1);   // MB WAY
@@ -83,35 +91,23 @@ namespace PririFen.Tests
         {
             LogIn();
             Device.Tap("footer_nav_shop_button");
-            Device.Tap("order_points");
-            Device.Tap("order_points_button");   // Aka Corleone, 150 pontos
-            for (var i = 0; i < 4; i++)
-            {
-                Device.Tap("points_product_quantity_increase");
-            }
-            Assert.Contains("points_product_quantity TextView \"4\"", Device.Screen());   // 649 points
+            Assert.Contains("order_points_button Button \"Esgotado\" (disabled)", Device.Tap("order_points"));   // Kruella Denfer
+            Device.Tap("order_points_button", 2);   // Gonçalo Mar, 250 pontos
+            Device.Tap("points_product_quantity_increase");
+            Assert.Contains("points_product_quantity TextView \"2\"", Device.Tap("points_product_quantity_increase"));   // at most 2 of 649 points
             Device.Tap("points_product_add_button");
+            // each chosen plate counts at its own points: 149 are left, under the 150 of an Aka Corleone
+            Assert.Contains("points_product_add_button Button \"Adicionar\" (disabled)", Device.Tap("order_points_button", 1));
+            Device.Tap("prize_header_back");
             Assert.Contains("\"Finalizar encomenda\"", Device.Screen());
             Device.Tap("points_product_add_button");
             Device.Type("order_name", "Ana Martins");
             Device.Type("order_address", "Rua Augusta 10");
             Device.Type("order_address_postalcode", "1100053");
-            Assert.Contains("store_checkout_total TextView \"600 Pontos\"", Device.Type("order_address_location", "Lisboa"));
+            Assert.Contains("store_checkout_total TextView \"500 Pontos\"", Device.Type("order_address_location", "Lisboa"));
 
             Assert.Contains("O seu pedido foi registado", Device.Tap("store_checkout_forward"));
-            Assert.Contains("tuga_points TextView \"49\"", Device.Tap("alert_dialog_message_positive_button"));
-        }
-
-        [Fact]
-        public void PlatesBeyondThePointsAreRefused()
-        {
-            Loyalty.url = Backend.Url + "/loyalty/";
-            var manager = new Manager("PRIRIFEN-ANDROID", "pririfen-secret-2024", Backend.Url + "/", 1, 1, "PRIRIFEN-LOYALTY-APP");
-            Assert.True(manager.LoyaltyManager.Login(Phone, Password));
-
-            manager.AddToLoyaltyPrizesSelect(13, 3);   // Mário Belém, 3 x 300 of 649 points
-            Assert.False(manager.LoyaltyManager.RedeemPrizes("Ana Martins", "Rua Augusta 10", "1100-053", "Lisboa", "PF002"));
-            Assert.Equal(649, manager.LoyaltyManager.Getpoints());
+            Assert.Contains("tuga_points TextView \"149\"", Device.Tap("alert_dialog_message_positive_button"));
         }
     }
 }

@@ -161,17 +161,16 @@ namespace PririFen.Tests
             Assert.Contains("alert_dialog_message_title TextView \"Desafio concluído\"", screen);
             Assert.Contains("1. Desafio concluído | Ganhou 50 pontos", screen);
             Device.Tap("alert_dialog_message_positive_button");
+            // a message for another client is not shown
+            screen = Push("2");
+            Assert.DoesNotContain("[dialog]", screen);
+            Assert.DoesNotContain("2. Desafio concluído", screen);
             Assert.Contains("wall_of_fame_title TextView \"Nível PririFen\"", Device.Notification(1));
-        }
 
-        [Fact]
-        public void PushForAnotherClientIsIgnored()
-        {
-            LogIn();
-
-            var screen = Push("2");
-            Assert.DoesNotContain("Desafio concluído", screen);
-            Assert.DoesNotContain("[notifications]", screen);
+            // the app closed (the phone restarted): the system shows the notification, whose tap opens the challenge
+            var restarted = new PririFen.Device.DeviceDriver(DataFolder);
+            Assert.Contains("[home screen: the app is closed]", restarted.Push(new Dictionary<string, string> { ["title"] = "Desafio concluído", ["body"] = "Ganhou 50 pontos", ["clientId"] = "1", ["DESAFIO"] = "109" }));
+            Assert.Contains("wall_of_fame_title TextView \"Nível PririFen\"", restarted.Notification(1));
         }
     }
 }

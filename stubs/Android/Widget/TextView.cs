@@ -183,6 +183,11 @@ namespace Android.Widget
     public partial class Button : TextView
     {
         public Button(Context context) : this(context, null) { }
-        public Button(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
+        // every button has a background from the theme (a plain colour here)
+        public Button(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            Clickable = true;
+            Background = new Android.Graphics.Drawables.ColorDrawable(Android.Graphics.Color.ParseColor("#D6D7D7"));
+        }
     }
 }

@@ -29,7 +29,9 @@ namespace RestaurantApp.Model
             // Names of the app (002)
             MBWay = MBWAY,
             CreditCardSIBS = CREDIT_CARD_SIBS,
-            MBWaySIBS = MBWAY_DPG
+            MBWaySIBS = MBWAY_DPG,
+            MultibancoSIBS = 21,
+            MBWaveSIBS = 22
         }
         
         public long? ID { get; set; }

@@ -101,6 +101,9 @@ namespace PririFen.Droid.Code.Order.Fragments
 
             EnableFooterComponent(FooterComponent.NavigationItems.Order);
 
+            // A new order: no payment of it has been attempted yet
+            StorePaymentMethodsFragment.OrderPaid = false;
+
             TakeawayButton.Click -= TakeawayButtonClickEvent;
             TakeawayButton.Click += TakeawayButtonClickEvent;
             DeliveryButton.Click -= DeliveryButtonClickEvent;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -34,17 +35,19 @@ namespace PririFen.Droid.Code.Order.Fragments
 
         #region Vars
         PrizeResponse PrizeSelected { get; set; }
+        List<PrizeResponse> Prizes { get; set; }
 
         Int32? CardPoints { get; set; }
         int MaxQtdAllow { get; set; }
         int SpentPoints { get; set; }
         #endregion
 
-        public PointsProductFragment(PrizeResponse prizeSelected)
+        public PointsProductFragment(PrizeResponse prizeSelected, List<PrizeResponse> prizes)
         {
             Manager = DroidManager.GetInstance();
 
             PrizeSelected = prizeSelected;
+            Prizes = prizes;
         }
 
 
@@ -111,7 +114,7 @@ namespace PririFen.Droid.Code.Order.Fragments
 
         private void ApplyData()
         {
-            SpentPoints = Manager.LoyaltyPrizesSelect?.Where(x => x.Key != PrizeSelected.Code)?.Sum(entry => entry.Value * PrizeSelected.Points) ?? 0;
+            SpentPoints = Manager.LoyaltyPrizesSelect?.Where(x => x.Key != PrizeSelected.Code)?.Sum(entry => entry.Value * (Prizes?.FirstOrDefault(prize => prize.Code == entry.Key)?.Points ?? 0)) ?? 0;
             var alreadyAddedBefore = Manager.LoyaltyPrizesSelect?.Where(x => x.Key == PrizeSelected.Code)?.Sum(entry => entry.Value) ?? 1;
             var quantity = alreadyAddedBefore;
 

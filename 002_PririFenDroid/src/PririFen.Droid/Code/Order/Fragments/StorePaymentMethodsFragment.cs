@@ -160,6 +160,8 @@ namespace PririFen.Droid.Code.Order.Fragments
             }
             switch (paymentMethod.MethodType)
             {
+                case PaymentMethodStore.PayMethodType.MultibancoSIBS:
+                case PaymentMethodStore.PayMethodType.MBWaveSIBS:
                 case PaymentMethodStore.PayMethodType.CreditCardSIBS:
                     RequestNavigationTo(new PaymentMethodSIBSFragment(paymentMethod));
                     break;

@@ -144,7 +144,7 @@ namespace PririFen.Droid.Code.Order.Fragments
             var selectedPrize = Prizes.Where(x => x.Code == selectedId).FirstOrDefault();
             if (selectedPrize != null)
             {
-                RequestNavigationTo(new PointsProductFragment(selectedPrize));
+                RequestNavigationTo(new PointsProductFragment(selectedPrize, Prizes));
             }
 
         }

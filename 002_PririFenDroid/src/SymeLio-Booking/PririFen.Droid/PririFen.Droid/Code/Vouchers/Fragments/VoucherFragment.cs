@@ -51,6 +51,7 @@ namespace PririFen.Droid.Code.Vouchers.Fragments
                 return;
             }
             new AlertDialogMessage(Activity, GetString(Resource.String.voucher_success_activate_title), GetString(Resource.String.voucher_success_activate_message)).Show();
+            Voucher.ESTADO = (int)PromotionVoucher.ESTADOENUM.ACTIVE;
             StatusView.Text = GetString(Resource.String.vouchers_voucher_active);
             ActivateView.Visibility = ViewStates.Gone;
         }
