@@ -84,6 +84,18 @@ namespace PririFen.Tests
             Backend.State.ApproveNext();
             Assert.Contains("Encomenda confirmada", Device.Tap("payment_method_mbway_payment"));
             Assert.Equal(2, Backend.State.Orders.Single().Status);
+
+            // the next order's payment methods are left by back, as no payment of it was tried
+            Device.Tap("alert_dialog_message_positive_button");
+            Device.Tap("footer_nav_shop_button");
+            Device.Tap("order_delivery");
+            Device.Tap("order_stores_store_button");
+            Device.Tap("previous_order_item_add_button");
+            Device.Tap("store_products_checkout_button");
+            Device.Check("store_checkout_add_bag");
+            Device.Tap("store_checkout_forward");
+            Device.Tap("checkout_invoice_payment_methods");
+            Assert.Contains("header_subtitle TextView \"NIF para a fatura\"", Device.Back());
         }
 
         [Fact]
