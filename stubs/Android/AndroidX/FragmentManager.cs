@@ -32,8 +32,6 @@ namespace AndroidX.Fragment.App
 
         public int BackStackEntryCount => backStack.Count;
 
-        public event EventHandler BackStackChanged;
-
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
 
         // ----- running transactions
@@ -99,7 +97,6 @@ namespace AndroidX.Fragment.App
             if (transaction.AddedToBackStack)
             {
                 backStack.Add(transaction);
-                BackStackChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -270,7 +267,6 @@ namespace AndroidX.Fragment.App
             var top = backStack[backStack.Count - 1];
             backStack.RemoveAt(backStack.Count - 1);
             Reverse(top);
-            BackStackChanged?.Invoke(this, EventArgs.Empty);
             return true;
         }
     }

@@ -33,8 +33,6 @@ namespace Android.App
         public bool IsShowing { get; private set; }
 
         public event EventHandler DismissEvent;
-        public event EventHandler CancelEvent;
-        public event EventHandler ShowEvent;
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
@@ -60,7 +58,6 @@ namespace Android.App
             IsShowing = true;
             AppHost.dialogs.Add(this);
             Window.DecorView.OnLayoutChanged();
-            ShowEvent?.Invoke(this, EventArgs.Empty);
         }
 
         public virtual void Dismiss()
@@ -75,7 +72,6 @@ namespace Android.App
 
         public virtual void Cancel()
         {
-            CancelEvent?.Invoke(this, EventArgs.Empty);
             Dismiss();
         }
 

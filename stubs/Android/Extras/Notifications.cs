@@ -11,27 +11,21 @@ namespace Android.App
 {
     public partial class Notification : Java.Lang.Object
     {
-        public string ChannelId { get; private set; }
         public string Title { get; private set; }
         public string Text { get; private set; }
-        public int SmallIcon { get; private set; }
-        public int Color { get; private set; }
         public PendingIntent ContentIntent { get; private set; }
 
         public partial class Builder : Java.Lang.Object
         {
             private readonly Notification notification = new Notification();
 
-            public Builder(Context context, string channelId)
-            {
-                notification.ChannelId = channelId;
-            }
+            public Builder(Context context, string channelId) { }
 
             public Builder SetContentIntent(PendingIntent intent) { notification.ContentIntent = intent; return this; }
             public Builder SetContentTitle(string title) { notification.Title = title; return this; }
             public Builder SetContentText(string text) { notification.Text = text; return this; }
-            public Builder SetSmallIcon(int icon) { notification.SmallIcon = icon; return this; }
-            public Builder SetColor(int argb) { notification.Color = argb; return this; }
+            public Builder SetSmallIcon(int icon) { return this; }
+            public Builder SetColor(int argb) { return this; }
 
             /// <summary>A big text style shows its text in place of the content text.</summary>
             public Builder SetStyle(Style style)
@@ -72,21 +66,11 @@ namespace Android.App
         public NotificationChannel(string id, string name, NotificationImportance importance)
         {
             Id = id;
-            Name = name;
-            Importance = importance;
         }
 
         public string Id { get; }
-        public string Name { get; }
-        public NotificationImportance Importance { get; }
-        public Android.Net.Uri Sound { get; private set; }
-        public Android.Media.AudioAttributes AudioAttributes { get; private set; }
 
-        public void SetSound(Android.Net.Uri sound, Android.Media.AudioAttributes audioAttributes)
-        {
-            Sound = sound;
-            AudioAttributes = audioAttributes;
-        }
+        public void SetSound(Android.Net.Uri sound, Android.Media.AudioAttributes audioAttributes) { }
     }
 
     /// <summary>The system's notification service: every instance posts to the one device shade.</summary>
@@ -204,16 +188,13 @@ namespace Android.Media
 
     public sealed partial class AudioAttributes : Java.Lang.Object
     {
-        public AudioContentType ContentType { get; private set; }
-        public AudioUsageKind Usage { get; private set; }
-
         public partial class Builder : Java.Lang.Object
         {
             private readonly AudioAttributes attributes = new AudioAttributes();
 
             public Builder() { }
-            public Builder SetContentType(AudioContentType contentType) { attributes.ContentType = contentType; return this; }
-            public Builder SetUsage(AudioUsageKind usage) { attributes.Usage = usage; return this; }
+            public Builder SetContentType(AudioContentType contentType) { return this; }
+            public Builder SetUsage(AudioUsageKind usage) { return this; }
             public AudioAttributes Build() => attributes;
         }
     }

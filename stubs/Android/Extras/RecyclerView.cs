@@ -273,14 +273,7 @@ namespace AndroidX.RecyclerView.Widget
 
         public LinearLayoutManager(Context context) : this(context, Vertical, false) { }
 
-        public LinearLayoutManager(Context context, int orientation, bool reverseLayout)
-        {
-            Orientation = orientation;
-            ReverseLayout = reverseLayout;
-        }
-
-        public int Orientation { get; set; }
-        public bool ReverseLayout { get; set; }
+        public LinearLayoutManager(Context context, int orientation, bool reverseLayout) { }
 
         // every item is laid out; the first visible one is where the last scroll ended
         public int FindFirstVisibleItemPosition() => ItemCount == 0 ? RecyclerView.NoPosition : Math.Min(FirstVisiblePosition, ItemCount - 1);

@@ -117,14 +117,12 @@ namespace Android.Text.Style
 
     public partial class ForegroundColorSpan : Java.Lang.Object
     {
-        public ForegroundColorSpan(Android.Graphics.Color color) { ForegroundColor = color.ToArgb(); }
-        public int ForegroundColor { get; }
+        public ForegroundColorSpan(Android.Graphics.Color color) { }
     }
 
     public partial class TypefaceSpan : Java.Lang.Object
     {
-        public TypefaceSpan(Android.Graphics.Typeface typeface) { Typeface = typeface; }
-        public Android.Graphics.Typeface Typeface { get; }
+        public TypefaceSpan(Android.Graphics.Typeface typeface) { }
     }
 
     public partial class UnderlineSpan : Java.Lang.Object
@@ -141,21 +139,12 @@ namespace Android.Text.Style
     /// <summary>A drawable in the text in place of the characters it spans.</summary>
     public partial class ImageSpan : Java.Lang.Object
     {
-        public ImageSpan(Android.Content.Context context, int resourceId, SpanAlign verticalAlignment)
-        {
-            Drawable = context.GetDrawable(resourceId);
-            VerticalAlignment = verticalAlignment;
-        }
-
-        public Android.Graphics.Drawables.Drawable Drawable { get; }
-        public SpanAlign VerticalAlignment { get; }
+        public ImageSpan(Android.Content.Context context, int resourceId, SpanAlign verticalAlignment) { }
     }
 
     public partial class AbsoluteSizeSpan : Java.Lang.Object
     {
-        public AbsoluteSizeSpan(int size, bool dip) { Size = size; Dip = dip; }
-        public int Size { get; }
-        public bool Dip { get; }
+        public AbsoluteSizeSpan(int size, bool dip) { }
     }
 }
 

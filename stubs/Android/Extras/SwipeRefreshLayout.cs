@@ -15,9 +15,7 @@ namespace AndroidX.SwipeRefreshLayout.Widget
 
         public bool Refreshing { get; set; }
 
-        public int[] ColorSchemeColors { get; private set; } = new int[0];
-
-        public void SetColorSchemeColors(params int[] colors) => ColorSchemeColors = colors;
+        public void SetColorSchemeColors(params int[] colors) { }
 
         /// <summary>Device hook: the user pulls the list down. Nothing happens while a refresh is already shown.</summary>
         public bool Pull()

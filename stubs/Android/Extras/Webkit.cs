@@ -17,7 +17,6 @@ namespace Android.Webkit
 
         public WebSettings Settings { get; } = new WebSettings();
         public bool HorizontalScrollBarEnabled { get; set; } = true;
-        public WebChromeClient WebChromeClient { get; private set; }
 
         /// <summary>The address of the page shown ("about:blank" for loaded data).</summary>
         public string Url { get; private set; }
@@ -27,7 +26,7 @@ namespace Android.Webkit
 
         public void SetWebViewClient(WebViewClient client) => this.client = client ?? new WebViewClient();
 
-        public void SetWebChromeClient(WebChromeClient client) => WebChromeClient = client;
+        public void SetWebChromeClient(WebChromeClient client) { }
 
         public void LoadUrl(string url) => Load(url, null);
 

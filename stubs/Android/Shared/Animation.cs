@@ -98,11 +98,8 @@ namespace Android.Animation
 
     public partial class ValueAnimator : Animator
     {
-        public long Duration { get; private set; }
-
         public ValueAnimator SetDuration(long duration)
         {
-            Duration = duration;
             return this;
         }
 

@@ -31,8 +31,6 @@ namespace Android.Text
         public int AfterCount { get; }
     }
 
-    public partial class AfterTextChangedEventArgs : EventArgs { }
-
     [Flags]
     public enum InputTypes
     {
@@ -82,9 +80,7 @@ namespace Android.Text.Method
     /// <summary>Lets only the given characters be typed.</summary>
     public partial class DigitsKeyListener : Java.Lang.Object, IKeyListener
     {
-        DigitsKeyListener(string accepted) { Accepted = accepted; }
-
-        public string Accepted { get; }
+        DigitsKeyListener(string accepted) { }
 
         public static DigitsKeyListener GetInstance(string accepted) => new DigitsKeyListener(accepted);
     }

@@ -269,9 +269,6 @@ namespace Android.Views
                     case "transitionName":
                         view.TransitionName = value;
                         break;
-                    case "contentDescription":
-                        view.ContentDescription = resources.ResolveString(value);
-                        break;
                     case "minHeight":
                         view.SetMinimumHeight((int)resources.ResolveDimension(value));
                         break;
@@ -287,9 +284,6 @@ namespace Android.Views
                         break;
                     case "text" when view is TextView text:
                         text.Text = resources.ResolveString(value);
-                        break;
-                    case "hint" when view is TextView text:
-                        text.Hint = resources.ResolveString(value);
                         break;
                     case "textColor" when view is TextView text:
                         text.SetTextColor(new Android.Graphics.Color(resources.ResolveColor(value)));
@@ -311,9 +305,6 @@ namespace Android.Views
                         break;
                     case "singleLine" when view is TextView text:
                         text.SetSingleLine(value == "true");
-                        break;
-                    case "imeOptions" when view is TextView text:
-                        text.ImeOptions = value.Contains("actionDone") ? Android.Views.InputMethods.ImeAction.Done : value.Contains("actionNext") ? Android.Views.InputMethods.ImeAction.Next : Android.Views.InputMethods.ImeAction.Unspecified;
                         break;
                     case "checked" when view is CompoundButton compound:
                         compound.Checked = value == "true";

@@ -75,9 +75,7 @@ namespace Android.Views
         public bool LongClickable { get; set; }
         public bool Focusable { get; set; }
         public bool FocusableInTouchMode { get; set; }
-        public string ContentDescription { get; set; }
         public int MinimumHeight { get; private set; }
-        public int MinimumWidth { get; private set; }
         public int PaddingLeft { get; private set; }
         public int PaddingTop { get; private set; }
         public int PaddingRight { get; private set; }
@@ -95,7 +93,7 @@ namespace Android.Views
         }
 
         public void SetMinimumHeight(int minHeight) => MinimumHeight = minHeight;
-        public void SetMinimumWidth(int minWidth) => MinimumWidth = minWidth;
+        public void SetMinimumWidth(int minWidth) { }
 
         // ----- tree and window
 

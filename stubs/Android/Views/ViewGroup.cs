@@ -15,8 +15,7 @@ namespace Android.Views
         public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
 
         public Android.Animation.LayoutTransition LayoutTransition { get; set; }
-        public bool ClipChildren { get; private set; } = true;
-        public void SetClipChildren(bool clipChildren) => ClipChildren = clipChildren;
+        public void SetClipChildren(bool clipChildren) { }
 
         public void AddView(View child) => AddView(child, -1);
 

@@ -132,8 +132,6 @@ namespace Android.Views
 
         internal ViewPropertyAnimator(View view) { this.view = view; }
 
-        public long Duration { get; private set; } = 300;
-
         ViewPropertyAnimator Change(Action<View> change)
         {
             changes.Add(change);
@@ -151,7 +149,6 @@ namespace Android.Views
 
         public ViewPropertyAnimator SetDuration(long duration)
         {
-            Duration = duration;
             return this;
         }
 
@@ -189,11 +186,9 @@ namespace Android.Views
         MotionEvent() { }
 
         public MotionEventActions Action { get; private set; }
-        public long DownTime { get; private set; }
-        public long EventTime { get; private set; }
 
         public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
-            new MotionEvent { DownTime = downTime, EventTime = eventTime, Action = action };
+            new MotionEvent { Action = action };
     }
 }
 
@@ -213,8 +208,6 @@ namespace Android.Views.InputMethods
 
     public enum ImeAction
     {
-        Unspecified = 0,
-        Next = 5,
         Done = 6,
     }
 

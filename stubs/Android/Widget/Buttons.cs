@@ -66,8 +66,7 @@ namespace Android.Widget
             return true;
         }
 
-        public Drawable ButtonDrawable { get; private set; }
-        public void SetButtonDrawable(int resId) => ButtonDrawable = resId == 0 ? null : Resources.GetDrawable(resId);
+        public void SetButtonDrawable(int resId) { }
     }
 
     public partial class CheckBox : CompoundButton
@@ -183,20 +182,16 @@ namespace Android.Widget
             public override string ToString() => name;
         }
 
-        ScaleType scaleType = ScaleType.FitCenter;
-
         /// <summary>What the view shows (a drawable of the app, a colour, a bitmap), null when empty.</summary>
         public Drawable Drawable { get; private set; }
         public ColorStateList ImageTintList { get; set; }
-        /// <summary>The colour filter set with SetColorFilter, null when none.</summary>
-        public Color? ColorFilter { get; private set; }
 
         public void SetImageDrawable(Drawable drawable) => Drawable = drawable;
         public void SetImageResource(int resId) => Drawable = resId == 0 ? null : Resources.GetDrawable(resId);
         public void SetImageBitmap(Bitmap bm) => Drawable = bm == null ? null : new BitmapDrawable(Resources, bm);
-        public void SetScaleType(ScaleType scaleType) => this.scaleType = scaleType;
-        public void SetColorFilter(Color color) => ColorFilter = color;
-        public void ClearColorFilter() => ColorFilter = null;
+        public void SetScaleType(ScaleType scaleType) { }
+        public void SetColorFilter(Color color) { }
+        public void ClearColorFilter() { }
     }
 
     public partial class ImageButton : ImageView

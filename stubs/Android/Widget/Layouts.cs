@@ -25,15 +25,11 @@ namespace Android.Widget
         protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() =>
             Orientation == Orientation.Vertical ? new LayoutParams(LayoutParams.MatchParent, LayoutParams.WrapContent) : new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
 
-        internal override ViewGroup.LayoutParams CreateLayoutParams(int width, int height, LayoutAttributes attributes) =>
-            new LayoutParams(width, height, float.TryParse(attributes.Android("layout_weight"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var weight) ? weight : 0);
+        internal override ViewGroup.LayoutParams CreateLayoutParams(int width, int height, LayoutAttributes attributes) => new LayoutParams(width, height);
 
         public new partial class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
-            public LayoutParams(int width, int height, float weight) : base(width, height) { Weight = weight; }
-
-            public float Weight { get; set; }
         }
     }
 

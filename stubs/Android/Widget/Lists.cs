@@ -13,7 +13,6 @@ namespace Android.Widget
     public partial interface IAdapter
     {
         int Count { get; }
-        long GetItemId(int position);
         View GetView(int position, View convertView, ViewGroup parent);
     }
 
@@ -22,7 +21,6 @@ namespace Android.Widget
     public abstract partial class BaseAdapter : Java.Lang.Object, ISpinnerAdapter
     {
         public abstract int Count { get; }
-        public virtual long GetItemId(int position) => position;
         public abstract View GetView(int position, View convertView, ViewGroup parent);
     }
 
@@ -72,7 +70,6 @@ namespace Android.Widget
         public const int InvalidPosition = -1;
 
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-        public event EventHandler<ItemClickEventArgs> ItemClick;
 
         public partial class ItemSelectedEventArgs : EventArgs
         {
@@ -80,8 +77,6 @@ namespace Android.Widget
 
             public int Position { get; }
         }
-
-        public partial class ItemClickEventArgs : EventArgs { }
 
         internal IAdapter AdapterInternal
         {
@@ -106,13 +101,6 @@ namespace Android.Widget
             Android.OS.Looper.MainLooper.Post(() => ItemSelected?.Invoke(this, new ItemSelectedEventArgs(position)));
         }
 
-        public bool PerformItemClick(View view, int position, long id)
-        {
-            var handler = ItemClick;
-            handler?.Invoke(this, new ItemClickEventArgs());
-            return handler != null;
-        }
-
         /// <summary>Rebuilds the item views from the adapter.</summary>
         internal abstract void Refresh();
     }
@@ -126,7 +114,7 @@ namespace Android.Widget
         public void SmoothScrollToPositionFromTop(int position, int offset) { }
     }
 
-    /// <summary>Shows a view for every item of its adapter; tapping one raises ItemClick.</summary>
+    /// <summary>Shows a view for every item of its adapter.</summary>
     public partial class ListView : AbsListView
     {
         public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -137,8 +125,6 @@ namespace Android.Widget
             for (var position = 0; position < Count; position++)
             {
                 var item = AdapterInternal.GetView(position, null, this);
-                var index = position;
-                item.Click += (sender, e) => PerformItemClick(item, index, AdapterInternal.GetItemId(index));
                 AddView(item);
             }
         }

@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android (Android.Widget.TextView, EditText, Button): text with change events and watchers
-// (fired on every change, as on Android), hint, input type, key listener, filters, editor actions.
+// (fired on every change, as on Android), input type, key listener, filters, editor actions.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -43,28 +43,20 @@ namespace Android.Widget
 
         public void SetText(Java.Lang.ICharSequence text, BufferType type) => TextFormatted = text;
 
-        public string Hint { get; set; }
-
         public Typeface Typeface { get; set; } = Typeface.Default;
         public GravityFlags Gravity { get; set; } = GravityFlags.Top | GravityFlags.Start;
         public PaintFlags PaintFlags { get; set; }
         public Android.Text.Method.IMovementMethod MovementMethod { get; set; }
         public Android.Text.Method.IKeyListener KeyListener { get; set; }
         public InputTypes InputType { get; set; }
-        public ImeAction ImeOptions { get; set; }
-        public int CurrentTextColor { get; private set; } = unchecked((int)0xFF000000);
-        public float TextSize { get; private set; } = 42f;
-        public bool AllCaps { get; private set; }
-        public int MaxLines { get; private set; } = int.MaxValue;
         public int MinHeight { get; private set; }
-        public int MinWidth { get; private set; }
 
-        public void SetTextColor(Color color) => CurrentTextColor = color;
-        public void SetTextSize(ComplexUnitType unit, float size) => TextSize = TypedValue.ApplyDimension(unit, size, Resources.DisplayMetrics);
-        public void SetAllCaps(bool allCaps) => AllCaps = allCaps;
+        public void SetTextColor(Color color) { }
+        public void SetTextSize(ComplexUnitType unit, float size) { }
+        public void SetAllCaps(bool allCaps) { }
         public void SetMinHeight(int minHeight) => MinHeight = minHeight;
-        public void SetMinWidth(int minWidth) => MinWidth = minWidth;
-        public void SetSingleLine(bool singleLine) => MaxLines = singleLine ? 1 : int.MaxValue;
+        public void SetMinWidth(int minWidth) { }
+        public void SetSingleLine(bool singleLine) { }
 
         public void SetFilters(IInputFilter[] filters) => this.filters = filters ?? Array.Empty<IInputFilter>();
 
@@ -72,9 +64,7 @@ namespace Android.Widget
 
         // ----- change notification
 
-        public event EventHandler<TextChangedEventArgs> BeforeTextChanged;
         public event EventHandler<TextChangedEventArgs> TextChanged;
-        public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
 
         public void AddTextChangedListener(ITextWatcher watcher) => watchers.Add(watcher);
         public void RemoveTextChangedListener(ITextWatcher watcher) => watchers.Remove(watcher);
@@ -92,7 +82,6 @@ namespace Android.Widget
             var current = new Java.Lang.String(text);
             foreach (var watcher in watchers.ToList())
                 watcher.BeforeTextChanged(current, start, before, after);
-            BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(before, after));
             text = text.Substring(0, start) + insert + text.Substring(end);
             formatted = styled != null && styled.ToString() == text ? styled : null;
             var changed = new Java.Lang.String(text);
@@ -101,7 +90,6 @@ namespace Android.Widget
             TextChanged?.Invoke(this, new TextChangedEventArgs(before, after));
             foreach (var watcher in watchers.ToList())
                 watcher.AfterTextChanged(EditableText);
-            AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs());
         }
 
         // ----- editor actions (the keyboard's action key)
