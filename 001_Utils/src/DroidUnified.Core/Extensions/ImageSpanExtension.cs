@@ -4,7 +4,7 @@ using Android.Text.Style;
 namespace UnifiedAndroidUtils.Extensions
 {
     /// <summary>
-    /// Imagem (drawable) no meio do texto, centrada na linha ou na base do texto.
+    /// Image (drawable) in the middle of the text, centred on the line or on the text's baseline.
     /// </summary>
     public class ImageSpanExtension : ImageSpan
     {

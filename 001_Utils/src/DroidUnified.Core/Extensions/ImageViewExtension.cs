@@ -16,7 +16,7 @@ namespace Unified.Droid.Extensions
         private static readonly ConcurrentDictionary<string, byte[]> Cache = new ConcurrentDictionary<string, byte[]>();
 
         /// <summary>
-        /// Cantos arredondados (raio em píxeis) aplicados à imagem descarregada.
+        /// Rounded corners (radius in pixels) applied to the downloaded image.
         /// </summary>
         public class RoundedTransformation
         {
@@ -44,8 +44,8 @@ namespace Unified.Droid.Extensions
         }
 
         /// <summary>
-        /// Descarrega a imagem do endereço para a ImageView. "size" é a transformação Cloudinary (c_fit, c_fill...)
-        /// aplicada com as dimensões pedidas quando o endereço é de uma imagem Cloudinary.
+        /// Downloads the image at the address into the ImageView. "size" is the Cloudinary transformation (c_fit, c_fill...)
+        /// applied with the requested dimensions when the address is that of a Cloudinary image.
         /// </summary>
         public static void LoadImage(this ImageView imageView, Activity activity, string url, string size = null, bool cache = true,
             int? imageWidth = null, int? imageHeight = null, bool reduceSize = false, int? placeholderResourceID = null,

@@ -3,7 +3,7 @@ namespace Unified.Droid.Extensions
     public static class StringExtension
     {
         /// <summary>
-        /// Código do cartão lido pelo QR code: o prefixo configurado seguido do número do cartão.
+        /// Card code read from the QR code: the configured prefix followed by the card number.
         /// </summary>
         public static string MaskCardCodeSimple(this string cardCode, string prefix)
         {

@@ -4,7 +4,7 @@ using Android.Text.Style;
 namespace UnifiedAndroidUtils.Extensions
 {
     /// <summary>
-    /// Tipo de letra num troço do texto, para versões de Android anteriores à 28 (sem TypefaceSpan(Typeface)).
+    /// Typeface over a stretch of the text, for Android versions before 28 (without TypefaceSpan(Typeface)).
     /// </summary>
     public class TypefaceSpanExtension : TypefaceSpan
     {

@@ -5,12 +5,12 @@ using System.Text.RegularExpressions;
 namespace IxroVex.Unified
 {
     /// <summary>
-    /// Formatação e validações comuns (regras portuguesas: NIF, código postal, telefone).
+    /// Common formatting and validations (Portuguese rules: NIF, postal code, phone number).
     /// </summary>
     public static class UnifiedUtils
     {
         /// <summary>
-        /// Prefixos válidos de um NIF português (pessoas singulares, colectivas e regimes especiais).
+        /// Valid prefixes of a Portuguese NIF (individuals, companies and special regimes).
         /// </summary>
         private static readonly string[] TaxIdPrefixes = { "1", "2", "3", "5", "6", "8", "45", "70", "71", "72", "74", "75", "77", "79", "90", "91", "98", "99" };
 
@@ -31,7 +31,7 @@ namespace IxroVex.Unified
         }
 
         /// <summary>
-        /// NIF: 9 dígitos, prefixo válido e dígito de controlo (módulo 11).
+        /// NIF: 9 digits, a valid prefix and a check digit (modulo 11).
         /// </summary>
         public static bool ValidatePortugueseTaxId(string taxId)
         {
@@ -54,7 +54,7 @@ namespace IxroVex.Unified
         }
 
         /// <summary>
-        /// Código postal: XXXX-XXX.
+        /// Postal code: XXXX-XXX.
         /// </summary>
         public static bool ValidatePortuguesePostalCode(string postalCode)
         {
@@ -62,7 +62,7 @@ namespace IxroVex.Unified
         }
 
         /// <summary>
-        /// Telefone: 9 dígitos, fixo (2), nómada (3) ou móvel (9), com ou sem indicativo +351.
+        /// Phone number: 9 digits, landline (2), nomadic (3) or mobile (9), with or without the +351 country code.
         /// </summary>
         public static bool ValidatePortuguesePhoneNumber(string phoneNumber)
         {
@@ -79,7 +79,7 @@ namespace IxroVex.Unified
         }
 
         /// <summary>
-        /// Envolve o HTML num documento que carrega a folha de estilos (tipos de letra) da app.
+        /// Wraps the HTML in a document that loads the app's style sheet (fonts).
         /// </summary>
         public static string AddHtmlFontScript(string html, string stylesheetHref)
         {

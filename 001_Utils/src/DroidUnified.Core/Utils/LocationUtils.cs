@@ -5,14 +5,14 @@ namespace Unified.Droid.Utils
     public static class LocationUtils
     {
         /// <summary>
-        /// Código dos pedidos de permissão de localização.
+        /// Request code of the location permission requests.
         /// </summary>
         private const int LocationPermissionRequestCode = 32000;
 
         private static bool LocationPermissionGranted { get; set; }
 
         /// <summary>
-        /// Regista a resposta do utilizador a um pedido de permissão de localização.
+        /// Records the user's answer to a location permission request.
         /// </summary>
         public static void HandlePermissionRequestResult(int requestCode, string[] permissions, Permission[] grantResults)
         {

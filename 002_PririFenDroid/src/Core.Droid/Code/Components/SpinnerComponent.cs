@@ -8,13 +8,13 @@ using Android.Widget;
 namespace PririFen.Droid.Code.Components
 {
 	/// <summary>
-	/// Lista de opções com etiqueta, hooked numa view do ecrã (ComponentSpinnerLayout).
-	/// Com opção vazia, a posição 0 da lista é "nenhum" e os itens começam na posição 1.
+	/// Labelled list of options, hooked onto a view of the screen (ComponentSpinnerLayout).
+	/// With an empty option, position 0 of the list is "none" and the items start at position 1.
 	/// </summary>
 	public class SpinnerComponent
 	{
 		/// <summary>
-		/// Escolha de uma opção (args: AdapterView.ItemSelectedEventArgs com a posição na lista)
+		/// An option was chosen (args: AdapterView.ItemSelectedEventArgs with the position in the list)
 		/// </summary>
 		public event EventHandler ItemSelected;
 
@@ -37,7 +37,7 @@ namespace PririFen.Droid.Code.Components
 		}
 
 		/// <summary>
-		/// Índice do item escolhido; -1 sem escolha
+		/// Index of the chosen item; -1 when none is chosen
 		/// </summary>
 		public int SelectedIndex
 		{

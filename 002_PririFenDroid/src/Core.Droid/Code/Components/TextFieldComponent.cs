@@ -8,28 +8,28 @@ using Android.Widget;
 namespace PririFen.Droid.Code.Components
 {
 	/// <summary>
-	/// Campo de texto com etiqueta, hooked numa view do ecrã (ComponentTextFieldLayout)
+	/// Labelled text field, hooked onto a view of the screen (ComponentTextFieldLayout)
 	/// </summary>
 	public class TextFieldComponent
 	{
 		#region Events Region
 		/// <summary>
-		/// Texto final depois de cada alteração
+		/// Final text after each change
 		/// </summary>
 		public event EventHandler<string> AfterTextChanged;
 
 		/// <summary>
-		/// Tecla "concluído" do teclado
+		/// The keyboard's "done" key
 		/// </summary>
 		public event EventHandler Done;
 
 		/// <summary>
-		/// Tap num campo só de seleção (sem teclado)
+		/// Tap on a selection-only field (no keyboard)
 		/// </summary>
 		public event EventHandler Clicked;
 
 		/// <summary>
-		/// Tap no botão lateral do campo
+		/// Tap on the field's side button
 		/// </summary>
 		public event EventHandler FieldButtonClicked;
 		#endregion Events Region
@@ -154,7 +154,7 @@ namespace PririFen.Droid.Code.Components
 		}
 
 		/// <summary>
-		/// Estilo de etiqueta e fundo do campo com foco (true) ou sem foco (false)
+		/// Label and background style of the field when focused (true) or not focused (false)
 		/// </summary>
 		public void ToggleLabelState(bool focused)
 		{

@@ -1,7 +1,7 @@
 namespace RestaurantApp.Enums
 {
     /// <summary>
-    /// Estado de uma transação no histórico (api/transaction/history?statusID=), como RestaurantApp.Model.Transaction.StatusEnum
+    /// State of a transaction in the history (api/transaction/history?statusID=), like RestaurantApp.Model.Transaction.StatusEnum
     /// </summary>
     public enum StateType : short
     {
