@@ -40,11 +40,7 @@ namespace PririFen.Tests
 
             // Carla Sousa, on her phone, is outside the friendly-offer campaign: the news carousel takes the banner's place
             var carla = new DeviceDriver(System.IO.Path.Combine(DataFolder, "carla"));
-            carla.Launch();
-            carla.Type("login_phone_number_input", "914567890");
-            carla.Tap("login_phone_number_forward");
-            carla.Type("login_password_input", "Lisboa2024");
-            home = carla.Tap("login_password_forward");
+            home = LogIn("914567890", "Lisboa2024", carla);
             Assert.DoesNotContain("tuga_resiste_highlight_button", home);
             Assert.Contains("tuga_resiste_news_list RecyclerView (3 items)", home);
             Assert.Contains("highlight_details_title TextView \"Frango Dourado em Cascais\"", carla.Tap("tuga_resiste_news_item_button", 2));

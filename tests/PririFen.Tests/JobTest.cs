@@ -24,14 +24,16 @@ namespace PririFen.Tests
             Device = new DeviceDriver(DataFolder);
         }
 
-        /// <summary>Starts the app and logs in with the seeded client's phone and password; returns the home screen.</summary>
-        protected string LogIn(string phone = Phone, string password = Password)
+        /// <summary>Starts the app and logs in with the seeded client's phone and password (on the test's device unless
+        /// another is given); returns the home screen.</summary>
+        protected string LogIn(string phone = Phone, string password = Password, DeviceDriver device = null)
         {
-            Device.Launch();
-            Device.Type("login_phone_number_input", phone);
-            Device.Tap("login_phone_number_forward");
-            Device.Type("login_password_input", password);
-            return Device.Tap("login_password_forward");
+            device ??= Device;
+            device.Launch();
+            device.Type("login_phone_number_input", phone);
+            device.Tap("login_phone_number_forward");
+            device.Type("login_password_input", password);
+            return device.Tap("login_password_forward");
         }
 
         public void Dispose()
