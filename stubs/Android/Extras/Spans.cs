@@ -123,6 +123,10 @@ namespace Android.Text.Style
     public partial class TypefaceSpan : Java.Lang.Object
     {
         public TypefaceSpan(Android.Graphics.Typeface typeface) { }
+        public TypefaceSpan(string family) { }
+
+        public virtual void UpdateDrawState(Android.Text.TextPaint ds) { }
+        public virtual void UpdateMeasureState(Android.Text.TextPaint paint) { }
     }
 
     public partial class UnderlineSpan : Java.Lang.Object

@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android (Android.Text core: ITextWatcher, IEditable, text-change event args, InputTypes,
-// input filters; Android.Text.Method: IKeyListener, DigitsKeyListener, IMovementMethod).
+// TextPaint, input filters; Android.Text.Method: IKeyListener, DigitsKeyListener, IMovementMethod).
 using System;
 
 namespace Android.Text
@@ -47,6 +47,10 @@ namespace Android.Text
         NumberFlagDecimal = 8192,
         TextFlagCapWords = 8192,
         TextFlagMultiLine = 131072,
+    }
+
+    public partial class TextPaint : Android.Graphics.Paint
+    {
     }
 
     public partial interface IInputFilter

@@ -1,4 +1,5 @@
 using Android.Graphics;
+using Android.Text;
 using Android.Text.Style;
 
 namespace UnifiedAndroidUtils.Extensions
@@ -8,9 +9,22 @@ namespace UnifiedAndroidUtils.Extensions
     /// </summary>
     public class TypefaceSpanExtension : TypefaceSpan
     {
+        private readonly Typeface _typeface;
+
         public TypefaceSpanExtension(Typeface typeface)
-            : base(typeface)
+            : base(string.Empty)
         {
+            _typeface = typeface;
+        }
+
+        public override void UpdateDrawState(TextPaint ds)
+        {
+            ds.SetTypeface(_typeface);
+        }
+
+        public override void UpdateMeasureState(TextPaint paint)
+        {
+            paint.SetTypeface(_typeface);
         }
     }
 }
