@@ -419,18 +419,20 @@ namespace PririFen.Droid.Code
 
 
 #pragma warning disable CS0618 // Type or member is obsolete
-            var notificationBuilder = new Notification.Builder(activity, NOTIFICATION_CHANNEL_ID)
+            var notificationBuilder = ((int)Build.VERSION.SdkInt >= 26 ? new Notification.Builder(activity, NOTIFICATION_CHANNEL_ID) : new Notification.Builder(activity))
                 .SetContentIntent(pendingIntent).SetContentTitle(NotificationTitle).SetContentText(notificationText).SetStyle(new Notification.BigTextStyle().BigText(notificationText))
             .SetSmallIcon(Resource.Drawable.ic_notification).SetColor((int)DroidManager.Configuration.AppConfig.Color_1);
 #pragma warning restore CS0618 // Type or member is obsolete
 
-            // Create notification channel
-            var channel = new NotificationChannel(NOTIFICATION_CHANNEL_ID, NOTIFICATION_CHANNEL_NAME, NotificationImportance.Default);
-            channel.SetSound(RingtoneManager.GetDefaultUri(RingtoneType.Notification), new AudioAttributes.Builder().SetContentType(AudioContentType.Sonification).SetUsage(AudioUsageKind.NotificationRingtone).Build());
-
-
             var nm = activity.GetSystemService(Context.NotificationService) as NotificationManager;
-            nm.CreateNotificationChannel(channel);
+
+            // Create notification channel
+            if ((int)Build.VERSION.SdkInt >= 26)
+            {
+                var channel = new NotificationChannel(NOTIFICATION_CHANNEL_ID, NOTIFICATION_CHANNEL_NAME, NotificationImportance.Default);
+                channel.SetSound(RingtoneManager.GetDefaultUri(RingtoneType.Notification), new AudioAttributes.Builder().SetContentType(AudioContentType.Sonification).SetUsage(AudioUsageKind.NotificationRingtone).Build());
+                nm.CreateNotificationChannel(channel);
+            }
 
             nm.Notify(NotificationInternalId, notificationBuilder.Build());
 

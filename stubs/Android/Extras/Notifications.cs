@@ -19,6 +19,7 @@ namespace Android.App
         {
             private readonly Notification notification = new Notification();
 
+            public Builder(Context context) { }
             public Builder(Context context, string channelId) { }
 
             public Builder SetContentIntent(PendingIntent intent) { notification.ContentIntent = intent; return this; }
