@@ -321,6 +321,11 @@ namespace PririFen.Droid.Code.Components
         /// Item do footer selecionado
         /// </summary>
         private static NavigationItems SelectedNavigationItem { get; set; }
+
+        /// <summary>
+        /// Footer subscrito ao evento de notificações
+        /// </summary>
+        private static FooterComponent SubscribedFooter;
         #endregion Properties Region
 
         #region Public Methods Region
@@ -370,8 +375,10 @@ namespace PririFen.Droid.Code.Components
             footer.JalreMexButton.Click += footer.JalreMexButtonClickEvent;
             footer.NotificationsButton.Click += footer.NotificationsButtonClickEvent;
             footer.SettingsButton.Click += footer.SettingsButtonClickEvent;
-            NotificationObject.ReceivedNotification -= footer.NewNotificationEvent;
+            if (SubscribedFooter != null)
+                NotificationObject.ReceivedNotification -= SubscribedFooter.NewNotificationEvent;
             NotificationObject.ReceivedNotification += footer.NewNotificationEvent;
+            SubscribedFooter = footer;
 
             // Retorno
             return footer;
