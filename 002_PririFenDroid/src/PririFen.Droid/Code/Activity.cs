@@ -255,6 +255,9 @@ namespace PririFen.Droid.Code
 		{
 			base.OnCreate(savedInstanceState);
 
+			MeasuredWidth = 0;
+			MeasuredHeight = 0;
+
 			Window.DecorView.ViewTreeObserver.GlobalLayout -= ViewTreeObserverGlobalLayoutEvent;
 			Window.DecorView.ViewTreeObserver.GlobalLayout += ViewTreeObserverGlobalLayoutEvent;
 
@@ -495,9 +498,10 @@ namespace PririFen.Droid.Code
 		{
 			var viewGroup = FindViewById(global::Android.Resource.Id.Content) as ViewGroup;
 
-			if (MeasuredWidth == 0)
+			if (MeasuredWidth == 0 || MeasuredWidth != viewGroup.MeasuredWidth)
 			{
 				MeasuredWidth = viewGroup.MeasuredWidth;
+				MeasuredHeight = viewGroup.MeasuredHeight;
 			}
 
 			if (MeasuredHeight == 0)
