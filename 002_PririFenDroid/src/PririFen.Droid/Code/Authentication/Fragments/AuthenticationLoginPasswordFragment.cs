@@ -92,11 +92,11 @@ namespace PririFen.Droid.Code.Authentication.Fragments
 
             PasswordTextField = new TextFieldComponent(PasswordView, false, false)
             {
-                TextLabel = GetString(Resource.String.password),
-                InputType = InputTypes.TextVariationPassword
+                TextLabel = GetString(Resource.String.password)
             };
 
             PasswordTextField.SetSingleLine(true);
+            PasswordTextField.InputType = InputTypes.TextVariationPassword;
 
             PasswordTextField.AfterTextChanged -= PasswordTextFieldAfterTextChangedEvent;
             PasswordTextField.AfterTextChanged += PasswordTextFieldAfterTextChangedEvent;
