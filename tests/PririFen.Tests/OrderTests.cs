@@ -74,6 +74,8 @@ namespace PririFen.Tests
             var form = Device.Tap("store_payment_method_button", 2);   // card
             var url = Regex.Match(form, "http://127\\.0\\.0\\.1:5080/sibs/\\d+").Value;
             Assert.NotEmpty(url);
+            // a link to the gateway's home page, which has no path, leaves the form open
+            Assert.Contains("WebView \"http://127.0.0.1:5080/\"", Device.Web("http://127.0.0.1:5080/"));
             Assert.Contains("Não foi possível concluir o pagamento", Device.Web(url + "/ConfirmSibs"));
             Assert.Equal(4, Backend.State.Orders.Single().Status);
             Assert.Contains(Backend.State.Orders.Single().Lines, line => line.ProductId == 201);

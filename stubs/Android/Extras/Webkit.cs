@@ -72,6 +72,7 @@ namespace Android.Webkit
             }
 
             public Android.Net.Uri Url { get; }
+            public bool IsForMainFrame => true;
         }
     }
 
@@ -83,6 +84,7 @@ namespace Android.Webkit
     public partial interface IWebResourceRequest
     {
         Android.Net.Uri Url { get; }
+        bool IsForMainFrame { get; }
     }
 
     public partial class WebSettings : Java.Lang.Object

@@ -235,7 +235,7 @@ namespace PririFen.Droid.Code.Order.Fragments
 
             public override bool ShouldOverrideUrlLoading(Android.Webkit.WebView view, Android.Webkit.IWebResourceRequest request)
             {
-                if (request.Url.LastPathSegment.ToUpperInvariant().Contains("CONFIRMSIBS"))
+                if (request.Url.LastPathSegment?.ToUpperInvariant().Contains("CONFIRMSIBS") == true)
                 {
                     // Payment succeded
                     this.PaymentSuccessful?.Invoke(this, EventArgs.Empty);
@@ -252,7 +252,8 @@ namespace PririFen.Droid.Code.Order.Fragments
 
             public override void OnReceivedError(Android.Webkit.WebView view, Android.Webkit.IWebResourceRequest request, Android.Webkit.WebResourceError error)
             {
-                this.PaymentError?.Invoke(this, EventArgs.Empty);
+                if (request.IsForMainFrame)
+                    this.PaymentError?.Invoke(this, EventArgs.Empty);
                 base.OnReceivedError(view, request, error);
             }
 
