@@ -432,8 +432,9 @@ namespace PririFen.Droid.Code.Order.Fragments
             localProductItem.IsUserLiked = !localProductItem.IsUserLiked;
             if (!localProductItem.IsUserLiked && SelectedFamilyItem.FamilyID == FAVORITES_FAMILY_ID)
             {
+                var currentPosition = (ProductsRecyclerViewAdapter as ProductsAdapter).ProductItems.IndexOf(productItem);
                 (ProductsRecyclerViewAdapter as ProductsAdapter).ProductItems.Remove(productItem);
-                ProductsRecyclerViewAdapter.NotifyItemRemoved(position);
+                ProductsRecyclerViewAdapter.NotifyItemRemoved(currentPosition);
             }
             else
             {
