@@ -21,6 +21,9 @@ namespace PririFen.Tests
             Device.Tap("order_stores_filters_close");
 
             Device.Tap("order_stores_store_button");               // PririFen Aeroporto
+            // back at the list, the sort and the brand filter stay as chosen
+            Assert.DoesNotContain("Frango Dourado Cascais", Device.Back());
+            Device.Tap("order_stores_store_button");
             Device.Tap("store_products_product_button");           // Menu PririFen
             Device.Tap("product_menu_level_product_button", 2);   // Wrap de frango
             Device.Tap("product_menu_level_product_button", 3);   // Batatas fritas

@@ -173,7 +173,7 @@ namespace PririFen.Droid.Code.Order.Fragments
         void ApplyData()
         {
             // Apply views
-            ApplyStores(Stores);
+            ApplySelectedFilters();
             ApplyFilters();
         }
 
@@ -222,11 +222,11 @@ namespace PririFen.Droid.Code.Order.Fragments
                 FiltersCloseButton.Click -= FiltersCloseButtonClickEvent;
                 FiltersCloseButton.Click += FiltersCloseButtonClickEvent;
 
-                SortByDistanceCheckbox.SetBackgroundResource(Resource.Drawable.checkbox_white_checked);
+                SortByDistanceCheckbox.SetBackgroundResource(StoreSort == SortEnum.ByDistance ? Resource.Drawable.checkbox_white_checked : Resource.Drawable.checkbox_white);
                 SortByDistanceButton.Click -= SortByDistanceButtonClickEvent;
                 SortByDistanceButton.Click += SortByDistanceButtonClickEvent;
 
-                SortAlphabeticallyCheckbox.SetBackgroundResource(Resource.Drawable.checkbox_white);
+                SortAlphabeticallyCheckbox.SetBackgroundResource(StoreSort == SortEnum.Alphabetically ? Resource.Drawable.checkbox_white_checked : Resource.Drawable.checkbox_white);
                 SortAlphabeticallyButton.Click -= SortAlphabeticallyButtonClickEvent;
                 SortAlphabeticallyButton.Click += SortAlphabeticallyButtonClickEvent;
 
