@@ -325,6 +325,9 @@ namespace PririFen.Droid.Code.Challenges.Fragments
                 }
                 else if (challenge.ChallengeType == (int)ChallengeType.Fields)
                 {
+                    itemViewHolder.ProgressLinearLayout.Visibility = ViewStates.Visible;
+                    itemViewHolder.ProgressBarView.Visibility = ViewStates.Visible;
+                    itemViewHolder.ProgressTextLabelView.Text = Activity.GetString(Resource.String.progress);
                     itemViewHolder.ProgressBarView.Max = challenge.TargetCount;
                     itemViewHolder.ProgressBarView.Progress = challenge.TargetProgress;
                     itemViewHolder.PositionLinearLayout.Visibility = ViewStates.Gone;
@@ -606,6 +609,12 @@ namespace PririFen.Droid.Code.Challenges.Fragments
                             itemViewHolder.LeftImageButton.Background = null;
                     }
                 }
+                else
+                {
+                    itemViewHolder.LeftImageButton.SetImageDrawable(null);
+                    itemViewHolder.LeftImageButton.Tag = null;
+                    itemViewHolder.LeftImageButton.Click -= WallOfFameButtonClick;
+                }
 
                 if (!string.IsNullOrEmpty(secondChallenge?.Image))
                 {
@@ -636,6 +645,12 @@ namespace PririFen.Droid.Code.Challenges.Fragments
                             itemViewHolder.CenterImageButton.Background = null;
                     }
                 }
+                else
+                {
+                    itemViewHolder.CenterImageButton.SetImageDrawable(null);
+                    itemViewHolder.CenterImageButton.Tag = null;
+                    itemViewHolder.CenterImageButton.Click -= WallOfFameButtonClick;
+                }
 
                 if (!string.IsNullOrEmpty(thirdChallenge?.Image))
                 {
@@ -665,6 +680,12 @@ namespace PririFen.Droid.Code.Challenges.Fragments
                         if (DroidManager.Configuration.AppConfig.ChallengesPageConfig.WallOfFameImageApplyBackground)
                             itemViewHolder.RightImageButton.Background = null;
                     }
+                }
+                else
+                {
+                    itemViewHolder.RightImageButton.SetImageDrawable(null);
+                    itemViewHolder.RightImageButton.Tag = null;
+                    itemViewHolder.RightImageButton.Click -= WallOfFameButtonClick;
                 }
             }
 
