@@ -98,9 +98,19 @@ namespace PririFen.Tests
             Device.Tap("previous_order_item_add_button");
             Device.Tap("store_products_checkout_button");
             Device.Check("store_checkout_add_bag");
+            Device.Type("store_checkout_obs", "Sem cebola");
             Device.Tap("store_checkout_forward");
             Device.Tap("checkout_invoice_payment_methods");
             Assert.Contains("header_subtitle TextView \"NIF para a fatura\"", Device.Back());
+
+            // its observations, kept by the cart, come back at the store's checkout with table service
+            Device.Back();
+            Device.Back();
+            Device.Back();
+            Device.Back();
+            Device.Tap("order_takeaway");
+            Device.Tap("order_stores_store_button");
+            Assert.Contains("text_field_input EditText \"Sem cebola\"", Device.Tap("store_products_checkout_button"));
         }
 
         [Fact]
