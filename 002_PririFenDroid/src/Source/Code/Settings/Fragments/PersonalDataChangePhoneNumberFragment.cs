@@ -56,6 +56,7 @@ namespace PririFen.Droid.Code.Settings.Fragments
                     alertDialog.Dismiss();
                     RequestReturnNavigation();
                 });
+                alertDialog.Show();
                 return;
             }
 
