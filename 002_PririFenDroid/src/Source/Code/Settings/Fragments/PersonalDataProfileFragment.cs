@@ -137,6 +137,7 @@ namespace PririFen.Droid.Code.Settings.Fragments
                     alertDialog.Dismiss();
                     RequestReturnNavigation();
                 });
+                alertDialog.Show();
                 return;
             }
 
@@ -163,6 +164,11 @@ namespace PririFen.Droid.Code.Settings.Fragments
 
         private async void SaveProfileAsync(string name)
         {
+            if (UserProfile == null)
+            {
+                return;
+            }
+
             RunOnUIThread(() =>
             {
                 LoadingComponent.ToggleLoading(true);
