@@ -55,6 +55,8 @@ namespace PririFen.Tests
             Device.Tap("alert_dialog_message_positive_button");
 
             Device.Tap("settings_email");
+            // an identifier can be cleared: the save button stands on every field
+            Assert.DoesNotContain("email_save Button \"Guardar\" (disabled)", Device.Type("Facebook_input", ""));
             Device.Type("Instagram_input", "ana.sofia");
             Assert.Contains("E-mail guardado", Device.Tap("email_save"));
             Device.Tap("alert_dialog_message_positive_button");

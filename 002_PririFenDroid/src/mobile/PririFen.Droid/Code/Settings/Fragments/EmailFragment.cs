@@ -157,10 +157,21 @@ namespace PririFen.Droid.Code.Settings.Fragments
 
         #region Events
 
-        private void EmailTextFieldAfterTextChangedEvent(object sender, string e) => SaveButton.Enabled = !string.IsNullOrWhiteSpace(e) && e != UserProfile.Email;
-        private void FacebookTextFieldAfterTextChangeEvent(object sender, string e) => SaveButton.Enabled = !string.IsNullOrWhiteSpace(e) && e != UserProfile.Facebook;
-        private void InstagramTextFieldAfterTextChangeEvent(object sender, string e) => SaveButton.Enabled = !string.IsNullOrWhiteSpace(e) && e != UserProfile.Instagram;
-        private void TwitterTextFieldAfterTextChangeEvent(object sender, string e) => SaveButton.Enabled = !string.IsNullOrWhiteSpace(e) && e != UserProfile.Twitter;
+        private void EmailTextFieldAfterTextChangedEvent(object sender, string e) => UpdateSaveButtonState();
+        private void FacebookTextFieldAfterTextChangeEvent(object sender, string e) => UpdateSaveButtonState();
+        private void InstagramTextFieldAfterTextChangeEvent(object sender, string e) => UpdateSaveButtonState();
+        private void TwitterTextFieldAfterTextChangeEvent(object sender, string e) => UpdateSaveButtonState();
+
+        private static bool Differs(string a, string b) => (a ?? string.Empty) != (b ?? string.Empty);
+
+        private void UpdateSaveButtonState()
+        {
+            SaveButton.Enabled = !string.IsNullOrWhiteSpace(EmailTextField.Text)
+                                 && (Differs(EmailTextField.Text, UserProfile.Email)
+                                     || Differs(FacebookTextField.Text, UserProfile.Facebook)
+                                     || Differs(InstagramTextField.Text, UserProfile.Instagram)
+                                     || Differs(TwitterTextField.Text, UserProfile.Twitter));
+        }
 
         private void SaveButtonClickEvent(object sender, EventArgs e)
         {
