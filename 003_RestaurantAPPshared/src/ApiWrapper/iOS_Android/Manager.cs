@@ -487,13 +487,13 @@ namespace RestaurantApp
 
                 if (this.KioskID.GetValueOrDefault() > 0)
                 {
-                    this.KioskUpdateDate = DateTime.Now.AddSeconds(GetKioskDelay(this.KioskID.GetValueOrDefault()));
-
                     if (this.KioskUpdateDate != null && DateTime.Now > this.KioskUpdateDate.Value)
                     {
                         this.AcknowledgeWebSocketMessage(DateTime.Now, null);
                         return;
                     }
+
+                    this.KioskUpdateDate = DateTime.Now.AddSeconds(GetKioskDelay(this.KioskID.GetValueOrDefault()));
                 }
                 else
                 {
@@ -2636,9 +2636,9 @@ namespace RestaurantApp
 
         public void SaveCard(CreditCard card, string bankEntity)
         {
-            var cards = GetCards(bankEntity);
-            if (cards.Any(c => c.CustomerId == card.CustomerId))
+            if (GetCards(bankEntity).Any(c => c.CustomerId == card.CustomerId))
                 return;
+            var cards = GetCards() ?? new List<CreditCard>();
             cards.Add(card);
             KeyChainUtils.SetKey("CREDITCARD", Utils.Serialize(cards));
         }
@@ -2745,9 +2745,9 @@ namespace RestaurantApp
 
         public void SavePayPalToken(PayPalToken payPalToken, long storeID)
         {
-            var q = GetPayPalTokens(storeID);
-            if (q.Any(query => query.Token == payPalToken.Token))
+            if (GetPayPalTokens(storeID).Any(query => query.Token == payPalToken.Token))
                 return;
+            var q = GetPayPalTokens() ?? new List<PayPalToken>();
 
             q.Add(payPalToken);
 
