@@ -137,6 +137,8 @@ namespace RestaurantApp.Model
                 int minProducts;
                 int maxProducts;
                 var products = GetProductsByMenu(manager, storeID, manager.CurrentCart, menu.ProductMenuID, ref currentLevelMenu, out levelText, out minProducts, out maxProducts);
+                if (currentLevelMenu != item)
+                    continue;
 
                 productMenu.Add(new MenuLevel
                 {
