@@ -172,6 +172,8 @@ namespace RestaurantApp.Model
         public static List<ResourceMatrix> Get(Manager manager, long storeID, ResourceZone zone, ResourcePeriod period, ResourceType resourceType, int month)
         {
             var resourcesOcupation = GetOcupation(manager, zone.ResourceZoneID, period.ResourcePeriodID, resourceType.ResourceTypeID, month);
+            if (resourcesOcupation == null)
+                return null;
             var days = DateTime.DaysInMonth(DateTime.Now.Year, month);
             var store = manager.GetStore(storeID);
             var list = new List<ResourceMatrix>();
