@@ -95,6 +95,8 @@ namespace RestaurantApp
             }
             catch (Exception)
             {
+                PaymentStatus = PaymentStatusEnum.NOK;
+                OnPaymentCompleted(EventArgs.Empty);
             }
         }
 
@@ -133,6 +135,8 @@ namespace RestaurantApp
             }
             catch (Exception)
             {
+                PaymentStatus = PaymentStatusEnum.NOK;
+                OnPaymentCompleted(EventArgs.Empty);
             }
         }
 
