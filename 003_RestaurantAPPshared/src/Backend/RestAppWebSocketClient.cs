@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
@@ -78,6 +79,7 @@ namespace RestaurantApp
         public async void ReceiveDataAsync()
         {
             byte[] buffer = new byte[1024];
+            var messageStream = new MemoryStream();
             try
             {
                 while (_webSocket.State == WebSocketState.Open && !_isClosed)
@@ -90,13 +92,17 @@ namespace RestaurantApp
                     }
                     else
                     {
-                        string message = Encoding.UTF8.GetString(buffer, 0, result.Count);
+                        messageStream.Write(buffer, 0, result.Count);
+                        if (!result.EndOfMessage)
+                            continue;
+                        string message = Encoding.UTF8.GetString(messageStream.ToArray());
+                        messageStream.SetLength(0);
                         OnMessage?.Invoke(message);
                         Console.WriteLine($"Received data: {message}");
                     }
                 }
             }
-            catch (WebSocketException ex)
+            catch (Exception ex)
             {
                 Console.WriteLine($"WebSocket receive error: {ex.Message}");
                 await HandleSocketErrorAsync();
