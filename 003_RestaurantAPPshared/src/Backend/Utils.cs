@@ -66,7 +66,9 @@ namespace RestaurantApp
                 memoryStream.Position = 0;
                 using (var gZipStream = new System.IO.Compression.GZipStream(memoryStream, System.IO.Compression.CompressionMode.Decompress))
                 {
-                    gZipStream.Read(buffer, 0, buffer.Length);
+                    int total = 0, n;
+                    while (total < buffer.Length && (n = gZipStream.Read(buffer, total, buffer.Length - total)) > 0)
+                        total += n;
                 }
                 return System.Text.Encoding.UTF8.GetString(buffer, 0, dataLength);
             }
