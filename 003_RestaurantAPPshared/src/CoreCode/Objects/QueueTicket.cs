@@ -19,7 +19,7 @@ namespace RestaurantApp.Model
                 {
                     return int.Parse(strNumber.Substring(strNumber.Length - 3));
                 }
-                return Number.Value;
+                return Number.GetValueOrDefault();
             }
         }
         public int? Persons { get; set; }
