@@ -72,6 +72,7 @@ namespace RestaurantApp
             }
         }
         private CardStatistic _cardStatistic;
+        private CardStatistic _cardStatisticDiscounts;
         private VouchersObject _vouchersObject;
         public Loyalty(int storeExternalId, string tokenApp, int codEmpresa, Manager manager)
         {
@@ -209,6 +210,7 @@ namespace RestaurantApp
             ClientName = null;
             _Client = null;
             _cardStatistic = null;
+            _cardStatisticDiscounts = null;
         }
         #region UserRegister
 
@@ -236,9 +238,12 @@ namespace RestaurantApp
             {
                 //Já Existe o Cartao
                 var loyaltyClient = GetCardInfo(accessToken);
-                SetPassword(userRegister.Password, accessToken);
+                if (!SetPassword(userRegister.Password, accessToken))
+                    return false;
                 if (userRegister.AcceptMarketingCommunication != null || userRegister.AcceptPrivacyPolicy != null)
                 {
+                    if (loyaltyClient == null)
+                        return false;
                     loyaltyClient.ACEITA_EMAIL_MARKETING = userRegister.AcceptMarketingCommunication ?? false;
                     loyaltyClient.ACEITA_POLITICA_MARKETING = userRegister.AcceptMarketingCommunication ?? false;
                     loyaltyClient.ACEITA_POSTAL_MARKETING = userRegister.AcceptMarketingCommunication ?? false;
@@ -252,7 +257,8 @@ namespace RestaurantApp
                     loyaltyClient.ACEITA_TELEFONE_PRIVACIDADE = userRegister.AcceptPrivacyPolicy ?? false;
 
                     loyaltyClient.APLICAR_RGPD = true;
-                    UpdateCardInfo(loyaltyClient);
+                    if (!UpdateCardInfo(loyaltyClient))
+                        return false;
 
                 }
 
@@ -356,7 +362,7 @@ namespace RestaurantApp
             validationCode = "";
             try
             {
-                var respEmail = http.getRestResponse($"Account/SecurityValidationCode?email={email}");
+                var respEmail = http.getRestResponse($"Account/SecurityValidationCode?email={WebUtility.UrlEncode(email)}");
                 if (respEmail.Replace("\"", "") == "0")
                     return true;
                 else
@@ -483,7 +489,7 @@ namespace RestaurantApp
 
         public bool LoginWithEmail(string email, string password)
         {
-            string url = $"Card/GetCardForEmail?Email={email}";
+            string url = $"Card/GetCardForEmail?Email={WebUtility.UrlEncode(email)}";
             try
             {
                 var card = Utils.Deserialize<string>(http.getRestResponse(url));
@@ -549,7 +555,7 @@ namespace RestaurantApp
         }
         public bool UserResetPasswordEmail(string email)
         {
-            string url = $"Account/ResetPassword?email={email}";
+            string url = $"Account/ResetPassword?email={WebUtility.UrlEncode(email)}";
             try
             {
                 http.getRestResponse(url);
@@ -598,7 +604,7 @@ namespace RestaurantApp
 
         public string GetCardForEmail(string email)
         {
-            var url = $"Card/GetCardForEmail?Email={email}";
+            var url = $"Card/GetCardForEmail?Email={WebUtility.UrlEncode(email)}";
             try
             {
                 var resp = http.getRestResponse(url);
@@ -816,10 +822,10 @@ namespace RestaurantApp
             try
             {
                 //Caching
-                if (_cardStatistic != null)
+                if (_cardStatisticDiscounts != null)
                 {
-                    if (_cardStatistic.CacheTime.AddSeconds(30) > DateTime.Now && !forceRefresh)
-                        return _cardStatistic;
+                    if (_cardStatisticDiscounts.CacheTime.AddSeconds(30) > DateTime.Now && !forceRefresh)
+                        return _cardStatisticDiscounts;
                 }
                 //Vai buscar
                 var response = Utils.Deserialize<CardStatistic>(http.getRestResponse("card/CardStatisticDiscounts"));
@@ -827,9 +833,9 @@ namespace RestaurantApp
                 {
                     return new CardStatistic();
                 }
-                _cardStatistic = response;
-                _cardStatistic.CacheTime = DateTime.Now;
-                return _cardStatistic;
+                _cardStatisticDiscounts = response;
+                _cardStatisticDiscounts.CacheTime = DateTime.Now;
+                return _cardStatisticDiscounts;
 
             }
             catch
@@ -954,9 +960,9 @@ namespace RestaurantApp
             }
             catch (HTTPException htpe)
             {
-                var jo = JObject.Parse(htpe.MessageException);
                 try
                 {
+                    var jo = JObject.Parse(htpe.MessageException);
                     return (ActiveVoucherResult)(int)jo["ErrorCode"];
                 }
                 catch
