@@ -42,7 +42,7 @@ namespace RestaurantApp
         {
             get
             {
-                return Date_Start <= DateTime.Now && Date_End >= DateTime.Now;
+                return Date_Start <= DateTime.Now && (!Date_End.HasValue || Date_End >= DateTime.Now);
             }
         }
 
