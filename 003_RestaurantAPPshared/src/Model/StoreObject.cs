@@ -192,7 +192,7 @@ namespace RestaurantApp.Model
             {
                 if ((!full && manager != null) || force)
                 {
-                    StoreObject s = StoreObject.GetStore(manager, store.StoreID, false);
+                    StoreObject s = StoreObject.GetStore(manager, store.StoreID, force);
                     this.address = s.address == null ? new Address() : s.address;
                     this.emails = s.Emails;
                     this.entity = s.entity;
