@@ -169,7 +169,7 @@ namespace RestaurantApp.Model
         /// <param name="status">Status.</param>
         private DateTime? GetStagingStatusHistory(int status)
         {
-            if (this.StagingStatusHistory.Count == 0)
+            if (this.StagingStatusHistory == null || this.StagingStatusHistory.Count == 0)
                 return null;
 
             var sh = this.StagingStatusHistory.Where(x => x.TransactionStagingStatusId == status).FirstOrDefault();
