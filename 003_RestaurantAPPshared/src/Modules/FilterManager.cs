@@ -61,11 +61,11 @@ namespace IxroVex
                 if (value == _maximumPriceRange)
                     return;
 
-                FilterManager.LastChanged = DateTime.Now;
                 _maximumPriceRange = value;
+                FilterManager.LastChanged = DateTime.Now;
             }
         }
-        private static decimal _distance = 2.0m;
+        private static decimal _distance = 2000.0m;
         private static bool _requiresOnlineReservations;
         private static bool _requiresShadowsReservations;
         private static bool _requiresDailyMenus;
@@ -130,8 +130,8 @@ namespace IxroVex
                 if (value == _requiresOnlineReservations)
                     return;
 
-                FilterManager.LastChanged = DateTime.Now;
                 _requiresOnlineReservations = value;
+                FilterManager.LastChanged = DateTime.Now;
             }
         }
         public static bool RequiresShadowsReservations
@@ -145,8 +145,8 @@ namespace IxroVex
                 if (value == _requiresShadowsReservations)
                     return;
 
-                FilterManager.LastChanged = DateTime.Now;
                 _requiresShadowsReservations = value;
+                FilterManager.LastChanged = DateTime.Now;
             }
         }
         public static bool RequiresDailyMenus
@@ -160,8 +160,8 @@ namespace IxroVex
                 if (value == _requiresDailyMenus)
                     return;
 
-                FilterManager.LastChanged = DateTime.Now;
                 _requiresDailyMenus = value;
+                FilterManager.LastChanged = DateTime.Now;
             }
         }
         public static bool RequiresTakeaway
@@ -175,8 +175,8 @@ namespace IxroVex
                 if (value == _requiresTakeaway)
                     return;
 
-                FilterManager.LastChanged = DateTime.Now;
                 _requiresTakeaway = value;
+                FilterManager.LastChanged = DateTime.Now;
             }
         }
         public static bool RequiresDeliveries
@@ -190,8 +190,8 @@ namespace IxroVex
                 if (value == _requiresDeliveries)
                     return;
 
-                FilterManager.LastChanged = DateTime.Now;
                 _requiresDeliveries = value;
+                FilterManager.LastChanged = DateTime.Now;
             }
         }
         public static bool OpenNow
@@ -205,8 +205,8 @@ namespace IxroVex
                 if (value == _openNow)
                     return;
 
-                FilterManager.LastChanged = DateTime.Now;
                 _openNow = value;
+                FilterManager.LastChanged = DateTime.Now;
             }
         }
         public static bool RequiresMenu
@@ -220,8 +220,8 @@ namespace IxroVex
                 if (value == _requiresMenu)
                     return;
 
-                FilterManager.LastChanged = DateTime.Now;
                 _requiresMenu = value;
+                FilterManager.LastChanged = DateTime.Now;
             }
         }
         public static bool RequiresMostPopular
@@ -235,8 +235,8 @@ namespace IxroVex
                 if (value == _requiresMostPopular)
                     return;
 
-                FilterManager.LastChanged = DateTime.Now;
                 _requiresMostPopular = value;
+                FilterManager.LastChanged = DateTime.Now;
             }
         }
         public static bool RequiresBeach
@@ -250,8 +250,8 @@ namespace IxroVex
                 if (value == _requiresBeach)
                     return;
 
-                FilterManager.LastChanged = DateTime.Now;
                 _requiresBeach = value;
+                FilterManager.LastChanged = DateTime.Now;
             }
         }
         public static bool RequiresShopping
@@ -265,8 +265,8 @@ namespace IxroVex
                 if (value == _requiresShopping)
                     return;
 
-                FilterManager.LastChanged = DateTime.Now;
                 _requiresShopping = value;
+                FilterManager.LastChanged = DateTime.Now;
             }
         }
         public static Rating MinimumRating
@@ -280,8 +280,8 @@ namespace IxroVex
                 if (value == _minimumRating)
                     return;
 
-                FilterManager.LastChanged = DateTime.Now;
                 _minimumRating = value;
+                FilterManager.LastChanged = DateTime.Now;
             }
         }
         public static bool RequiresWifi
@@ -295,8 +295,8 @@ namespace IxroVex
                 if (value == _requiresWifi)
                     return;
 
-                FilterManager.LastChanged = DateTime.Now;
                 _requiresWifi = value;
+                FilterManager.LastChanged = DateTime.Now;
             }
         }
         
@@ -318,7 +318,7 @@ namespace IxroVex
             bool timedOut = false;
             try
             {
-                timedOut = !Task.Run(async () =>
+                var searchTask = Task.Run(async () =>
                 {
                     var distance = (double)GetMaximumDistance(DistanceUnit.Kilometers);
                     //Get it from the cloud
@@ -329,7 +329,10 @@ namespace IxroVex
                                                                                 false,
                                                                                 100,
                                                                                 RequiresTakeaway)).GetSimplifiedObjects();
-                }).Wait(15000);
+                });
+                timedOut = await Task.WhenAny(searchTask, Task.Delay(15000)) != searchTask;
+                if (!timedOut)
+                    await searchTask;
             }
             catch
             {
