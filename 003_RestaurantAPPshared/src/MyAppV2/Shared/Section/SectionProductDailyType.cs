@@ -27,6 +27,7 @@ namespace RestaurantApp.Model
                                   daily
                               })
                               join prod in products on item.daily.ProductID equals prod.product.ProductID
+                              where item.type.SectionProductDailyTypeID == pType.SectionProductDailyTypeID
                               select prod;
                 result.Add(new SectionProductDailyTypeObject()
                 {
