@@ -446,7 +446,7 @@ namespace RestaurantApp.Model
 						}
 					}
 					// se o produto é um menu 
-					if (x.ProductSuppliers.Count() > 0) {
+					if (x.ProductSuppliers != null && x.ProductSuppliers.Count() > 0) {
 						x.productStore.Stock = noProductZeroedStock;
 					}
 
