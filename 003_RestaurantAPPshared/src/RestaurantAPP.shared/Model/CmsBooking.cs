@@ -24,7 +24,7 @@ namespace RestaurantApp.Model
 
         public static List<CmsBooking> GetCmsBooking(Manager manager, long storeId, string CmsGroupName = null)
         {
-            if (manager._CMS_.TryGetValue(storeId, out var list))
+            if (string.IsNullOrEmpty(CmsGroupName) && manager._CMS_.TryGetValue(storeId, out var list))
             {
                 return list;
             }
@@ -37,6 +37,11 @@ namespace RestaurantApp.Model
             }
 
             var response = Utils.Deserialize<List<CmsBooking>>(manager.http.getRestResponse(url));
+
+            if (!string.IsNullOrEmpty(CmsGroupName))
+            {
+                return response;
+            }
 
             if (manager._CMS_.ContainsKey(storeId))
             {
