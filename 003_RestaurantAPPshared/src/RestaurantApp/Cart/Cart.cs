@@ -195,6 +195,11 @@ namespace RestaurantApp
 
             this.IsRecalculating = true;
             var refreshHeader = false;
+            foreach (var stalePackage in this.Lines.Where(query => query.PackagingTax && !mergedPackages.Any(m => m.Id == query.ProductId)).ToList())
+            {
+                this.Remove(stalePackage, runUpdate: this.IsRecalculating);
+                refreshHeader = true;
+            }
             foreach (var item in mergedPackages)
             {
                 var packageQuantity = item.Quantity;
