@@ -182,7 +182,7 @@ namespace RestaurantApp
                     if (json2.Length > 0)
                     {
                         json += @",""Ingredients"":[";
-                        json += json2 + @"]},";
+                        json += json2.TrimEnd(',') + @"]},";
                         json2 = "";
                     }
                     else
@@ -191,6 +191,8 @@ namespace RestaurantApp
             }
             if (Resources != null && Resources.Count > 0)
             {
+                if (Lines != null && Lines.Count > 0)
+                    json = json.Substring(0, json.Length - 1) + @"],";
                 json += @"""Resources"":[";
                 foreach (CartResourceItem item in Resources)
                 {
@@ -218,7 +220,8 @@ namespace RestaurantApp
             }
             if (json.EndsWith(","))
                 json = json.Substring(0, json.Length - 1);
-            json += @"]";
+            if ((Lines != null && Lines.Count > 0) || (Resources != null && Resources.Count > 0))
+                json += @"]";
             json += @"}";
             return json;
         }
