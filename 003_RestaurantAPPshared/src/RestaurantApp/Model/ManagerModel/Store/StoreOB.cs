@@ -200,8 +200,8 @@ namespace RestaurantApp.Model
                     url = "api/query/SearchStores?curretnLat={0}&curretnLon={1}&filterName={2}&filterLocation={3}&radius={4}&top={5}&languageID={6}&isTakeAway={7}";
                     url = String.Format(url, currentLocation.lat.ToString().Replace(',', '.'),
                     currentLocation.lng.ToString().Replace(',', '.'), 
-                    content, 
-                    filterLocation, 
+                    WebUtility.UrlEncode(content), 
+                    WebUtility.UrlEncode(filterLocation), 
                     radius, 
                     top, 
                     manager.CurrentLanguage.LanguageID, isTakeAway);
@@ -209,7 +209,7 @@ namespace RestaurantApp.Model
                 else
                 {
                     url = "api/query/SearchStores?filterName={0}&filterLocation={1}&radius={2}&top={3}&languageID={4}&isTakeAway={5}";
-                    url = String.Format(url, content, filterLocation, radius, top, manager.CurrentLanguage.LanguageID, isTakeAway);
+                    url = String.Format(url, WebUtility.UrlEncode(content), WebUtility.UrlEncode(filterLocation), radius, top, manager.CurrentLanguage.LanguageID, isTakeAway);
                 }
 
                 StoreResult stores = await manager.http.GetRestResponseAsync<StoreResult>(url);
@@ -234,8 +234,8 @@ namespace RestaurantApp.Model
                     url = "api/query/SearchProductsAndStores?curretnLat={0}&curretnLon={1}&filterName={2}&filterLocation={3}&radius={4}&top={5}&languageID={6}";
                     url = String.Format(url, currentLocation.lat.ToString().Replace(',', '.'),
                     currentLocation.lng.ToString().Replace(',', '.'),
-                    content,
-                    filterLocation,
+                    WebUtility.UrlEncode(content),
+                    WebUtility.UrlEncode(filterLocation),
                     radius,
                     top,
                     manager.CurrentLanguage.LanguageID);
@@ -243,7 +243,7 @@ namespace RestaurantApp.Model
                 else
                 {
                     url = "api/query/SearchProductsAndStores?filterName={0}&filterLocation={1}&radius={2}&top={3}&languageID={4}";
-                    url = String.Format(url, content, filterLocation, radius, top, manager.CurrentLanguage.LanguageID);
+                    url = String.Format(url, WebUtility.UrlEncode(content), WebUtility.UrlEncode(filterLocation), radius, top, manager.CurrentLanguage.LanguageID);
                 }
 
                 StoresAndProducts storesAndProds = new StoresAndProducts();
