@@ -264,7 +264,7 @@ namespace RestaurantApp.Model
 
             if (prod.product.ProductionTimeType == 1) return prod.product.ProductionTime.Value;
 
-            if (prod.productStore.ProductionNextTime.Value > DateTime.Now)
+            if (prod.productStore.ProductionNextTime > DateTime.Now)
                 return prod.productStore.ProductionNextTime.Value.Subtract(DateTime.Now).Hours * 60 + prod.productStore.ProductionNextTime.Value.Subtract(DateTime.Now).Minutes;
             else
                 return null;
