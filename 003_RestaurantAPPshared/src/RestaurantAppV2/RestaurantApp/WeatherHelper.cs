@@ -190,7 +190,7 @@ namespace RestaurantApp
             }
             catch (Exception)
             {
-
+                throw;
             }
 
             try
@@ -199,7 +199,7 @@ namespace RestaurantApp
             }
             catch (Exception)
             {
-
+                throw;
             }
 
 
