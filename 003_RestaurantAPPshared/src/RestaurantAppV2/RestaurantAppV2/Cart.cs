@@ -417,6 +417,7 @@ namespace RestaurantApp
                             return ValidationResult.ErrorReservationBusinessHour;
                         else if (resultReservation == Reservation.ReservationResult.ErrorStoreAllowReservations)
                             return ValidationResult.ErrorReservation;
+                        return ValidationResult.ErrorReservation;
                     }
                 }
             }
@@ -500,7 +501,11 @@ namespace RestaurantApp
             if (this.DeliveryType == DeliveryTypeEnum.TableReservation && reservation != null)
             {
                 var store = manager.GetStore(this.StoreId);
-                Reservation.NewReservation(manager, store, reservation.Name, reservation.Date, reservation.People, reservation.Notes, json, false, out long res, out string url, out long idtrans, null, out string result);
+                Reservation.ReservationResult resultReservation = Reservation.NewReservation(manager, store, reservation.Name, reservation.Date, reservation.People, reservation.Notes, json, false, out long res, out string url, out long idtrans, null, out string result);
+                if (resultReservation == Reservation.ReservationResult.ErrorStoreBusinessHour)
+                    return ValidationResult.ErrorReservationBusinessHour;
+                if (resultReservation != Reservation.ReservationResult.OK)
+                    return ValidationResult.ErrorReservation;
             }
             return ValidationResult.OK;
         }
