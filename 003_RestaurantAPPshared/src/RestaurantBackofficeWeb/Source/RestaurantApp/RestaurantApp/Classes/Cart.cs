@@ -37,7 +37,8 @@ namespace RestaurantApp
             {
                 newCartItem = new CartItem(lastmenulevel, product, quantity, null, lastProdAdded.ProductMenuID, 0, parentLevel, this, observations);
                 Lines.Add(newCartItem);
-                newCartItem.CartItemChanged += (a, c) => OnCartChanged(new CartChangedEventArgs(CartChangedEventArgs.ChangeTypes.Modified, newCartItem));
+                var addedItem = newCartItem;
+                newCartItem.CartItemChanged += (a, c) => OnCartChanged(new CartChangedEventArgs(CartChangedEventArgs.ChangeTypes.Modified, addedItem));
                 OnCartChanged(new CartChangedEventArgs(CartChangedEventArgs.ChangeTypes.Added, newCartItem));
             }
 
@@ -186,7 +187,7 @@ namespace RestaurantApp
                                 manager.CurrentCart.Add(storeProduct, item.Quantity, null, item.ProductIngredients);
                                 foreach (var prod in subProds)
                                 {
-                                    manager.CurrentCart.Add(prod.Product, item.Quantity, null, prod.ProductIngredients);
+                                    manager.CurrentCart.Add(menuLevels[Array.IndexOf(subProds, prod)].Products.Where(x => x.product.ProductID == prod.ProductId).FirstOrDefault(), item.Quantity, null, prod.ProductIngredients);
                                 }
                             }
                         }
@@ -233,7 +234,9 @@ namespace RestaurantApp
 			if (product.productStore.Stock == null && product.product.MaxQuantityPerRequest == null)
 				return true;
 
-			var allItems = this.Lines.Where(x => x.Product.productStore.StockID == product.productStore.StockID).Sum(s => s.Quantity);
+			var allItems = (product.productStore.StockID == null ?
+				this.Lines.Where(x => x.Product.product.ProductID == product.product.ProductID).Sum(s => s.Quantity) :
+				this.Lines.Where(x => x.Product.productStore.StockID == product.productStore.StockID).Sum(s => s.Quantity));
 
 			if (product.productStore.Stock == null && product.product.MaxQuantityPerRequest != null)
 				return (allItems <= (product.product.MaxQuantityPerRequest - quantity));
@@ -265,7 +268,11 @@ namespace RestaurantApp
 			if (product.productStore.Stock == null && product.product.MaxQuantityPerRequest == null)
 				return 0;
 
-			var allItems = this.Lines.Where(x => x.Product.productStore.StockID == product.productStore.StockID).Sum(s => s.Quantity);
+			var allItems = (product.productStore.StockID == null ?
+				this.Lines.Where(x => x.Product.product.ProductID == product.product.ProductID).Sum(s => s.Quantity) :
+				this.Lines.Where(x => x.Product.productStore.StockID == product.productStore.StockID).Sum(s => s.Quantity));
+			if (product.productStore.Stock == null)
+				return (product.product.MaxQuantityPerRequest.Value - allItems);
 			return (product.productStore.Stock.Value - allItems);
 		}
 
@@ -298,7 +305,7 @@ namespace RestaurantApp
 
                 if (removeLinkedLines)
                 {
-                    linkedItem = this.Lines.Where(x => x.ParentId == x.Product.product.ProductID).ToList();
+                    linkedItem = this.Lines.Where(x => x.LinkedLineId == item.Id).ToList();
                     if (linkedItem != null && linkedItem.Any())
                     {
                         foreach (var it in linkedItem)
@@ -369,7 +376,7 @@ namespace RestaurantApp
                     foreach (var itemToRemove in this.Lines.Where(x => x.ParentId == item.Id || (x.Product.IsMenu && x.ParentId == null && x.Line > item.Line)).ToList())
                     {
                         itemToRemove.Remove();
-                        Lines.RemoveAt(Lines.Count - 1);
+                        Lines.Remove(itemToRemove);
 
                         if (this.SuggestionProductsPending.Count > 0)
                         {
