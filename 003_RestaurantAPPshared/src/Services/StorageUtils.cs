@@ -75,14 +75,16 @@ namespace StorageUtils
         {
             try
             {
-                var path = GetFileInFolder(fileName, folderName, rootPath);
+                var folder = Path.Combine(GetRootFolder(rootPath), folderName);
+                Directory.CreateDirectory(folder);
+                var path = Path.Combine(folder, fileName);
 
                 if (string.IsNullOrWhiteSpace(path))
                 {
                     return;
                 }
 
-                using (var stream = File.Open(path, FileMode.Open, FileAccess.Write))
+                using (var stream = File.Open(path, FileMode.OpenOrCreate, FileAccess.Write))
                 {
                     stream.Position = stream.Length;
 
