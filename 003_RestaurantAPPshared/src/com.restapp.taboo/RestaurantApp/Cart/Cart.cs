@@ -932,7 +932,7 @@ namespace RestaurantApp
 
 
             }
-            catch (Exception ex) { }
+            catch (Exception) { throw; }
 
             return newCartItem;
         }
