@@ -80,7 +80,7 @@ namespace RestaurantApp.Model
 		{
 			try {
 				var store = manager.GetStore (storeID, false);
-				var all = store.ResourcesType;
+				var all = store.ResourcesType.Where (x => ids == null || ids.Contains (x.ResourceTypeID)).ToList ();
 
 				var hasSelectedPeriod = new List<ResourceType> ();
 
