@@ -52,11 +52,11 @@ namespace RestaurantApp.Model
 			{
 				try
 				{
-                    if (!String.IsNullOrEmpty(this.DailyEndTime))
+                    if (!String.IsNullOrEmpty(this.DailyStartTime))
                     {
 						if (this.DailyDate.HasValue)
 						{
-							var time = this.DailyEndTime.Split(':');
+							var time = this.DailyStartTime.Split(':');
 							var date = this.DailyDate.Value;
 
 							return new DateTime(date.Year, date.Month, date.Day, int.Parse(time[0]), int.Parse(time[1]), int.Parse(time[2]));
