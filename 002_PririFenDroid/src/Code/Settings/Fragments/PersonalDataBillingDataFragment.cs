@@ -51,6 +51,11 @@ namespace PririFen.Droid.Code.Settings.Fragments
 
         private async void SaveProfileAsync()
         {
+            if (UserProfile is null)
+            {
+                return;
+            }
+
             RunOnUIThread(() => LoadingComponent.ToggleLoading(true));
 
             UserProfile.Contribuinte = TaxNumberTextField.Text;
