@@ -24,7 +24,7 @@ namespace PririFen.Droid.Code
             string savedUuid = manager.GetUUID();
             if (string.IsNullOrWhiteSpace(savedUuid))
             {
-                if ((int)Build.VERSION.SdkInt >= 26)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     savedUuid = Guid.NewGuid().ToString();
                 }
@@ -419,7 +419,7 @@ namespace PririFen.Droid.Code
 
 
 #pragma warning disable CS0618 // Type or member is obsolete
-            var notificationBuilder = ((int)Build.VERSION.SdkInt >= 26 ? new Notification.Builder(activity, NOTIFICATION_CHANNEL_ID) : new Notification.Builder(activity))
+            var notificationBuilder = (Build.VERSION.SdkInt >= BuildVersionCodes.O ? new Notification.Builder(activity, NOTIFICATION_CHANNEL_ID) : new Notification.Builder(activity))
                 .SetContentIntent(pendingIntent).SetContentTitle(NotificationTitle).SetContentText(notificationText).SetStyle(new Notification.BigTextStyle().BigText(notificationText))
             .SetSmallIcon(Resource.Drawable.ic_notification).SetColor((int)DroidManager.Configuration.AppConfig.Color_1);
 #pragma warning restore CS0618 // Type or member is obsolete
@@ -427,7 +427,7 @@ namespace PririFen.Droid.Code
             var nm = activity.GetSystemService(Context.NotificationService) as NotificationManager;
 
             // Create notification channel
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 var channel = new NotificationChannel(NOTIFICATION_CHANNEL_ID, NOTIFICATION_CHANNEL_NAME, NotificationImportance.Default);
                 channel.SetSound(RingtoneManager.GetDefaultUri(RingtoneType.Notification), new AudioAttributes.Builder().SetContentType(AudioContentType.Sonification).SetUsage(AudioUsageKind.NotificationRingtone).Build());

@@ -42,6 +42,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        O = 26,
         P = 28,
         Tiramisu = 33,
     }
