@@ -7,7 +7,7 @@ namespace Unified.Droid.Utils
         /// <summary>
         /// Request code of the location permission requests.
         /// </summary>
-        private const int LocationPermissionRequestCode = 32000;
+        public const int LocationPermissionRequestCode = 32000;
 
         private static bool LocationPermissionGranted { get; set; }
 

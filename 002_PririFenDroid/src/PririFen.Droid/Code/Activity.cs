@@ -326,7 +326,7 @@ namespace PririFen.Droid.Code
 					}
 					ReadContactsPermissionRequested?.Invoke(this, granted);
 					break;
-				case 32000:
+				case LocationUtils.LocationPermissionRequestCode:
 					LocationUtils.HandlePermissionRequestResult(requestCode, permissions, grantResults);
 					index = Array.IndexOf(permissions, Android.Manifest.Permission.AccessFineLocation);
 					if (index >= 0)
