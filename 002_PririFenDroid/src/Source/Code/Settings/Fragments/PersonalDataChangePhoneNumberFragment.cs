@@ -36,7 +36,7 @@ namespace PririFen.Droid.Code.Settings.Fragments
 
             await Task.Run(() =>
             {
-                UserProfile = ((Manager)DroidManager.Instance).LoyaltyManager.GetCardInfo();
+                UserProfile = DroidManager.Instance.LoyaltyManager.GetCardInfo();
             });
 
             RunOnUIThread(() =>
@@ -105,7 +105,7 @@ namespace PririFen.Droid.Code.Settings.Fragments
             string validationCode = "";
             await Task.Run(() =>
             {
-                isSuccess = ((Manager)DroidManager.Instance).ValidateNewUserName(NewPhoneNumberTextField.Text, out validationCode, 5);
+                isSuccess = DroidManager.Instance.ValidateNewUserName(NewPhoneNumberTextField.Text, out validationCode, 5);
             });
 
             RunOnUIThread(() =>

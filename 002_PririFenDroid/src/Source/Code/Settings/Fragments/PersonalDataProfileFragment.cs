@@ -117,7 +117,7 @@ namespace PririFen.Droid.Code.Settings.Fragments
 
             await Task.Run(() =>
             {
-                UserProfile = ((Manager)DroidManager.Instance).LoyaltyManager.GetCardInfo();
+                UserProfile = DroidManager.Instance.LoyaltyManager.GetCardInfo();
             });
 
             RunOnUIThread(() =>
@@ -194,7 +194,7 @@ namespace PririFen.Droid.Code.Settings.Fragments
             bool isSuccess = false;
             await Task.Run(() =>
             {
-                isSuccess = ((Manager)DroidManager.Instance).LoyaltyManager.UpdateCardInfo(UserProfile);
+                isSuccess = DroidManager.Instance.LoyaltyManager.UpdateCardInfo(UserProfile);
             });
 
             RunOnUIThread(() =>

@@ -4,7 +4,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using PririFen.Droid.Code.Components;
-using RestaurantApp;
 using System;
 using System.Threading.Tasks;
 using IxroVex.Unified;
@@ -45,7 +44,7 @@ namespace PririFen.Droid.Code.Settings.Fragments
             bool isSuccess = false;
             await Task.Run(() =>
             {
-                isSuccess = ((Manager)DroidManager.Instance).LoyaltyManager.SendLinkEmailAccountToken(email);
+                isSuccess = DroidManager.Instance.LoyaltyManager.SendLinkEmailAccountToken(email);
             });
 
             RunOnUIThread(() =>
@@ -126,9 +125,9 @@ namespace PririFen.Droid.Code.Settings.Fragments
             SubmitButton.Click -= SubmitButtonClickedEvent;
             SubmitButton.Click += SubmitButtonClickedEvent;
 
-            if (((Manager)DroidManager.Instance).LoyaltyManager.Client.DateImported?.Year > 1999)
+            if (DroidManager.Instance.LoyaltyManager.Client.DateImported?.Year > 1999)
             {
-                ApplyData(((Manager)DroidManager.Instance).LoyaltyManager.Client.DateImported.GetValueOrDefault());
+                ApplyData(DroidManager.Instance.LoyaltyManager.Client.DateImported.GetValueOrDefault());
             }
         }
     }

@@ -54,7 +54,7 @@ namespace PririFen.Droid.Code.Challenges.Fragments
 
             await Task.Run(() =>
             {
-                Challenges = ((Manager)DroidManager.Instance).LoyaltyManager.GetClientChallenges(false)?.ToList();
+                Challenges = DroidManager.Instance.LoyaltyManager.GetClientChallenges(false)?.ToList();
             });
 
             RunOnUIThread(() =>
