@@ -41,7 +41,7 @@ namespace RestaurantApp.Model
                 detailsList,
                 prod => prod.product.ProductID,
                 details => details.ProductID,
-                (prod, details) => new z<SectionProductObject, SectionProductMenuProduct>(prod, details)
+                (prod, details) => new ProductWithDetails<SectionProductObject, SectionProductMenuProduct>(prod, details)
 
              ).ToList()
             .OrderBy(x => x.prod.product.Position)
