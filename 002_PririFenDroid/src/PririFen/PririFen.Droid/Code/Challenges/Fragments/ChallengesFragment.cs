@@ -611,9 +611,7 @@ namespace PririFen.Droid.Code.Challenges.Fragments
                 }
                 else
                 {
-                    itemViewHolder.LeftImageButton.SetImageDrawable(null);
-                    itemViewHolder.LeftImageButton.Tag = null;
-                    itemViewHolder.LeftImageButton.Click -= WallOfFameButtonClick;
+                    ClearWallOfFameButton(itemViewHolder.LeftImageButton);
                 }
 
                 if (!string.IsNullOrEmpty(secondChallenge?.Image))
@@ -647,9 +645,7 @@ namespace PririFen.Droid.Code.Challenges.Fragments
                 }
                 else
                 {
-                    itemViewHolder.CenterImageButton.SetImageDrawable(null);
-                    itemViewHolder.CenterImageButton.Tag = null;
-                    itemViewHolder.CenterImageButton.Click -= WallOfFameButtonClick;
+                    ClearWallOfFameButton(itemViewHolder.CenterImageButton);
                 }
 
                 if (!string.IsNullOrEmpty(thirdChallenge?.Image))
@@ -683,10 +679,15 @@ namespace PririFen.Droid.Code.Challenges.Fragments
                 }
                 else
                 {
-                    itemViewHolder.RightImageButton.SetImageDrawable(null);
-                    itemViewHolder.RightImageButton.Tag = null;
-                    itemViewHolder.RightImageButton.Click -= WallOfFameButtonClick;
+                    ClearWallOfFameButton(itemViewHolder.RightImageButton);
                 }
+            }
+
+            private void ClearWallOfFameButton(ImageButton button)
+            {
+                button.SetImageDrawable(null);
+                button.Tag = null;
+                button.Click -= WallOfFameButtonClick;
             }
 
             public override int GetItemViewType(int position)
