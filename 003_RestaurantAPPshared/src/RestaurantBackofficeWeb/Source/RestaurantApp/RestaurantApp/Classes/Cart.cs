@@ -185,9 +185,9 @@ namespace RestaurantApp
                             if (addearAll)
                             {
                                 manager.CurrentCart.Add(storeProduct, item.Quantity, null, item.ProductIngredients);
-                                foreach (var prod in subProds)
+                                for (var i = 0; i < subProds.Count(); i++)
                                 {
-                                    manager.CurrentCart.Add(menuLevels[Array.IndexOf(subProds, prod)].Products.Where(x => x.product.ProductID == prod.ProductId).FirstOrDefault(), item.Quantity, null, prod.ProductIngredients);
+                                    manager.CurrentCart.Add(menuLevels[i].Products.Where(x => x.product.ProductID == subProds[i].ProductId).FirstOrDefault(), item.Quantity, null, subProds[i].ProductIngredients);
                                 }
                             }
                         }
