@@ -234,9 +234,7 @@ namespace RestaurantApp
 			if (product.productStore.Stock == null && product.product.MaxQuantityPerRequest == null)
 				return true;
 
-			var allItems = (product.productStore.StockID == null ?
-				this.Lines.Where(x => x.Product.product.ProductID == product.product.ProductID).Sum(s => s.Quantity) :
-				this.Lines.Where(x => x.Product.productStore.StockID == product.productStore.StockID).Sum(s => s.Quantity));
+			var allItems = QuantityInCart(product);
 
 			if (product.productStore.Stock == null && product.product.MaxQuantityPerRequest != null)
 				return (allItems <= (product.product.MaxQuantityPerRequest - quantity));
@@ -253,9 +251,7 @@ namespace RestaurantApp
         {
             if (product.product.MaxQuantityPerRequest > 0)
             {
-                var total = (product.productStore.StockID == null ?
-                    this.Lines.Where(x => x.Product.product.ProductID == product.product.ProductID).Sum(s => s.Quantity) :
-                    this.Lines.Where(x => x.Product.productStore.StockID == product.productStore.StockID).Sum(s => s.Quantity));
+                var total = QuantityInCart(product);
 
                 return (total + quantity) <= product.product.MaxQuantityPerRequest;
             }
@@ -263,14 +259,22 @@ namespace RestaurantApp
             return true;
         }
 
+        /// <summary>
+        /// Quantity in the cart that counts against the product's stock: the lines of its stock, or of the product itself when it has no stock id.
+        /// </summary>
+        private decimal QuantityInCart(SectionProductObject product)
+        {
+            return (product.productStore.StockID == null ?
+                this.Lines.Where(x => x.Product.product.ProductID == product.product.ProductID).Sum(s => s.Quantity) :
+                this.Lines.Where(x => x.Product.productStore.StockID == product.productStore.StockID).Sum(s => s.Quantity));
+        }
+
 		internal decimal StockQuantity(SectionProductObject product)
 		{
 			if (product.productStore.Stock == null && product.product.MaxQuantityPerRequest == null)
 				return 0;
 
-			var allItems = (product.productStore.StockID == null ?
-				this.Lines.Where(x => x.Product.product.ProductID == product.product.ProductID).Sum(s => s.Quantity) :
-				this.Lines.Where(x => x.Product.productStore.StockID == product.productStore.StockID).Sum(s => s.Quantity));
+			var allItems = QuantityInCart(product);
 			if (product.productStore.Stock == null)
 				return (product.product.MaxQuantityPerRequest.Value - allItems);
 			return (product.productStore.Stock.Value - allItems);
