@@ -511,7 +511,7 @@ namespace PririFen.Droid.Code.Order.Fragments
 
             if (!string.IsNullOrWhiteSpace(DroidManager.Instance.CurrentCart.ClientExtraInfo))
             {
-                if (this.StoreHasTableService && DroidManager.Instance.CurrentCart.ClientExtraInfo.StartsWith("Mesa ", StringComparison.Ordinal) && DroidManager.Instance.CurrentCart.ClientExtraInfo.IndexOf("\n") >= 5)
+                if (this.StoreHasTableService && DroidManager.Instance.CurrentCart.ClientExtraInfo.StartsWith("Mesa ", StringComparison.Ordinal) && DroidManager.Instance.CurrentCart.ClientExtraInfo.Contains("\n"))
                 {
                     int separatorIndex = DroidManager.Instance.CurrentCart.ClientExtraInfo.IndexOf("\n");
                     this.TableTextField.Text = DroidManager.Instance.CurrentCart.ClientExtraInfo.Substring(5, separatorIndex - 5);
