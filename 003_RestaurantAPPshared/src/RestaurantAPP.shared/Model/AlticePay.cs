@@ -63,9 +63,9 @@ namespace RestaurantApp.Model
             {
                 if (httpEx.Code == HttpStatusCode.NotFound && !string.IsNullOrEmpty(httpEx.MessageException))
                 {
-                    var objJsonStore = JObject.Parse(httpEx.MessageException);
                     try
                     {
+                        var objJsonStore = JObject.Parse(httpEx.MessageException);
                         return new AlticePayNewCardResponse()
                         {
                             code = int.Parse(objJsonStore["code"].ToString()),

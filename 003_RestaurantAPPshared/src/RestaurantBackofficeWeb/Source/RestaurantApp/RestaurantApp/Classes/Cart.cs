@@ -17,7 +17,7 @@ namespace RestaurantApp
             List<SectionProductObject> prodLevelToShow;
             if (products.Count == 1)
             {
-                this.Add(products[0], quantity, out productsAllow, out levelDescription, out prodLevelToShow, out minProducts, out maxProducts);
+                this.Add(products[0], quantity, out productsAllow, out levelDescription, out prodLevelToShow, out minProducts, out maxProducts, observations);
                 return;
             }
 
